@@ -1,0 +1,23 @@
+using System;
+using UXDivers.Gorilla.Monitor;
+using Newtonsoft.Json.Serialization;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Net.Http;
+
+namespace UXDivers.Gorilla
+{
+    #region Io Utility Classes
+
+    /// <summary>
+    /// Values are set explicitly, so their numbers stay fixed if members are reordered.
+    /// </summary>
+    public enum IncompatibilityReason
+    {
+        Version = 0,
+        Error = 1,
+        Feature = 2
+    }
+
+    #endregion
+}

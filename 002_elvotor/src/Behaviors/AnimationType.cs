@@ -1,0 +1,15 @@
+/*
+ * Lists six animation kinds: fade, two flips, rotation, scale, shake.
+ */
+namespace elvotor.Behaviors
+{
+    public enum AnimationType
+    {
+        Fade,
+        FlipHorizontal,
+        FlipVertical,
+        Rotate,
+        Scale,
+        Shake
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace elvotor
+{
+    public class CustomTableView : TableView
+    {
+        public CustomTableView() : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace elvotor.Enum
+{
+    public enum StrainType
+    {
+        Hybrid,
+        Indica,
+        Sativa
+    }
+}

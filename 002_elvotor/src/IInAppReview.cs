@@ -1,0 +1,10 @@
+/*
+ * Declares a single call that launches a review, returning nothing.
+ */
+namespace elvotor
+{
+    public interface IInAppReview
+    {
+        void LaunchReview();
+    }
+}

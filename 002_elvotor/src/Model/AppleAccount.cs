@@ -1,0 +1,10 @@
+namespace elvotor.Model{
+    public class AppleAccount
+    {
+        public string Email { get; set; }
+        public string Name { get; set; }
+        public string Token { get; set; }
+        public string RealUserStatus { get; set; }
+        public string UserId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace elvotor.Model
+{
+    public class User
+    {
+        public string Email { get; set; }
+    }
+}

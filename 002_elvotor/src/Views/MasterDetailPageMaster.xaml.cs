@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using elvotor.Interface;
+using elvotor.Model;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace elvotor.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MasterDetailPageMaster : ContentPage
+    {
+        public static MasterDetailPageMenuItem Page1 { get; set; }
+        public static MasterDetailPageMenuItem Page2 { get; set; }
+        public static MasterDetailPageMenuItem Page3 { get; set; }
+        public MasterDetailPageMaster()
+        {
+            InitializeComponent();
+            NavigationPage.SetHasNavigationBar(this, false);
+            CheckUserInfo();
+        }
+
+        void CheckUserInfo()
+        {
+            List<MasterDetailPageMenuItem> trangchu = new List<MasterDetailPageMenuItem>();
+
+            Page1 = new MasterDetailPageMenuItem();
+            Page2 = new MasterDetailPageMenuItem();
+            Page3 = new MasterDetailPageMenuItem();
+            Page1.Title = "Get full access";
+            Page1.IconSource = "subscriptionicon.png";
+            trangchu.Add(Page1);
+
+            Page2.Title = "Restore existing purchases";
+            Page2.IconSource = "restoreicon.png";
+            trangchu.Add(Page2);
+
+            Page3.Title = DependencyService.Get<IFirebaseAuthenticator>().IsSignIn() == true ? "Log Out" : "Log In";
+            trangchu.Add(Page3);
+
+            MenuItemsListView.ItemsSource = trangchu;
+        }
+    }
+}
