@@ -1,5 +1,4 @@
 using System;
-using UXDivers.Gorilla.Monitor;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

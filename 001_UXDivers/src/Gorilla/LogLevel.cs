@@ -1,4 +1,3 @@
-using UXDivers.Gorilla.Monitor;
 
 namespace UXDivers.Gorilla
 {

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using UXDivers.Gorilla.Monitor;
 
 namespace UXDivers.Gorilla
 {
