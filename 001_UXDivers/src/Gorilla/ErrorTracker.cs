@@ -21,9 +21,9 @@ namespace UXDivers.Gorilla
         public override void AddError(string message)
         {
             // Each message is appended to the payload's error list through Coordinator. It is
-            // tagged with category Xaml, area Player and the payload's targetId.
+            // tagged with area Xaml, scope Player and the payload's targetId.
             Payload.errors = Coordinator.AddRuntimeError(Payload.errors,
-                Coordinator.CreateIssue(message, null, category: "Xaml", area: "Player", targetID: Payload.targetId, aspect: null));
+                Coordinator.CreateIssue(message, null, area: "Xaml", scope: "Player", targetId: Payload.targetId, absolutePath: null));
         }
     }
 }

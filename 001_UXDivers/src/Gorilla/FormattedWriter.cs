@@ -6,19 +6,6 @@ namespace UXDivers.Gorilla
 {
 	// jsonish output with less bloat
 
-	internal interface IOutputFormatter
-	{
-		IOutputFormatter Append(char value);
-        IOutputFormatter Append(string value);
-
-        IOutputFormatter AppendLine(string value);
-        IOutputFormatter AppendLine();
-
-		IOutputFormatter IncrementIndent();
-
-		IOutputFormatter DecrementIndent();
-	}
-
 	/// <summary>
 	/// Discards line breaks and indentation so the output stays on as few characters as possible.
 	/// </summary>

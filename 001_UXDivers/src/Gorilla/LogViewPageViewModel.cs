@@ -64,9 +64,9 @@ namespace UXDivers.Gorilla
             (
                 async (param) =>
                 {
-                    // Uploads only while the communication status is Server. Otherwise the command
+                    // Uploads only while the communication status is Connected. Otherwise the command
                     // ends without any feedback, and it also ends silently when the log is empty.
-                    if (Coordinator.Instance.CommunicationStatus == CommunicationStatus.Server)
+                    if (Coordinator.Instance.CommunicationStatus == BackendStatus.Connected)
                     {
                         #region checking log integrity
 
@@ -133,7 +133,7 @@ namespace UXDivers.Gorilla
         {
             get
             {
-                return ImageSource.FromResource(ImageHelper.GetDeleteIconResourceForCurrentResolution(), null);
+                return ImageSource.FromResource(ImageHelper.GetDeleteIconResourceForCurrentResolution());
             }
         }
 

@@ -49,7 +49,7 @@ namespace UXDivers.Gorilla
         {
             get
             {
-                return ImageSource.FromResource(ImageHelper.GetChevronRightIconResourceForCurrentResolution(), null);
+                return ImageSource.FromResource(ImageHelper.GetChevronRightIconResourceForCurrentResolution());
             }
         }
 

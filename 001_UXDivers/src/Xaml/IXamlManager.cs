@@ -1,48 +1,29 @@
+using System.Runtime.CompilerServices;
+
 namespace UXDivers.Xaml
 {
 	/// <summary>
-	/// A named step of a markup transformation.
+	/// Reads, writes and edits markup documents.
 	/// </summary>
-	interface ITransformation
+	interface IXamlManager
 	{
-		string Name { get; }
+		XamlDocument Read(string xaml);
+
+		XamlDocument ReadFile(string filePath);
+
+		void SaveFile(XamlDocument document, string filePath);
+
+		XmlNamespace CreateNamespace(string alias, string @namespace, string assembly);
+
+		XmlNamespace CreateNamespace(string alias, string uri);
+
+		/// <summary>
+		/// Copies an object under a new element name; the other overload also moves it to another
+		/// namespace.
+		/// </summary>
+		XamlObject CloneWithNewName(XamlObject obj, string name);
+
+		XamlObject CloneWithNewNameAndNamespace(XamlObject obj, string name, XmlNamespace ns);
 	}
 
-	/// <summary>
-	/// Runs a TransformationPlan over markup text or a file; the parent state allows nested
-	/// processing.
-	/// </summary>
-	interface ITransformationManager
-	{
-		string Process(string xaml, TransformationPlan plan);
-
-		string Process(string xaml, TransformationPlan plan, TransformationState parent);
-
-		void ProcessFile(string filePath, TransformationPlan plan);
-
-		void ProcessFile(string filePath, TransformationPlan plan, TransformationState parent);
-	}
-
-	/// <summary>
-	/// Runs before an object is handled; its TransformResult decides what happens to that object.
-	/// </summary>
-	interface IBeforeObjectTransformation : ITransformation
-	{
-		TransformResult BeforeObject(XamlObject xaml, TransformationState state);
-	}
-
-	interface IAfterObjectTransformation : ITransformation
-	{
-		void AfterObject(XamlObject xaml, TransformationState state);
-	}
-
-	/// <summary>
-	/// Callback for transformations that must react when other steps remove or replace objects.
-	/// </summary>
-	interface INotifyObjectChanged
-	{
-		void ObjectRemoved(XamlObject xaml, TransformationState state);
-
-		void ObjectReplaced(XamlObject oldObj, XamlObject newObj, TransformationState state);
-	}
 }
