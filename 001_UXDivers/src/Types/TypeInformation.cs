@@ -6,12 +6,5 @@ namespace UXDivers.Types
 {
 	class TypeInformation
 	{
-		public string Name { get; set; }
-
-		public string Namespace { get; set; }
-
-		public string AssemblyName { get; set; }
-
-		public UnavailableReason UnavailableReason { get; set; }
 	}
 }
