@@ -1,0 +1,546 @@
+// Stand-in of the phone's renderer: prints the page on top as text and acts on it with tap/type/back/answer commands.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace FormsHost
+{
+    public sealed class Screen
+    {
+        internal const int IdleMs = 300;
+        const int CapMs = 15000;
+        static readonly PropertyInfo platformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        static readonly MethodInfo sendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        static Screen current;
+
+        sealed class Target
+        {
+            public string Name;
+            public List<string> Texts = new List<string>();
+            public Action Tap;
+            public Action<string> Type;
+        }
+
+        sealed class Dialog
+        {
+            public string Line;
+            public Func<string, bool> Answer;
+        }
+
+        readonly List<Target> targets = new List<Target>();
+        readonly List<Target> open = new List<Target>();
+        readonly List<Dialog> dialogs = new List<Dialog>();
+        readonly List<Page> shown = new List<Page>();
+        readonly HashSet<Cell> cellsShown = new HashSet<Cell>();
+        readonly Dictionary<ItemsView, Dictionary<object, View>> itemViews = new Dictionary<ItemsView, Dictionary<object, View>>();
+        Dictionary<ItemsView, Dictionary<object, View>> usedItemViews;
+        List<Page> chain = new List<Page>();
+        StringBuilder text;
+        bool changed;
+
+        public Application App { get; private set; }
+        public string Text { get; private set; }
+
+        public static Screen Show(Func<Application> create)
+        {
+            if (Host.AppData == null)
+                Host.Init();
+            var screen = new Screen();
+            Host.OnUi(() =>
+            {
+                current?.Unsubscribe();
+                current = screen;
+                screen.Subscribe();
+                screen.App = create();
+            });
+            screen.Settle();
+            return screen;
+        }
+
+        void Subscribe()
+        {
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, a) => dialogs.Add(new Dialog
+            {
+                Line = $"[alert] {a.Title}: {a.Message}" + Buttons(a.Accept, a.Cancel),
+                Answer = answer => Answered(answer == a.Accept || answer == a.Cancel, () => a.SetResult(answer == a.Accept && a.Accept != null)),
+            }));
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, a) => dialogs.Add(new Dialog
+            {
+                Line = $"[sheet] {a.Title}" + Buttons((a.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { a.Destruction, a.Cancel }).ToArray()),
+                Answer = answer => Answered(answer != null && (answer == a.Cancel || answer == a.Destruction || (a.Buttons?.Contains(answer) ?? false)), () => a.SetResult(answer)),
+            }));
+            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) => dialogs.Add(new Dialog
+            {
+                Line = $"[prompt] {a.Title}: {a.Message} \"{a.Placeholder}\" = \"{a.InitialValue}\"" + Buttons(a.Accept, a.Cancel),
+                Answer = answer => Answered(true, () => a.SetResult(answer == a.Cancel ? null : answer == a.Accept ? a.InitialValue ?? "" : answer)),
+            }));
+        }
+
+        void Unsubscribe()
+        {
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+            MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
+        }
+
+        static string Buttons(params string[] buttons) => string.Concat(buttons.Where(b => b != null).Select(b => $" [{b}]"));
+
+        bool Answered(bool valid, Action answer)
+        {
+            if (valid)
+            {
+                dialogs.RemoveAt(0);
+                answer();
+            }
+            return valid;
+        }
+
+        public void Run(TextReader input, TextWriter output)
+        {
+            output.WriteLine(Text);
+            string line;
+            while (!Host.QuitRequested && (line = input.ReadLine()) != null)
+            {
+                line = line.Trim();
+                if (line.Length == 0)
+                    continue;
+                if (line == "quit")
+                    break;
+                output.WriteLine("> " + line);
+                try { output.WriteLine(Do(line)); }
+                catch (ArgumentException e) { output.WriteLine("[?] " + e.Message); }
+            }
+        }
+
+        public string Do(string command)
+        {
+            int space = command.IndexOf(' ');
+            string verb = space < 0 ? command : command.Substring(0, space), rest = space < 0 ? "" : command.Substring(space + 1).Trim();
+            switch (verb)
+            {
+                case "tap":
+                    var target = Find(rest, targets.Where(t => t.Tap != null));
+                    Host.OnUi(target.Tap);
+                    break;
+                case "type":
+                    var (field, value) = FindField(rest);
+                    Host.OnUi(() => field.Type(value));
+                    break;
+                case "back":
+                    Host.OnUi(Back);
+                    break;
+                case "answer":
+                    if (!Host.OnUi(() => dialogs.Count > 0 && dialogs[0].Answer(rest)))
+                        throw new ArgumentException($"no dialog button \"{rest}\"");
+                    break;
+                case "wait":
+                    Thread.Sleep(int.Parse(rest));
+                    break;
+                default:
+                    throw new ArgumentException($"unknown command \"{command}\"");
+            }
+            return Settle();
+        }
+
+        Target Find(string what, IEnumerable<Target> candidates)
+        {
+            var list = candidates.ToList();
+            if (int.TryParse(what, out int n))
+                return list.FirstOrDefault(t => targets.IndexOf(t) == n - 1) ?? throw new ArgumentException($"no target [{n}]");
+            return list.FirstOrDefault(t => string.Equals(t.Name, what, StringComparison.OrdinalIgnoreCase))
+                ?? list.LastOrDefault(t => t.Texts.Any(s => string.Equals(s, what, StringComparison.OrdinalIgnoreCase)))
+                ?? list.FirstOrDefault(t => t.Name != null && t.Name.IndexOf(what, StringComparison.OrdinalIgnoreCase) >= 0)
+                ?? throw new ArgumentException($"no target \"{what}\"");
+        }
+
+        (Target, string) FindField(string rest)
+        {
+            var fields = targets.Where(t => t.Type != null).ToList();
+            int space = rest.IndexOf(' ');
+            string first = space < 0 ? rest : rest.Substring(0, space), value = space < 0 ? "" : rest.Substring(space + 1);
+            if (int.TryParse(first, out _))
+                return (Find(first, fields), value);
+            var named = fields.Where(t => t.Name != null && (rest == t.Name || rest.StartsWith(t.Name + " ", StringComparison.Ordinal)))
+                .OrderByDescending(t => t.Name.Length).FirstOrDefault() ?? throw new ArgumentException($"no field for \"{rest}\"");
+            return (named, rest.Length > named.Name.Length ? rest.Substring(named.Name.Length + 1) : "");
+        }
+
+        void Back()
+        {
+            var flyout = chain.FirstOrDefault(p => p is FlyoutPage f && f.IsPresented || p is MasterDetailPage m && m.IsPresented);
+            if (flyout != null)
+            {
+                SetPresented(flyout, false);
+                return;
+            }
+            var modals = App.MainPage?.Navigation.ModalStack;
+            var top = modals?.Count > 0 ? modals[modals.Count - 1] : App.MainPage;
+            if (top != null && !top.SendBackButtonPressed() && modals.Count > 0)
+                App.MainPage.Navigation.PopModalAsync();
+        }
+
+        static void SetPresented(Page page, bool presented)
+        {
+            if (page is FlyoutPage f)
+                f.IsPresented = presented;
+            else
+                ((MasterDetailPage)page).IsPresented = presented;
+        }
+
+        // Waits until the UI thread is idle, prints the page on top, and again if printing made the app do something.
+        string Settle()
+        {
+            long deadline = Environment.TickCount64 + CapMs;
+            while (true)
+            {
+                Host.WaitIdle(IdleMs, deadline);
+                var (result, busy) = Host.OnUi(() => (Render(), changed));
+                Text = result;
+                if (!busy || Environment.TickCount64 >= deadline)
+                    return Text;
+            }
+        }
+
+        string Render()
+        {
+            changed = false;
+            targets.Clear();
+            text = new StringBuilder();
+            usedItemViews = new Dictionary<ItemsView, Dictionary<object, View>>();
+            var modals = App.MainPage?.Navigation.ModalStack ?? new List<Page>();
+            var roots = new List<Page>();
+            for (int i = modals.Count - 1; i >= 0 && (roots.Count == 0 || IsPopup(roots[roots.Count - 1])); i--)
+                roots.Add(modals[i]);
+            if (App.MainPage != null && (roots.Count == 0 || IsPopup(roots[roots.Count - 1])))
+                roots.Add(App.MainPage);
+            var visible = roots.SelectMany(Chain).ToList();
+            chain = roots.Count > 0 ? Chain(roots[0]) : new List<Page>();
+            foreach (var page in shown.Where(p => !visible.Contains(p)).Reverse().ToList())
+            {
+                page.SendDisappearing();
+                shown.Remove(page);
+                changed = true;
+            }
+            foreach (var page in visible.Where(p => !shown.Contains(p)))
+            {
+                shown.Add(page);
+                Enable(page);
+                page.SendAppearing();
+                changed = true;
+            }
+            foreach (var root in roots.Where(r => r.Bounds.Size != Device.Info.ScaledScreenSize))
+            {
+                root.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+                changed = true;
+            }
+            if (chain.Count == 0)
+                return "== (no page) ==";
+            var last = chain[chain.Count - 1];
+            text.Append("== ").Append(string.Join(" > ", chain.Select(p => p.GetType().Name)));
+            text.Append(string.IsNullOrEmpty(last.Title) ? "" : $" \"{last.Title}\"").AppendLine(" ==");
+            foreach (var page in chain)
+            {
+                if (page is FlyoutPage || page is MasterDetailPage)
+                {
+                    bool presented = page is FlyoutPage f ? f.IsPresented : ((MasterDetailPage)page).IsPresented;
+                    Line(0, presented ? "Menu (open)" : "Menu", new Target { Name = "Menu", Tap = () => SetPresented(page, !presented) });
+                }
+                if (page is TabbedPage tabs)
+                    foreach (var child in tabs.Children)
+                        Line(0, $"Tab \"{child.Title}\"" + (child == tabs.CurrentPage ? " *" : ""), new Target { Name = child.Title, Tap = () => tabs.CurrentPage = child });
+            }
+            foreach (var item in chain.SelectMany(p => p.ToolbarItems))
+                Line(0, $"ToolbarItem \"{item.Text}\"" + Disabled(((IMenuItemController)item).IsEnabled),
+                    new Target { Name = item.Text, Tap = ((IMenuItemController)item).Activate });
+            foreach (var child in ((IElementController)last).LogicalChildren)
+                Walk(child, 0);
+            foreach (var (view, views) in itemViews.Where(p => !usedItemViews.ContainsKey(p.Key)).ToList())
+                foreach (var v in views.Values)
+                    view.RemoveLogicalChild(v);
+            itemViews.Clear();
+            foreach (var pair in usedItemViews)
+                itemViews[pair.Key] = pair.Value;
+            if (dialogs.Count > 0)
+                text.AppendLine(dialogs[0].Line);
+            return text.ToString().TrimEnd();
+        }
+
+        static bool IsPopup(Page page)
+        {
+            for (var type = page.GetType(); type != null; type = type.BaseType)
+                if (type.Name == "PopupPage")
+                    return true;
+            return false;
+        }
+
+        static List<Page> Chain(Page page)
+        {
+            var list = new List<Page>();
+            while (page != null)
+            {
+                list.Add(page);
+                page = page is IPageContainer<Page> container ? container.CurrentPage
+                    : page is FlyoutPage f ? (f.IsPresented ? f.Flyout : f.Detail)
+                    : page is MasterDetailPage m ? (m.IsPresented ? m.Master : m.Detail)
+                    : null;
+            }
+            return list;
+        }
+
+        void Enable(VisualElement element)
+        {
+            if (!((IVisualElementController)element).IsPlatformEnabled)
+            {
+                platformEnabled.SetValue(element, true);
+                changed |= element is Page;
+            }
+        }
+
+        static string Disabled(bool enabled) => enabled ? "" : " (disabled)";
+
+        static string Quote(string s) => "\"" + (s ?? "").Replace("\r", "").Replace("\n", "\\n") + "\"";
+
+        Target Line(int depth, string line, Target target = null)
+        {
+            if (target != null)
+            {
+                targets.Add(target);
+                foreach (var t in open)
+                    t.Texts.Add(target.Name);
+                target.Texts.Add(target.Name);
+            }
+            text.Append(' ', depth * 2).Append(target != null ? $"[{targets.Count}] " : "    ").AppendLine(line);
+            return target;
+        }
+
+        void Plain(int depth, string line, string shown)
+        {
+            foreach (var t in open)
+                t.Texts.Add(shown);
+            Line(depth, line);
+        }
+
+        // Prints a container that can be tapped, with its content one level deeper.
+        void Group(int depth, string line, Action tap, Action content)
+        {
+            var target = tap == null ? null : Line(depth, line, new Target { Name = null, Tap = tap });
+            if (target != null)
+                open.Add(target);
+            content();
+            if (target != null)
+                open.Remove(target);
+        }
+
+        void Walk(Element element, int depth)
+        {
+            if (element is VisualElement ve)
+            {
+                if (!ve.IsVisible)
+                    return;
+                Enable(ve);
+            }
+            var view = element as View;
+            var taps = view?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() ?? new List<TapGestureRecognizer>();
+            Action tap = taps.Count == 0 || !view.IsEnabled ? null : () => taps.ForEach(t => sendTapped.Invoke(t, new object[] { view }));
+            switch (element)
+            {
+                case Button b:
+                    Line(depth, $"Button {Quote(b.Text)}" + Disabled(b.IsEnabled), new Target { Name = b.Text, Tap = b.IsEnabled ? b.SendClicked : (Action)null });
+                    return;
+                case ImageButton ib:
+                    Line(depth, $"ImageButton {Quote(Source(ib.Source))}" + Disabled(ib.IsEnabled), new Target { Name = Source(ib.Source), Tap = ib.IsEnabled ? ib.SendClicked : (Action)null });
+                    return;
+                case Entry en:
+                    Line(depth, $"Entry {Quote(en.Placeholder)} = {Quote(en.IsPassword ? new string('*', en.Text?.Length ?? 0) : en.Text)}" + Disabled(en.IsEnabled),
+                        new Target { Name = en.Placeholder, Type = s => { en.Text = s; en.SendCompleted(); } });
+                    return;
+                case Editor ed:
+                    Line(depth, $"Editor {Quote(ed.Placeholder)} = {Quote(ed.Text)}" + Disabled(ed.IsEnabled),
+                        new Target { Name = ed.Placeholder, Type = s => { ed.Text = s; ed.SendCompleted(); } });
+                    return;
+                case SearchBar sb:
+                    Line(depth, $"SearchBar {Quote(sb.Placeholder)} = {Quote(sb.Text)}" + Disabled(sb.IsEnabled),
+                        new Target { Name = sb.Placeholder, Type = s => { sb.Text = s; ((ISearchBarController)sb).OnSearchButtonPressed(); } });
+                    return;
+                case Switch sw:
+                    Line(depth, "Switch " + (sw.IsToggled ? "on" : "off") + Disabled(sw.IsEnabled), new Target { Tap = sw.IsEnabled ? () => sw.IsToggled = !sw.IsToggled : (Action)null });
+                    return;
+                case CheckBox cb:
+                    Line(depth, "CheckBox " + (cb.IsChecked ? "[x]" : "[ ]") + Disabled(cb.IsEnabled), new Target { Tap = cb.IsEnabled ? () => cb.IsChecked = !cb.IsChecked : (Action)null });
+                    return;
+                case Picker p:
+                    Line(depth, $"Picker {Quote(p.Title)} = {Quote(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "")} ({string.Join("|", p.Items)})" + Disabled(p.IsEnabled),
+                        new Target { Name = p.Title, Type = s => p.SelectedIndex = p.Items.IndexOf(p.Items.FirstOrDefault(i => string.Equals(i, s, StringComparison.OrdinalIgnoreCase))) });
+                    return;
+                case DatePicker dp:
+                    Line(depth, $"DatePicker = {dp.Date:yyyy-MM-dd}" + Disabled(dp.IsEnabled), new Target { Type = s => dp.Date = DateTime.Parse(s) });
+                    return;
+                case Label l:
+                    string label = l.Text ?? (l.FormattedText == null ? null : string.Concat(l.FormattedText.Spans.Select(s => s.Text)));
+                    if (tap != null)
+                        Line(depth, $"Label {Quote(label)}", new Target { Name = label, Tap = tap });
+                    else if (!string.IsNullOrEmpty(label))
+                        Plain(depth, $"Label {Quote(label)}", label);
+                    return;
+                case Image img when tap != null:
+                    Line(depth, $"Image {Quote(Source(img.Source))}", new Target { Name = Source(img.Source), Tap = tap });
+                    return;
+                case ListView lv:
+                    Group(depth, "ListView:", tap, () => WalkList(lv, tap == null ? depth : depth + 1));
+                    return;
+                case ItemsView iv:
+                    Group(depth, iv.GetType().Name + ":", tap, () => WalkItems(iv, tap == null ? depth : depth + 1));
+                    return;
+            }
+            Group(depth, element.GetType().Name + ":", tap, () =>
+            {
+                if (tap == null && !(element is Layout))
+                    return;
+                foreach (var child in ((IElementController)element).LogicalChildren)
+                    Walk(child, tap == null ? depth : depth + 1);
+            });
+        }
+
+        static string Source(ImageSource source) => source is FileImageSource f ? f.File : source is UriImageSource u ? u.Uri?.ToString() : source?.GetType().Name;
+
+        void WalkList(ListView lv, int depth)
+        {
+            var controller = (IListViewController)lv;
+            if (controller.HeaderElement != null)
+                Walk(controller.HeaderElement, depth);
+            var items = ((ITemplatedItemsView<Cell>)lv).TemplatedItems;
+            if (lv.IsGroupingEnabled)
+                for (int g = 0; g < items.Count; g++)
+                {
+                    var group = items.GetGroup(g);
+                    if (group.HeaderContent != null)
+                        WalkCell(lv, group.HeaderContent, depth, null);
+                    for (int i = 0; i < group.Count; i++)
+                    {
+                        int gi = g, ii = i;
+                        WalkCell(lv, group[i], depth, c => lv.NotifyRowTapped(gi, ii, c));
+                    }
+                }
+            else
+                for (int i = 0; i < items.Count; i++)
+                {
+                    int ii = i;
+                    WalkCell(lv, items[i], depth, c => lv.NotifyRowTapped(ii, c));
+                }
+            if (controller.FooterElement != null)
+                Walk(controller.FooterElement, depth);
+        }
+
+        void WalkCell(ListView lv, Cell cell, int depth, Action<Cell> tapped)
+        {
+            if (cellsShown.Add(cell))
+            {
+                ((ICellController)cell).SendAppearing();
+                changed = true;
+            }
+            Action tap = tapped == null || !lv.IsEnabled || !cell.IsEnabled ? null : () => tapped(cell);
+            switch (cell)
+            {
+                case ImageCell ic:
+                    Line(depth, $"ImageCell {Quote(ic.Text)} {Quote(ic.Detail)}", new Target { Name = ic.Text, Tap = tap });
+                    break;
+                case TextCell tc:
+                    Line(depth, $"TextCell {Quote(tc.Text)} {Quote(tc.Detail)}", new Target { Name = tc.Text, Tap = tap });
+                    break;
+                case SwitchCell sc:
+                    Line(depth, $"SwitchCell {Quote(sc.Text)} " + (sc.On ? "on" : "off"), new Target { Name = sc.Text, Tap = () => sc.On = !sc.On });
+                    break;
+                case EntryCell ec:
+                    Line(depth, $"EntryCell {Quote(ec.Label)} = {Quote(ec.Text)}", new Target { Name = ec.Label, Type = s => { ec.Text = s; ec.SendCompleted(); } });
+                    break;
+                case ViewCell vc when vc.View != null:
+                    Group(depth, "ViewCell:", tap, () => Walk(vc.View, tap == null ? depth : depth + 1));
+                    break;
+            }
+        }
+
+        void WalkItems(ItemsView iv, int depth)
+        {
+            var structured = iv as StructuredItemsView;
+            if (structured != null)
+                WalkExtra(iv, structured.Header, structured.HeaderTemplate, depth);
+            var selectable = iv as SelectableItemsView;
+            var groupable = iv as GroupableItemsView;
+            var items = iv.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+            if (iv is CarouselView carousel)
+                items = items.Skip(carousel.Position).Take(1).ToList();
+            if (items.Count == 0)
+                WalkExtra(iv, iv.EmptyView, iv.EmptyViewTemplate, depth);
+            foreach (var item in items)
+            {
+                if (groupable != null && groupable.IsGrouped)
+                {
+                    WalkExtra(iv, item, groupable.GroupHeaderTemplate, depth);
+                    foreach (var inner in ((IEnumerable)item).Cast<object>())
+                        WalkItem(iv, selectable, inner, depth);
+                    WalkExtra(iv, item, groupable.GroupFooterTemplate, depth);
+                }
+                else
+                    WalkItem(iv, selectable, item, depth);
+            }
+            if (structured != null)
+                WalkExtra(iv, structured.Footer, structured.FooterTemplate, depth);
+        }
+
+        void WalkItem(ItemsView iv, SelectableItemsView selectable, object item, int depth)
+        {
+            Action tap = null;
+            string line = "Item:";
+            if (selectable != null && selectable.SelectionMode != SelectionMode.None && iv.IsEnabled)
+            {
+                bool selected = selectable.SelectionMode == SelectionMode.Single ? Equals(selectable.SelectedItem, item) : selectable.SelectedItems.Contains(item);
+                line = selected ? "Item (selected):" : "Item:";
+                tap = selectable.SelectionMode == SelectionMode.Single ? () => selectable.SelectedItem = item
+                    : selected ? () => selectable.SelectedItems.Remove(item) : (Action)(() => selectable.SelectedItems.Add(item));
+            }
+            Group(depth, line, tap, () => WalkExtra(iv, item, iv.ItemTemplate, tap == null ? depth : depth + 1));
+        }
+
+        // Header, footer, empty view, group header or item: a view as it is, or built from its template for the value.
+        void WalkExtra(ItemsView iv, object value, DataTemplate template, int depth)
+        {
+            if (value == null)
+                return;
+            if (value is View given)
+            {
+                Walk(given, depth);
+                return;
+            }
+            if (template == null)
+            {
+                Plain(depth, Quote(value.ToString()), value.ToString());
+                return;
+            }
+            if (!usedItemViews.TryGetValue(iv, out var used))
+                usedItemViews[iv] = used = new Dictionary<object, View>();
+            if (!used.TryGetValue(value, out var view))
+            {
+                itemViews.TryGetValue(iv, out var old);
+                if (old == null || !old.TryGetValue(value, out view))
+                {
+                    var selected = template is DataTemplateSelector selector ? selector.SelectTemplate(value, iv) : template;
+                    view = selected.CreateContent() as View;
+                    if (view == null)
+                        return;
+                    view.BindingContext = value;
+                    iv.AddLogicalChild(view);
+                    changed = true;
+                }
+                used[value] = view;
+            }
+            Walk(view, depth);
+        }
+    }
+}
