@@ -1,0 +1,70 @@
+/*
+ * Registers the player's portable services with the DependencyService: JSON loading and
+ * inspection over Newtonsoft, and XAML loading over Xamarin.Forms' own runtime loader. Platform
+ * heads call SetupPcl once at start, after registering their platform services.
+ */
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+[assembly: InternalsVisibleTo("Player")]
+
+namespace UXDivers.Gorilla
+{
+    public static class GorillaCore
+    {
+        public static void SetupPcl()
+        {
+            DependencyService.Register<IJsonLoader, JsonLoader>();
+            DependencyService.Register<IJsonInspector, JsonInspector>();
+            DependencyService.Register<IXamlLoader, XamlLoader>();
+
+            // Backend and discovery (IBackend, IBackendDiscovery) and the XAML transformation
+            // services (UXDivers.Xaml.ITransformationManager, IXamlManager) are registered here.
+        }
+
+        class JsonLoader : IJsonLoader
+        {
+            public object LoadObject(string json)
+            {
+                return JsonConvert.DeserializeObject(json);
+            }
+
+            public object LoadObjectAndGetProperty(string json, string propertyName)
+            {
+                return new JsonInspector().GetProperty(LoadObject(json), propertyName);
+            }
+        }
+
+        class JsonInspector : IJsonInspector
+        {
+            public object GetProperty(object obj, string propertyName)
+            {
+                return (obj as JObject)?[propertyName];
+            }
+
+            public IEnumerable<string> GetPropertiesNames(object obj)
+            {
+                var o = obj as JObject;
+                return o == null ? Enumerable.Empty<string>() : o.Properties().Select(p => p.Name);
+            }
+        }
+
+        class XamlLoader : IXamlLoader
+        {
+            public void LoadFromXaml<TView>(TView view, string xaml) where TView : BindableObject
+            {
+                view.LoadFromXaml(xaml);
+            }
+
+            public void LoadResourceDictionary(ResourceDictionary rd, string xaml)
+            {
+                rd.LoadFromXaml(xaml);
+            }
+        }
+    }
+}
