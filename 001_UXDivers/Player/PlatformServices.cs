@@ -16,16 +16,9 @@ namespace Player
 {
     class UIThreadHelper : IUIThreadHelper
     {
-        readonly int _uiThreadId;
-
-        public UIThreadHelper(int uiThreadId)
-        {
-            _uiThreadId = uiThreadId;
-        }
-
         public bool IsUIThread()
         {
-            return Environment.CurrentManagedThreadId == _uiThreadId;
+            return FormsHost.Host.IsUiThread;
         }
     }
 

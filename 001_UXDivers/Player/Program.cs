@@ -39,8 +39,7 @@ namespace Player
 
         static void RegisterPlatformServices()
         {
-            var uiThread = Host.OnUi(() => Environment.CurrentManagedThreadId);
-            DependencyService.RegisterSingleton<IUIThreadHelper>(new UIThreadHelper(uiThread));
+            DependencyService.RegisterSingleton<IUIThreadHelper>(new UIThreadHelper());
             DependencyService.RegisterSingleton<ISettings>(new FileSettings(System.IO.Path.Combine(Host.AppData, "settings.json")));
             DependencyService.RegisterSingleton<IDeviceSleep>(new DeviceSleep());
             DependencyService.RegisterSingleton<IEnvironmentInfo>(new EnvironmentInfo());

@@ -2,9 +2,11 @@
  * The default app connector: what the coordinator drives to show the player's own pages (connect,
  * status, settings, error, empty) and the previewed pages as the application's main page, to apply
  * App.xaml resources, and to show alerts and notifications. The settings and user-requested status
- * pages replace the main page and go back to the page they replaced.
+ * pages replace the main page and go back to the page (and player status) they replaced. Each main
+ * page gets a "Menu" toolbar item listing the ActionManager's menu options.
  */
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using UXDivers.Gorilla;
 using Xamarin.Forms;
@@ -17,6 +19,8 @@ namespace DefaultAppConnector
         readonly string _applicationTitle;
         readonly string _version;
         readonly Color? _navigationBarColor;
+
+        const string MenuText = "Menu";
 
         Page _connectionPage;
         Page _shownPage;
@@ -33,19 +37,36 @@ namespace DefaultAppConnector
 
         void SetMainPage(Page page)
         {
+            if (!page.ToolbarItems.Any(i => i.Text == MenuText))
+                page.ToolbarItems.Add(new ToolbarItem { Text = MenuText, Command = new Command(() => ShowMenu().Forget()) });
             _application.MainPage = page;
             MainPageChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        ImageSource ResolveImage(Images image)
+        async Task ShowMenu()
         {
-            return ImageHelper.GetImageSource(image);
+            var options = ActionManager.MenuOptions;
+            var choice = await _application.MainPage.DisplayActionSheet(MenuText, "Cancel", null, options.Select(o => o.Name).ToArray());
+            options.FirstOrDefault(o => o.Name == choice)?.Action(null);
+        }
+
+        /// <summary>
+        /// Returns to the page shown before, with the player status it had.
+        /// </summary>
+        Action BackTo(Page previous)
+        {
+            var status = Coordinator.Instance.PlayerStatus;
+            return () =>
+            {
+                SetMainPage(previous);
+                Coordinator.Instance.PlayerStatus = status;
+            };
         }
 
         public void PresentConnectionPage()
         {
             var page = new ConnectPage();
-            page.BindingContext = new ConnectPageViewModel(PresentSettingsPage, ResolveImage, _applicationTitle, _version, _navigationBarColor);
+            page.BindingContext = new ConnectPageViewModel(PresentSettingsPage, null, _applicationTitle, _version, _navigationBarColor);
             _connectionPage = new NavigationPage(page);
             _shownPage = null;
             SetMainPage(_connectionPage);
@@ -53,26 +74,15 @@ namespace DefaultAppConnector
 
         public void PresentStatusPage(bool userRequested)
         {
-            var previous = _application.MainPage;
             var page = new StatusPage();
-            Action back = () =>
-            {
-                if (!userRequested || previous == null)
-                    return;
-                if (previous == _shownPage && Coordinator.Instance.CanShowCurrentPage)
-                    Coordinator.Instance.ShowCurrentPage();
-                else
-                    SetMainPage(previous);
-            };
-            page.BindingContext = new StatusPageViewModel(page, back, ResolveImage, _applicationTitle, _version, _navigationBarColor);
+            page.BindingContext = new StatusPageViewModel(page, userRequested ? BackTo(_application.MainPage) : null, null, _applicationTitle, _version, _navigationBarColor);
             SetMainPage(new NavigationPage(page));
         }
 
         public void PresentSettingsPage()
         {
-            var previous = _application.MainPage;
             NavigationPage navigation = null;
-            var page = new SettingsPage(() => SetMainPage(previous), () => navigation.PushAsync(CreateLogViewerPage()), ResolveImage, _applicationTitle, _version, _navigationBarColor);
+            var page = new SettingsPage(BackTo(_application.MainPage), () => navigation.PushAsync(CreateLogViewerPage()), null, _applicationTitle, _version, _navigationBarColor);
             navigation = new NavigationPage(page);
             SetMainPage(navigation);
         }
@@ -80,14 +90,14 @@ namespace DefaultAppConnector
         Page CreateLogViewerPage()
         {
             var page = new LogViewerPage();
-            page.BindingContext = new LogViewPageViewModel(page, ResolveImage, _applicationTitle, _version, _navigationBarColor);
+            page.BindingContext = new LogViewPageViewModel(page, null, _applicationTitle, _version, _navigationBarColor);
             return page;
         }
 
         public void PresentErrorPage(string message, Exception exception)
         {
             var page = new ErrorPage();
-            page.BindingContext = new ErrorPageViewModel(message, exception, ResolveImage, _applicationTitle, _version, _navigationBarColor);
+            page.BindingContext = new ErrorPageViewModel(message, exception, null, _applicationTitle, _version, _navigationBarColor);
             SetMainPage(new NavigationPage(page));
         }
 

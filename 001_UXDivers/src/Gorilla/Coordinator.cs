@@ -317,7 +317,7 @@ namespace UXDivers.Gorilla {
             get {
                 return _playerStatus;
             }
-            private set {
+            internal set {
                 if (_playerStatus != value) {
                     var prev = _playerStatus;
                     _playerStatus = value;

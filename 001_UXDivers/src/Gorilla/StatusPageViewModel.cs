@@ -2,7 +2,8 @@
  * Backs the status page: the coordinator's errors, then its warnings, each shown with its kind.
  * Solution and server scoped (general) issues are listed only while Preferences.ShowGeneralIssues
  * is on. The list is rebuilt when issues arrive, the target changes or that preference changes,
- * until the page disappears. Selecting an issue shows its message in an alert.
+ * until the page disappears. Selecting an issue shows its message in an alert. Back is offered
+ * only when the page was opened by the user.
  */
 using System;
 using System.Collections.Generic;
@@ -14,7 +15,6 @@ namespace UXDivers.Gorilla
 {
     internal class StatusPageViewModel : ViewModelBase
     {
-        readonly string _version;
         readonly Command _backCommand;
         readonly DialogHelper _dialogHelper;
         List<IssueItem> _issues;
@@ -22,8 +22,7 @@ namespace UXDivers.Gorilla
         public StatusPageViewModel(Page page, Action back, Func<Images, ImageSource> imageResolver, string applicationTitle, string version, Color? navigationBarColor) :
         base(imageResolver, applicationTitle, version, navigationBarColor)
         {
-            _version = version;
-            _backCommand = new Command(back);
+            _backCommand = new Command(() => back(), () => back != null);
             _dialogHelper = new DialogHelper(page);
             _issues = BuildIssues();
 
@@ -35,7 +34,7 @@ namespace UXDivers.Gorilla
 
         public string Title
         {
-            get { return String.Format(SR.StatusPageTitleWithVersion, _version); }
+            get { return String.Format(SR.StatusPageTitleWithVersion, Version); }
         }
 
         public string Summary
