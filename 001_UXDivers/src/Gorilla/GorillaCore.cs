@@ -5,13 +5,10 @@
  */
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-
-[assembly: InternalsVisibleTo("Player")]
 
 namespace UXDivers.Gorilla
 {
