@@ -239,9 +239,9 @@ namespace UXDivers.Gorilla
             {
                 if (!HasLanguages)
                 {
-                    return SR.LanguageNotAvailableMessage;
+                    return String.Format(SR.LanguageNotAvailableMessage, Preferences.LastSelectedCulture ?? System.Globalization.CultureInfo.CurrentUICulture.Name, "Default");
                 }
-                return SR.DefaultLanguageMessage;
+                return String.Format(SR.DefaultLanguageMessage, "Default");
             }
         }
 
