@@ -20,9 +20,10 @@ namespace Gorilla.Tests
                 Logger.LogInfo("Boot {0}", 2);
                 Logger.LogError(new InvalidOperationException("bad"), "Failed");
 
-                Assert.Equal(2, LogToMemory.Entries.Count);
-                Assert.Contains("[Info] Boot 2. ", LogToMemory.Entries[0]);
-                Assert.Contains("[Error] Failed. bad", LogToMemory.Entries[1]);
+                // Other parts of the player may log meanwhile: look for this test's messages only.
+                Assert.DoesNotContain(LogToMemory.Entries, e => e.Contains("hidden 1"));
+                Assert.Contains(LogToMemory.Entries, e => e.Contains("[Info] Boot 2. "));
+                Assert.Contains(LogToMemory.Entries, e => e.Contains("[Error] Failed. bad"));
             }
             finally
             {
