@@ -4,8 +4,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -392,6 +394,11 @@ namespace FormsHost
                 case Image img when tap != null:
                     Line(depth, $"Image {Quote(Source(img.Source))}", new Target { Name = Source(img.Source), Tap = tap });
                     return;
+                case WebView wv:
+                    Line(depth, "WebView:");
+                    foreach (var shownText in WebText(wv.Source))
+                        Plain(depth + 1, Quote(shownText), shownText);
+                    return;
                 case ListView lv:
                     Group(depth, "ListView:", tap, () => WalkList(lv, tap == null ? depth : depth + 1));
                     return;
@@ -407,6 +414,11 @@ namespace FormsHost
                     Walk(child, tap == null ? depth : depth + 1);
             });
         }
+
+        // The text a web view shows: its HTML's text between tags, one line per element, or its URL.
+        static IEnumerable<string> WebText(WebViewSource source) => source is HtmlWebViewSource h && h.Html != null
+            ? Regex.Split(Regex.Replace(h.Html, "<(style|script)[^>]*>.*?</\\1>", "", RegexOptions.Singleline), "<[^>]+>").Select(t => WebUtility.HtmlDecode(t).Trim()).Where(t => t.Length > 0)
+            : source is UrlWebViewSource u ? new[] { u.Url } : Enumerable.Empty<string>();
 
         static string Source(ImageSource source) => source is FileImageSource f ? f.File : source is UriImageSource u ? u.Uri?.ToString() : source?.GetType().Name;
 
