@@ -258,7 +258,7 @@ namespace FormsHost
         public Task SerializePropertiesAsync(IDictionary<string, object> properties)
         {
             var stored = properties.ToDictionary(p => p.Key, p => new KeyValuePair<string, object>(
-                p.Value?.GetType().AssemblyQualifiedName ?? "", p.Value));
+                p.Value == null ? "" : p.Value.GetType().FullName + ", " + p.Value.GetType().Assembly.GetName().Name, p.Value));
             File.WriteAllText(FilePath, JsonSerializer.Serialize(stored));
             return Task.CompletedTask;
         }

@@ -220,7 +220,7 @@ namespace FormsHost
                 roots.Add(modals[i]);
             if (App.MainPage != null && (roots.Count == 0 || IsPopup(roots[roots.Count - 1])))
                 roots.Add(App.MainPage);
-            var visible = roots.SelectMany(Chain).ToList();
+            var visible = roots.SelectMany(Visible).ToList();
             chain = roots.Count > 0 ? Chain(roots[0]) : new List<Page>();
             foreach (var page in shown.Where(p => !visible.Contains(p)).Reverse().ToList())
             {
@@ -228,18 +228,30 @@ namespace FormsHost
                 shown.Remove(page);
                 changed = true;
             }
+            foreach (var page in new[] { App.MainPage }.Concat(modals).Where(p => p != null))
+                EnableAll(page);
             foreach (var page in visible.Where(p => !shown.Contains(p)))
             {
                 shown.Add(page);
-                Enable(page);
                 page.SendAppearing();
                 changed = true;
             }
-            foreach (var root in roots.Where(r => r.Bounds.Size != Device.Info.ScaledScreenSize))
+            var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
+            foreach (var root in roots.Where(r => r.Bounds != screen))
             {
-                root.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+                root.Layout(screen);
                 changed = true;
             }
+            foreach (var page in visible)
+                if (page is IFlyoutPageController f && f.DetailBounds != screen || page is IMasterDetailPageController m && m.DetailBounds != screen)
+                {
+                    if (page is IFlyoutPageController fc)
+                        fc.DetailBounds = fc.FlyoutBounds = screen;
+                    else
+                        ((IMasterDetailPageController)page).DetailBounds = ((IMasterDetailPageController)page).MasterBounds = screen;
+                    page.ForceLayout();
+                    changed = true;
+                }
             if (chain.Count == 0)
                 return "== (no page) ==";
             var last = chain[chain.Count - 1];
@@ -292,6 +304,23 @@ namespace FormsHost
                     : null;
             }
             return list;
+        }
+
+        // The pages a phone would have on screen: the current page of each container, and both sides of a flyout.
+        static IEnumerable<Page> Visible(Page page)
+        {
+            var inner = page is IPageContainer<Page> container ? new[] { container.CurrentPage }
+                : page is FlyoutPage f ? new[] { f.Flyout, f.Detail }
+                : page is MasterDetailPage m ? new[] { m.Master, m.Detail }
+                : new Page[0];
+            return new[] { page }.Concat(inner.Where(p => p != null).SelectMany(Visible));
+        }
+
+        void EnableAll(Page page)
+        {
+            Enable(page);
+            foreach (var child in ((IElementController)page).LogicalChildren.OfType<Page>())
+                EnableAll(child);
         }
 
         void Enable(VisualElement element)
@@ -446,13 +475,11 @@ namespace FormsHost
                 changed = true;
             }
             Action tap = tapped == null || !lv.IsEnabled || !cell.IsEnabled ? null : () => tapped(cell);
+            string selected = tapped != null && lv.SelectedItem != null && Equals(lv.SelectedItem, cell.BindingContext) ? " (selected)" : "";
             switch (cell)
             {
-                case ImageCell ic:
-                    Line(depth, $"ImageCell {Quote(ic.Text)} {Quote(ic.Detail)}", new Target { Name = ic.Text, Tap = tap });
-                    break;
                 case TextCell tc:
-                    Line(depth, $"TextCell {Quote(tc.Text)} {Quote(tc.Detail)}", new Target { Name = tc.Text, Tap = tap });
+                    Line(depth, $"{cell.GetType().Name} {Quote(tc.Text)} {Quote(tc.Detail)}{selected}", tap == null ? null : new Target { Name = tc.Text, Tap = tap });
                     break;
                 case SwitchCell sc:
                     Line(depth, $"SwitchCell {Quote(sc.Text)} " + (sc.On ? "on" : "off"), new Target { Name = sc.Text, Tap = () => sc.On = !sc.On });
@@ -461,7 +488,7 @@ namespace FormsHost
                     Line(depth, $"EntryCell {Quote(ec.Label)} = {Quote(ec.Text)}", new Target { Name = ec.Label, Type = s => { ec.Text = s; ec.SendCompleted(); } });
                     break;
                 case ViewCell vc when vc.View != null:
-                    Group(depth, "ViewCell:", tap, () => Walk(vc.View, tap == null ? depth : depth + 1));
+                    Group(depth, $"ViewCell{selected}:", tap, () => Walk(vc.View, tap == null ? depth : depth + 1));
                     break;
             }
         }
