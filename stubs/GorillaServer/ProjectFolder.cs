@@ -1,0 +1,214 @@
+// Stand-in of the desktop server of the XAML preview player: the served folder and its payloads.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+using Formatting = Newtonsoft.Json.Formatting;
+using Newtonsoft.Json.Linq;
+
+namespace GorillaServer
+{
+    /// <summary>
+    /// The folder served as the developer's project: the target page, App.xaml, NAME.json sample
+    /// data, .resx languages and the images/ folder.
+    /// </summary>
+    public class ProjectFolder
+    {
+        readonly ServerOptions _options;
+        readonly long _startTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        string _target;
+        string _data;
+        int _targetId;
+        int _sampleDataId;
+
+        public ProjectFolder(ServerOptions options)
+        {
+            _options = options;
+            _target = FindTarget();
+        }
+
+        public string Folder => _options.Folder;
+
+        public string Target => _target;
+
+        string AppXamlPath => Path.Combine(Folder, "App.xaml");
+
+        /// <summary>
+        /// The target named by the option, else the .xaml changed last (App.xaml aside).
+        /// </summary>
+        public string FindTarget()
+        {
+            if (_options.Target != null)
+                return Path.GetFullPath(Path.Combine(Folder, _options.Target));
+            return Directory.GetFiles(Folder, "*.xaml")
+                .Where(f => !string.Equals(Path.GetFileName(f), "App.xaml", StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(File.GetLastWriteTimeUtc)
+                .FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Looks at the folder again; true when the target is another file now.
+        /// </summary>
+        public bool Refresh()
+        {
+            var target = FindTarget();
+            if (target == _target)
+                return false;
+            _target = target;
+            _targetId++;
+            return true;
+        }
+
+        JObject Base(IEnumerable<string> processed)
+        {
+            return new JObject
+            {
+                ["targetId"] = _targetId,
+                ["sampleDataId"] = _sampleDataId,
+                ["serverStartTime"] = _startTime,
+                ["processedFiles"] = new JArray(processed.ToArray()),
+            };
+        }
+
+        public JObject Change()
+        {
+            var change = Base(new string[0]);
+            change["name"] = _target == null ? null : Path.GetFileName(_target);
+            change["path"] = _target;
+            change["project"] = Path.GetFileName(Folder);
+            return change;
+        }
+
+        /// <summary>
+        /// XML well-formedness errors of the target and App.xaml, with file and position.
+        /// </summary>
+        public JArray Check()
+        {
+            var issues = new JArray();
+            foreach (var file in new[] { _target, AppXamlPath })
+            {
+                if (file == null || !File.Exists(file))
+                    continue;
+                try
+                {
+                    using (var reader = XmlReader.Create(file))
+                        while (reader.Read()) { }
+                }
+                catch (XmlException ex)
+                {
+                    issues.Add(new JObject
+                    {
+                        ["summary"] = string.Format("XAML: {0} ({1})", ex.Message, Path.GetFileName(file)),
+                        ["message"] = ex.Message,
+                        ["area"] = "Xaml",
+                        ["scope"] = "Req",
+                        ["position"] = new JObject { ["file"] = file, ["line"] = ex.LineNumber, ["column"] = ex.LinePosition },
+                    });
+                }
+            }
+            return issues;
+        }
+
+        public JObject Issues(JArray errors)
+        {
+            var payload = Base(new[] { _target, AppXamlPath });
+            payload["errors"] = errors;
+            payload["warnings"] = new JArray();
+            return payload;
+        }
+
+        /// <summary>
+        /// Everything the player needs to show the target, every part marked as affected.
+        /// </summary>
+        public JObject Update()
+        {
+            var data = Read(_target == null ? null : Path.ChangeExtension(_target, ".json"));
+            if (data != _data)
+            {
+                _data = data;
+                _sampleDataId++;
+            }
+            var errors = Check();
+            var payload = Base(new[] { _target, AppXamlPath, Path.ChangeExtension(_target ?? "", ".json") }
+                .Concat(Directory.GetFiles(Folder, "*.resx")));
+            payload["errors"] = errors;
+            payload["warnings"] = new JArray();
+            payload["xaml"] = Read(_target);
+            payload["xamlAffected"] = true;
+            payload["appXaml"] = Read(AppXamlPath);
+            payload["data"] = data;
+            payload["dataAffected"] = true;
+            payload["options"] = Options();
+            payload["optionsAffected"] = true;
+            payload["resxData"] = Languages();
+            payload["resxAffected"] = true;
+            payload["isEmptyPage"] = _target == null;
+            payload["statusOk"] = errors.Count == 0;
+            payload["issuesCount"] = errors.Count;
+            return payload;
+        }
+
+        public JObject Combined()
+        {
+            var payload = Update();
+            payload.Merge(Change());
+            return payload;
+        }
+
+        string Options()
+        {
+            var options = new JObject { ["withinNavigationPage"] = _options.NavigationPage };
+            if (_options.MappingsFile != null)
+            {
+                options["clients"] = new JArray(new JObject
+                {
+                    ["kind"] = _options.ClientKind,
+                    ["mappings"] = JToken.Parse(File.ReadAllText(_options.MappingsFile)),
+                });
+            }
+            return options.ToString(Formatting.None);
+        }
+
+        /// <summary>
+        /// NAME.resx is the default language, NAME.CULTURE.resx the language CULTURE.
+        /// </summary>
+        string Languages()
+        {
+            var languages = new Dictionary<string, JObject>();
+            foreach (var file in Directory.GetFiles(Folder, "*.resx").OrderBy(f => f))
+            {
+                var parts = Path.GetFileNameWithoutExtension(file).Split('.');
+                var culture = parts.Length > 1 ? parts[parts.Length - 1] : "";
+                if (!languages.TryGetValue(culture, out var language))
+                {
+                    language = languages[culture] = new JObject { ["name"] = culture, ["isDefault"] = culture == "", ["values"] = new JObject() };
+                }
+                foreach (var item in XDocument.Load(file).Root.Elements("data"))
+                    language["values"][(string)item.Attribute("name")] = (string)item.Element("value");
+            }
+            return languages.Count == 0 ? null : new JArray(languages.Values).ToString(Formatting.None);
+        }
+
+        /// <summary>
+        /// An image of images/: images/PLATFORM/DENSITY/NAME first, then images/NAME.
+        /// </summary>
+        public string FindImage(string platform, string density, string name)
+        {
+            var images = Path.Combine(Folder, "images");
+            foreach (var candidate in new[] { Path.Combine(images, platform, density, name), Path.Combine(images, name) })
+            {
+                var full = Path.GetFullPath(candidate);
+                if (full.StartsWith(images + Path.DirectorySeparatorChar) && File.Exists(full))
+                    return full;
+            }
+            return null;
+        }
+
+        static string Read(string file)
+        {
+            return file != null && File.Exists(file) ? File.ReadAllText(file) : null;
+        }
+    }
+}
