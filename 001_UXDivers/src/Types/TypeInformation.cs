@@ -1,0 +1,10 @@
+/*
+ * Minimal version until the transformation engine's branch (g-xaml) replaces this file: what a
+ * type system found for a name.
+ */
+namespace UXDivers.Types
+{
+	class TypeInformation
+	{
+	}
+}
