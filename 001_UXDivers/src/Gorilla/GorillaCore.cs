@@ -19,6 +19,8 @@ namespace UXDivers.Gorilla
             DependencyService.Register<IJsonLoader, JsonLoader>();
             DependencyService.Register<IJsonInspector, JsonInspector>();
             DependencyService.Register<IXamlLoader, XamlLoader>();
+            DependencyService.Register<IBackend, Backend>();
+            DependencyService.Register<IBackendDiscovery, BackendDiscovery>();
 
             // Backend and discovery (IBackend, IBackendDiscovery) and the XAML transformation
             // services (UXDivers.Xaml.ITransformationManager, IXamlManager) are registered here.
