@@ -90,9 +90,9 @@ namespace UXDivers.Xaml
 			ns = assembly = null;
 			if (m.Success) {
 				ns = m.Groups [2].Value;
-				// Groups.Count is always 5 for this pattern, so the assembly is read even when the
-				// assembly part is absent. In that case it becomes an empty string, not null.
-				if (m.Groups.Count > 2) {
+				// When the assembly part is absent the assembly stays null, as the other
+				// XmlNamespace constructor keeps it.
+				if (m.Groups [4].Success) {
 					assembly = m.Groups [4].Value;
 				}
 				return true;
