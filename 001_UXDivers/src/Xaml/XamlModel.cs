@@ -73,7 +73,7 @@ namespace UXDivers.Xaml
 		public override string GetXml ()
 		{
 			var xml = _document.ToString (SaveOptions.DisableFormatting);
-			return _document.Declaration != null ? _document.Declaration + "\n" + xml : xml;
+			return _document.Declaration != null ? _document.Declaration + xml : xml;
 		}
 	}
 
