@@ -21,9 +21,8 @@ namespace UXDivers.Gorilla
             DependencyService.Register<IXamlLoader, XamlLoader>();
             DependencyService.Register<IBackend, Backend>();
             DependencyService.Register<IBackendDiscovery, BackendDiscovery>();
-
-            // Backend and discovery (IBackend, IBackendDiscovery) and the XAML transformation
-            // services (UXDivers.Xaml.ITransformationManager, IXamlManager) are registered here.
+            DependencyService.Register<UXDivers.Xaml.ITransformationManager, UXDivers.Xaml.TransformationManager>();
+            DependencyService.Register<UXDivers.Xaml.IXamlManager, UXDivers.Xaml.XamlManager>();
         }
 
         class JsonLoader : IJsonLoader
