@@ -24,6 +24,7 @@ namespace DefaultAppConnector
 
         Page _connectionPage;
         Page _shownPage;
+        Page _errorPage;
 
         public event EventHandler MainPageChanged;
 
@@ -55,11 +56,15 @@ namespace DefaultAppConnector
         /// </summary>
         Action BackTo(Page previous)
         {
-            var status = Coordinator.Instance.PlayerStatus;
             return () =>
             {
                 SetMainPage(previous);
-                Coordinator.Instance.PlayerStatus = status;
+                if (previous == _connectionPage)
+                    Coordinator.Instance.PlayerStatus = PlayerVisualStatus.ConnectionPage;
+                else if (previous == _shownPage)
+                    Coordinator.Instance.PlayerStatus = PlayerVisualStatus.Page;
+                else if (previous == _errorPage)
+                    Coordinator.Instance.PlayerStatus = PlayerVisualStatus.ErrorPage;
             };
         }
 
@@ -98,7 +103,8 @@ namespace DefaultAppConnector
         {
             var page = new ErrorPage();
             page.BindingContext = new ErrorPageViewModel(message, exception, null, _applicationTitle, _version, _navigationBarColor);
-            SetMainPage(new NavigationPage(page));
+            _errorPage = new NavigationPage(page);
+            SetMainPage(_errorPage);
         }
 
         public void PresentErrorPage(Exception exception)

@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using FormsHost;
+using UXDivers.Gorilla;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Gorilla.Tests
+{
+    /// <summary>
+    /// Jobs that work without a server: the player as its start (Player.Program.Start) wires it,
+    /// driven through the text screen.
+    /// </summary>
+    public class PlayerTests
+    {
+        static Screen StartPlayer(params string[] args)
+        {
+            var appData = Path.Combine(Path.GetTempPath(), "gorilla-player-" + Guid.NewGuid().ToString("N"));
+            return Player.Program.Start(args, appData);
+        }
+
+        [Fact]
+        public void G1_StartShowsTheConnectionPageWithManualAddressEntry()
+        {
+            var text = StartPlayer().Text;
+
+            Assert.StartsWith("== NavigationPage > ConnectPage", text);
+            Assert.Contains("Entry \"Server address (host:port)\"", text);
+            Assert.Contains("Button \"Connect\"", text);
+            Assert.True(Coordinator.Instance.IsConnectionPageDisplayed);
+            Assert.Equal(PlayerVisualStatus.ConnectionPage, Coordinator.Instance.PlayerStatus);
+        }
+
+        [Fact]
+        public void G8_MenuStatusShowsTheStatusPageAndBackReturnsToTheConnectionPage()
+        {
+            var screen = StartPlayer();
+            Assert.Contains("[sheet] Menu [Status] [Settings]", screen.Do("tap Menu"));
+            Assert.StartsWith("== NavigationPage > StatusPage \"Gorilla status (1.0)\"", screen.Do("answer Status"));
+            Assert.Equal(PlayerVisualStatus.StatusPage, Coordinator.Instance.PlayerStatus);
+
+            Assert.StartsWith("== NavigationPage > ConnectPage", screen.Do("tap Back"));
+            screen.Do("tap Menu");
+            Assert.StartsWith("== NavigationPage > StatusPage", screen.Do("answer Status"));
+        }
+
+        [Fact]
+        public void StatusPageListsGeneralIssuesOnlyWhenTheSettingIsOn()
+        {
+            var screen = StartPlayer();
+            Preferences.ShowGeneralIssues = false;
+            Coordinator.Instance.Errors.Add(new Issue { summary = "Page error", scope = "Req" });
+            Coordinator.Instance.Warnings.Add(new Issue { summary = "Solution warning", scope = "Sol" });
+            try
+            {
+                screen.Do("tap Menu");
+                var text = screen.Do("answer Status");
+                Assert.Contains("TextCell \"Page error\" \"Error\"", text);
+                Assert.DoesNotContain("Solution warning", text);
+
+                Preferences.ShowGeneralIssues = true;
+                Assert.Contains("TextCell \"Solution warning\" \"Validation\"", screen.Do("wait 100"));
+            }
+            finally
+            {
+                Coordinator.Instance.Errors.Clear();
+                Coordinator.Instance.Warnings.Clear();
+            }
+        }
+
+        [Fact]
+        public void G10_SettingsTogglesAreStoredAndApplied()
+        {
+            var screen = StartPlayer();
+            var settings = screen.Do("tap Settings");
+            Assert.StartsWith("== NavigationPage > SettingsPage", settings);
+
+            bool memory = Preferences.LogToMemory, console = Preferences.LogToConsole, sleep = Preferences.PreventAutoSleep,
+                sdk = Preferences.WarnSdkNeeded, sample = Preferences.WarnMissingSampleData, general = Preferences.ShowGeneralIssues;
+            var deviceSleep = (Player.DeviceSleep)DependencyService.Get<IDeviceSleep>();
+            // Switches in page order: memory, console, prevent sleep, SDK warning, sample data warning, general issues.
+            foreach (Match m in Regex.Matches(settings, @"\[(\d+)\] Switch"))
+                screen.Do("tap " + m.Groups[1].Value);
+            screen.Do("type Log level Info");
+
+            Assert.Equal(!memory, Preferences.LogToMemory);
+            Assert.Equal(!memory, LogToMemory.Active);
+            Assert.Equal(!console, Preferences.LogToConsole);
+            Assert.Equal(!console, LogToConsole.Active);
+            Assert.Equal(!sleep, Preferences.PreventAutoSleep);
+            Assert.Equal(!sleep, deviceSleep.IsPreventingAutoSleep);
+            Assert.Equal(!sdk, Preferences.WarnSdkNeeded);
+            Assert.Equal(!sample, Preferences.WarnMissingSampleData);
+            Assert.Equal(!general, Preferences.ShowGeneralIssues);
+            Assert.Equal(LogLevel.Info, Preferences.LogLevel);
+            Assert.Equal(LogLevel.Info, Logger.LogLevel);
+            Assert.Contains("[alert] Images Cache: Images cache sucessfully cleared.", screen.Do("tap Clear image cache"));
+
+            // The stored log level is applied again at the next start.
+            Logger.LogLevel = LogLevel.Error;
+            StartPlayer();
+            Assert.Equal(LogLevel.Info, Logger.LogLevel);
+        }
+
+        [Fact]
+        public void G11_LogViewerShowsTheLogAndClearsIt()
+        {
+            var screen = StartPlayer();
+            screen.Do("tap Settings");
+            if (!LogToMemory.Active)
+                screen.Do("tap " + Regex.Match(screen.Text, @"\[(\d+)\] Switch").Groups[1].Value);
+            Assert.True(LogToMemory.Active);
+            Logger.LogError("marker for the log viewer");
+
+            Assert.Contains("marker for the log viewer", screen.Do("tap View log"));
+            var cleared = screen.Do("tap Clear");
+            Assert.DoesNotContain("marker for the log viewer", cleared);
+            Assert.Contains("\"Log is Empty\"", cleared);
+        }
+
+        [Fact]
+        public void G14_SleepAndWakeKeepTheConnectionPage()
+        {
+            var screen = StartPlayer();
+            Host.OnUi(screen.App.SendSleep);
+            Assert.True(Coordinator.Instance.IsSleep);
+            Assert.False(Coordinator.Instance.Config.AutoConnect);
+
+            Host.OnUi(screen.App.SendResume);
+            Assert.False(Coordinator.Instance.IsSleep);
+            Assert.StartsWith("== NavigationPage > ConnectPage", screen.Do("wait 100"));
+        }
+    }
+}
