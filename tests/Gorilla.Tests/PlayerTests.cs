@@ -12,8 +12,16 @@ namespace Gorilla.Tests
     /// Jobs that work without a server: the player as its start (Player.Program.Start) wires it,
     /// driven through the text screen.
     /// </summary>
-    public class PlayerTests
+    public class PlayerTests : IDisposable
     {
+        public void Dispose()
+        {
+            LogToMemory.Stop();
+            LogToMemory.Clear();
+            LogToConsole.Stop();
+            Logger.LogLevel = LogLevel.Error;
+        }
+
         static Screen StartPlayer(params string[] args)
         {
             var appData = Path.Combine(Path.GetTempPath(), "gorilla-player-" + Guid.NewGuid().ToString("N"));
@@ -101,11 +109,20 @@ namespace Gorilla.Tests
             Logger.LogLevel = LogLevel.Error;
             StartPlayer();
             Assert.Equal(LogLevel.Info, Logger.LogLevel);
+
+            Preferences.LogToMemory = memory;
+            Preferences.LogToConsole = console;
+            Preferences.PreventAutoSleep = sleep;
+            Preferences.WarnSdkNeeded = sdk;
+            Preferences.WarnMissingSampleData = sample;
+            Preferences.ShowGeneralIssues = general;
+            Preferences.LogLevel = LogLevel.Error;
         }
 
         [Fact]
         public void G11_LogViewerShowsTheLogAndClearsIt()
         {
+            var stored = Preferences.LogToMemory;
             var screen = StartPlayer();
             screen.Do("tap Settings");
             if (!LogToMemory.Active)
@@ -117,6 +134,7 @@ namespace Gorilla.Tests
             var cleared = screen.Do("tap Clear");
             Assert.DoesNotContain("marker for the log viewer", cleared);
             Assert.Contains("\"Log is Empty\"", cleared);
+            Preferences.LogToMemory = stored;
         }
 
         [Fact]

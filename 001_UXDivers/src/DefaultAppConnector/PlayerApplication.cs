@@ -13,9 +13,9 @@ namespace DefaultAppConnector
         public PlayerApplication(Config config, string applicationTitle = null, string version = null, Color? navigationBarColor = null)
         {
             Logger.LogLevel = UXDivers.Gorilla.Preferences.LogLevel;
-            if (UXDivers.Gorilla.Preferences.LogToMemory)
+            if (UXDivers.Gorilla.Preferences.LogToMemory && !LogToMemory.Active)
                 LogToMemory.Start();
-            if (UXDivers.Gorilla.Preferences.LogToConsole)
+            if (UXDivers.Gorilla.Preferences.LogToConsole && !LogToConsole.Active)
                 LogToConsole.Start();
 
             Connector = new AppConnector(this, applicationTitle, version, navigationBarColor);
