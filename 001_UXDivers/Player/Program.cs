@@ -6,6 +6,7 @@
  * Arguments: [HOST:PORT] connect to that server at start; --discover [NAME] search for servers
  * (and connect to the one named NAME); --port N discovery port; --auto-connect connect at start to
  * the last server connected to. With none of these the connection page asks for an address.
+ * Besides the text screen's commands, "sleep" and "resume" send the app to sleep and wake it.
  */
 using System;
 using DefaultAppConnector;
@@ -20,8 +21,39 @@ namespace Player
         public static int Main(string[] args)
         {
             var screen = Start(args);
-            screen.Run(Console.In, Console.Out);
+            screen.Run(new LifecycleInput(Console.In, screen.App), Console.Out);
             return 0;
+        }
+
+        /// <summary>
+        /// The screen's commands, plus the phone's own "sleep" and "resume": they send the app to
+        /// sleep or wake it, and the screen is printed again as after "wait 0".
+        /// </summary>
+        class LifecycleInput : System.IO.TextReader
+        {
+            readonly System.IO.TextReader _input;
+            readonly Application _app;
+
+            public LifecycleInput(System.IO.TextReader input, Application app)
+            {
+                _input = input;
+                _app = app;
+            }
+
+            public override string ReadLine()
+            {
+                var line = _input.ReadLine();
+                switch (line?.Trim())
+                {
+                    case "sleep":
+                        Host.OnUi(_app.SendSleep);
+                        return "wait 0";
+                    case "resume":
+                        Host.OnUi(_app.SendResume);
+                        return "wait 0";
+                }
+                return line;
+            }
         }
 
         /// <summary>

@@ -138,15 +138,19 @@ namespace Gorilla.Tests
         }
 
         [Fact]
-        public void G14_SleepAndWakeKeepTheConnectionPage()
+        public void G14_SleepStopsDiscoveryAndWakeRestartsItOnTheSamePage()
         {
-            var screen = StartPlayer();
+            var screen = StartPlayer("--discover");
+            var discovery = DependencyService.Get<IBackendDiscovery>(DependencyFetchTarget.GlobalInstance);
+            Assert.True(discovery.IsDiscovering);
+
             Host.OnUi(screen.App.SendSleep);
             Assert.True(Coordinator.Instance.IsSleep);
-            Assert.False(Coordinator.Instance.Config.AutoConnect);
+            Assert.False(discovery.IsDiscovering);
 
             Host.OnUi(screen.App.SendResume);
             Assert.False(Coordinator.Instance.IsSleep);
+            Assert.True(discovery.IsDiscovering);
             Assert.StartsWith("== NavigationPage > ConnectPage", screen.Do("wait 100"));
         }
     }
