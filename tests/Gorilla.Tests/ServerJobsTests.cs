@@ -66,7 +66,7 @@ namespace Gorilla.Tests
             return Player.Program.Start(args, NewFolder("gorilla-appdata-"));
         }
 
-        static Screen StartPlayer(string appData, params string[] args)
+        static Screen StartPlayerIn(string appData, params string[] args)
         {
             return Player.Program.Start(args, appData);
         }
@@ -101,7 +101,7 @@ namespace Gorilla.Tests
             File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page);
             StartServer();
             var appData = NewFolder("gorilla-appdata-");
-            var screen = StartPlayer(appData);
+            var screen = StartPlayerIn(appData);
 
             screen.Do("type Server address (host:port) " + Address);
             screen.Do("tap Connect");
@@ -109,8 +109,35 @@ namespace Gorilla.Tests
 
             Coordinator.Instance.Disconnect(true);
             WaitFor(screen, "Connect");
-            var again = StartPlayer(appData, "--auto-connect");
+            var again = StartPlayerIn(appData, "--auto-connect");
             Assert.Contains("Hello preview", WaitFor(again, "Hello preview"));
+        }
+
+        // G2: servers answering the discovery probe are listed; a listed one connects when
+        // picked (G3).
+        [Fact]
+        public void DiscoveredServerIsListedAndConnectsWhenPicked()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page);
+            var port = FreeUdpPort().ToString();
+            StartServer("--name", "Desk", "--discovery-port", port);
+            var screen = StartPlayer("--discover", "--port", port);
+
+            Assert.Contains("\"Desk\" \"" + Address + "\"", WaitFor(screen, "Desk"));
+            screen.Do("tap Desk");
+            Assert.Contains("Hello preview", WaitFor(screen, "Hello preview"));
+        }
+
+        // G2: with a target server name, the player connects to the server of that name alone.
+        [Fact]
+        public void DiscoveryConnectsToTheTargetServerByName()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page);
+            var port = FreeUdpPort().ToString();
+            StartServer("--name", "Desk", "--discovery-port", port);
+            var screen = StartPlayer("--discover", "Desk", "--port", port);
+
+            Assert.Contains("Hello preview", WaitFor(screen, "Hello preview"));
         }
     }
 }
