@@ -212,11 +212,12 @@ namespace GorillaServer
                 }
                 if (path == "/api/target/output" && request.HttpMethod == "GET")
                 {
+                    // With no target yet the output is null and the player keeps waiting.
                     JObject payload;
                     lock (_pushLock)
-                        payload = _project.Combined();
+                        payload = _project.Target == null ? null : _project.Combined();
                     _out.WriteLine("Target output sent: {0}", _project.Target ?? "(none)");
-                    await Reply(response, 200, payload.ToString(Formatting.None));
+                    await Reply(response, 200, payload?.ToString(Formatting.None) ?? "null");
                     return;
                 }
                 if (path.StartsWith("/image/") && request.HttpMethod == "GET")

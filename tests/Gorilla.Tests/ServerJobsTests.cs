@@ -139,5 +139,79 @@ namespace Gorilla.Tests
 
             Assert.Contains("Hello preview", WaitFor(screen, "Hello preview"));
         }
+
+        // G4: a refused address shows the failure on the connection page until OK.
+        [Fact]
+        public void RefusedAddressShowsTheFailureUntilOk()
+        {
+            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            var port = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            var screen = StartPlayer("127.0.0.1:" + port);
+
+            Assert.Contains("Could not connect to server", WaitFor(screen, "[alert]"));
+            Assert.DoesNotContain("Could not connect", screen.Do("tap OK"));
+        }
+
+        // G4: a server announcing another protocol version is reported as incompatible.
+        [Fact]
+        public void ServerOfAnotherProtocolVersionIsIncompatible()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page);
+            StartServer("--protocol", "9.9");
+            var screen = StartPlayer(Address);
+
+            Assert.Contains("Incompatible server version 9.9 (GorillaServer)", WaitFor(screen, "Incompatible"));
+            Assert.Equal(BackendStatus.Disconnected, Coordinator.Instance.CommunicationStatus);
+        }
+
+        // G4: a connection that does not get through can be cancelled.
+        [Fact]
+        public void ConnectionInProgressIsCancelled()
+        {
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                var screen = StartPlayer("127.0.0.1:" + ((System.Net.IPEndPoint)silent.LocalEndpoint).Port);
+                Assert.Contains("Connecting to server", WaitFor(screen, "Cancel"));
+
+                var text = screen.Do("tap Cancel");
+                Assert.DoesNotContain("Connecting to server", text);
+                Assert.Equal(BackendStatus.Disconnected, Coordinator.Instance.CommunicationStatus);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+
+        // G4: connected to a server that has no target yet, the connection page offers Disconnect.
+        [Fact]
+        public void ConnectedPageDisconnects()
+        {
+            StartServer();
+            var screen = StartPlayer(Address);
+
+            WaitFor(screen, "Disconnect");
+            var text = screen.Do("tap Disconnect");
+            Assert.DoesNotContain("Disconnect", text);
+            Assert.Contains("Connect", text);
+            Assert.Equal(BackendStatus.Disconnected, Coordinator.Instance.CommunicationStatus);
+        }
+
+        // G5: the handshake answers the server's known-assemblies request with the player's
+        // assemblies, Forms first with its types.
+        [Fact]
+        public void HandshakeSendsTheAssemblyMetadataToTheServer()
+        {
+            StartServer();
+            var screen = StartPlayer(Address);
+
+            WaitFor(screen, "Disconnect");
+            var output = WaitForServer("chars of type data");
+            Assert.Matches(@"known assemblies \(2\):\s+Xamarin.Forms.Core [0-9.]+ \([1-9][0-9]* chars of type data\)", output);
+        }
     }
 }

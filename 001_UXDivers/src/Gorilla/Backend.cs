@@ -180,10 +180,14 @@ namespace UXDivers.Gorilla
 				}
 				Close(session, false, null);
 			}
-			catch (Exception ex)
+			catch (Exception ex) when (!token.IsCancellationRequested)
 			{
 				Logger.LogError(ex, "[Backend] Receiving");
-				Close(session, false, token.IsCancellationRequested ? null : ex);
+				Close(session, false, ex);
+			}
+			catch (Exception)
+			{
+				Close(session, false, null);
 			}
 		}
 
