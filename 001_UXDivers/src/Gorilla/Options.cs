@@ -25,7 +25,7 @@ namespace UXDivers.Gorilla
 
         /// <summary>
         /// Type mappings: the full name of a type in the XAML to the full name of the type to use
-        /// instead.
+        /// instead, each written "Namespace.Type, Assembly" (the assembly part may be left out).
         /// </summary>
         public Dictionary<string, string> mappings { get; set; }
     }
