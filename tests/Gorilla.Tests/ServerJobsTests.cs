@@ -66,7 +66,7 @@ namespace Gorilla.Tests
             return Player.Program.Start(args, NewFolder("gorilla-appdata-"));
         }
 
-        static Screen StartPlayer(string appData, params string[] args)
+        static Screen StartPlayerIn(string appData, params string[] args)
         {
             return Player.Program.Start(args, appData);
         }
@@ -101,7 +101,7 @@ namespace Gorilla.Tests
             File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page);
             StartServer();
             var appData = NewFolder("gorilla-appdata-");
-            var screen = StartPlayer(appData);
+            var screen = StartPlayerIn(appData);
 
             screen.Do("type Server address (host:port) " + Address);
             screen.Do("tap Connect");
@@ -109,8 +109,109 @@ namespace Gorilla.Tests
 
             Coordinator.Instance.Disconnect(true);
             WaitFor(screen, "Connect");
-            var again = StartPlayer(appData, "--auto-connect");
+            var again = StartPlayerIn(appData, "--auto-connect");
             Assert.Contains("Hello preview", WaitFor(again, "Hello preview"));
+        }
+
+        // G2: servers answering the discovery probe are listed; a listed one connects when
+        // picked (G3).
+        [Fact]
+        public void DiscoveredServerIsListedAndConnectsWhenPicked()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page);
+            var port = FreeUdpPort().ToString();
+            StartServer("--name", "Desk", "--discovery-port", port);
+            var screen = StartPlayer("--discover", "--port", port);
+
+            Assert.Contains("\"Desk\" \"" + Address + "\"", WaitFor(screen, "Desk"));
+            screen.Do("tap Desk");
+            Assert.Contains("Hello preview", WaitFor(screen, "Hello preview"));
+        }
+
+        // G2: with a target server name, the player connects to the server of that name alone.
+        [Fact]
+        public void DiscoveryConnectsToTheTargetServerByName()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page);
+            var port = FreeUdpPort().ToString();
+            StartServer("--name", "Desk", "--discovery-port", port);
+            var screen = StartPlayer("--discover", "Desk", "--port", port);
+
+            Assert.Contains("Hello preview", WaitFor(screen, "Hello preview"));
+        }
+
+        // G4: a refused address shows the failure on the connection page until OK.
+        [Fact]
+        public void RefusedAddressShowsTheFailureUntilOk()
+        {
+            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            var port = ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            var screen = StartPlayer("127.0.0.1:" + port);
+
+            Assert.Contains("Could not connect to server", WaitFor(screen, "[alert]"));
+            Assert.DoesNotContain("Could not connect", screen.Do("tap OK"));
+        }
+
+        // G4: a server announcing another protocol version is reported as incompatible.
+        [Fact]
+        public void ServerOfAnotherProtocolVersionIsIncompatible()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page);
+            StartServer("--protocol", "9.9");
+            var screen = StartPlayer(Address);
+
+            Assert.Contains("Incompatible server version 9.9 (GorillaServer)", WaitFor(screen, "Incompatible"));
+            Assert.Equal(BackendStatus.Disconnected, Coordinator.Instance.CommunicationStatus);
+        }
+
+        // G4: a connection that does not get through can be cancelled.
+        [Fact]
+        public void ConnectionInProgressIsCancelled()
+        {
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                var screen = StartPlayer("127.0.0.1:" + ((System.Net.IPEndPoint)silent.LocalEndpoint).Port);
+                Assert.Contains("Connecting to server", WaitFor(screen, "Cancel"));
+
+                var text = screen.Do("tap Cancel");
+                Assert.DoesNotContain("Connecting to server", text);
+                Assert.Equal(BackendStatus.Disconnected, Coordinator.Instance.CommunicationStatus);
+            }
+            finally
+            {
+                silent.Stop();
+            }
+        }
+
+        // G4: connected to a server that has no target yet, the connection page offers Disconnect.
+        [Fact]
+        public void ConnectedPageDisconnects()
+        {
+            StartServer();
+            var screen = StartPlayer(Address);
+
+            WaitFor(screen, "Disconnect");
+            var text = screen.Do("tap Disconnect");
+            Assert.DoesNotContain("Disconnect", text);
+            Assert.Contains("Connect", text);
+            Assert.Equal(BackendStatus.Disconnected, Coordinator.Instance.CommunicationStatus);
+        }
+
+        // G5: the handshake answers the server's known-assemblies request with the player's
+        // assemblies, Forms first with its types.
+        [Fact]
+        public void HandshakeSendsTheAssemblyMetadataToTheServer()
+        {
+            StartServer();
+            var screen = StartPlayer(Address);
+
+            WaitFor(screen, "Disconnect");
+            var output = WaitForServer("chars of type data");
+            Assert.Matches(@"known assemblies \(2\):\s+Xamarin.Forms.Core [0-9.]+ \([1-9][0-9]* chars of type data\)", output);
         }
     }
 }
