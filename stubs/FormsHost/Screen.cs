@@ -256,7 +256,7 @@ namespace FormsHost
                 return "== (no page) ==";
             var last = chain[chain.Count - 1];
             text.Append("== ").Append(string.Join(" > ", chain.Select(p => p.GetType().Name)));
-            text.Append(string.IsNullOrEmpty(last.Title) ? "" : $" \"{last.Title}\"").AppendLine(" ==");
+            text.Append(string.IsNullOrEmpty(last.Title) ? "" : $" \"{last.Title}\"").Append(" ==\n");
             foreach (var page in chain)
             {
                 if (page is FlyoutPage || page is MasterDetailPage)
@@ -280,7 +280,7 @@ namespace FormsHost
             foreach (var pair in usedItemViews)
                 itemViews[pair.Key] = pair.Value;
             if (dialogs.Count > 0)
-                text.AppendLine(dialogs[0].Line);
+                text.Append(dialogs[0].Line).Append('\n');
             return text.ToString().TrimEnd();
         }
 
@@ -345,7 +345,7 @@ namespace FormsHost
                     t.Texts.Add(target.Name);
                 target.Texts.Add(target.Name);
             }
-            text.Append(' ', depth * 2).Append(target != null ? $"[{targets.Count}] " : "    ").AppendLine(line);
+            text.Append(' ', depth * 2).Append(target != null ? $"[{targets.Count}] " : "    ").Append(line).Append('\n');
             return target;
         }
 
