@@ -55,7 +55,7 @@ namespace FormsHost
             foreach (var (action, quiet) in queue.GetConsumingEnumerable())
             {
                 try { action(); }
-                catch (Exception e) { Console.Error.WriteLine("[error] " + e); }
+                catch (Exception e) { Report(e); }
                 finally
                 {
                     if (!quiet)
@@ -66,6 +66,13 @@ namespace FormsHost
                     Interlocked.Decrement(ref pending);
                 }
             }
+        }
+
+        // An exception no code caught: one line on the screen's output, the whole of it on standard error.
+        internal static void Report(Exception e)
+        {
+            Console.Error.WriteLine(e);
+            Console.Out.WriteLine($"[error] {e.GetType().Name}: {e.Message}");
         }
 
         internal static void Post(Action action, bool quiet = false)

@@ -28,6 +28,14 @@ namespace FormsHost
             public Action<string> Type;
         }
 
+        sealed class CommandException : ArgumentException
+        {
+            public CommandException(string message)
+                : base(message)
+            {
+            }
+        }
+
         sealed class Dialog
         {
             public string Line;
@@ -115,7 +123,12 @@ namespace FormsHost
                     break;
                 output.WriteLine("> " + line);
                 try { output.WriteLine(Do(line)); }
-                catch (ArgumentException e) { output.WriteLine("[?] " + e.Message); }
+                catch (CommandException e) { output.WriteLine("[?] " + e.Message); }
+                catch (Exception e)
+                {
+                    Host.Report(e);
+                    output.WriteLine(Settle());
+                }
             }
         }
 
@@ -138,13 +151,13 @@ namespace FormsHost
                     break;
                 case "answer":
                     if (!Host.OnUi(() => dialogs.Count > 0 && dialogs[0].Answer(rest)))
-                        throw new ArgumentException($"no dialog button \"{rest}\"");
+                        throw new CommandException($"no dialog button \"{rest}\"");
                     break;
                 case "wait":
                     Thread.Sleep(int.Parse(rest));
                     break;
                 default:
-                    throw new ArgumentException($"unknown command \"{command}\"");
+                    throw new CommandException($"unknown command \"{command}\"");
             }
             return Settle();
         }
@@ -153,11 +166,11 @@ namespace FormsHost
         {
             var list = candidates.ToList();
             if (int.TryParse(what, out int n))
-                return list.FirstOrDefault(t => targets.IndexOf(t) == n - 1) ?? throw new ArgumentException($"no target [{n}]");
+                return list.FirstOrDefault(t => targets.IndexOf(t) == n - 1) ?? throw new CommandException($"no target [{n}]");
             return list.FirstOrDefault(t => string.Equals(t.Name, what, StringComparison.OrdinalIgnoreCase))
                 ?? list.LastOrDefault(t => t.Texts.Any(s => string.Equals(s, what, StringComparison.OrdinalIgnoreCase)))
                 ?? list.FirstOrDefault(t => t.Name != null && t.Name.IndexOf(what, StringComparison.OrdinalIgnoreCase) >= 0)
-                ?? throw new ArgumentException($"no target \"{what}\"");
+                ?? throw new CommandException($"no target \"{what}\"");
         }
 
         (Target, string) FindField(string rest)
@@ -168,7 +181,7 @@ namespace FormsHost
             if (int.TryParse(first, out _))
                 return (Find(first, fields), value);
             var named = fields.Where(t => t.Name != null && (rest == t.Name || rest.StartsWith(t.Name + " ", StringComparison.Ordinal)))
-                .OrderByDescending(t => t.Name.Length).FirstOrDefault() ?? throw new ArgumentException($"no field for \"{rest}\"");
+                .OrderByDescending(t => t.Name.Length).FirstOrDefault() ?? throw new CommandException($"no field for \"{rest}\"");
             return (named, rest.Length > named.Name.Length ? rest.Substring(named.Name.Length + 1) : "");
         }
 
@@ -421,6 +434,13 @@ namespace FormsHost
                 case Image img when tap != null:
                     Line(depth, $"Image {Quote(Source(img.Source))}", new Target { Name = Source(img.Source), Tap = tap });
                     return;
+                case RefreshView rv when tap == null:
+                    // Tapping it stands for the pull that starts a refresh.
+                    Line(depth, "RefreshView" + (rv.IsRefreshing ? " (refreshing)" : "") + Disabled(rv.IsEnabled),
+                        new Target { Name = "RefreshView", Tap = rv.IsEnabled ? () => rv.IsRefreshing = true : (Action)null });
+                    if (rv.Content != null)
+                        Walk(rv.Content, depth);
+                    return;
                 case ListView lv:
                     Group(depth, "ListView:", tap, () => WalkList(lv, tap == null ? depth : depth + 1));
                     return;
@@ -542,6 +562,8 @@ namespace FormsHost
                 return;
             if (value is View given)
             {
+                if (given.Parent == null)
+                    iv.AddLogicalChild(given);
                 Walk(given, depth);
                 return;
             }
