@@ -40,6 +40,7 @@ namespace FormsHost
         {
             public string Line;
             public Func<string, bool> Answer;
+            public Action Dismiss;
         }
 
         readonly List<Target> targets = new List<Target>();
@@ -78,16 +79,19 @@ namespace FormsHost
             {
                 Line = $"[alert] {a.Title}: {a.Message}" + Buttons(a.Accept, a.Cancel),
                 Answer = answer => Answered(answer == a.Accept || answer == a.Cancel, () => a.SetResult(answer == a.Accept && a.Accept != null)),
+                Dismiss = () => a.SetResult(false),
             }));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, a) => dialogs.Add(new Dialog
             {
                 Line = $"[sheet] {a.Title}" + Buttons((a.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { a.Destruction, a.Cancel }).ToArray()),
                 Answer = answer => Answered(answer != null && (answer == a.Cancel || answer == a.Destruction || (a.Buttons?.Contains(answer) ?? false)), () => a.SetResult(answer)),
+                Dismiss = () => a.SetResult(a.Cancel),
             }));
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) => dialogs.Add(new Dialog
             {
                 Line = $"[prompt] {a.Title}: {a.Message} \"{a.Placeholder}\" = \"{a.InitialValue}\"" + Buttons(a.Accept, a.Cancel),
                 Answer = answer => Answered(true, () => a.SetResult(answer == a.Cancel ? null : answer == a.Accept ? a.InitialValue ?? "" : answer)),
+                Dismiss = () => a.SetResult(null),
             }));
         }
 
@@ -136,6 +140,8 @@ namespace FormsHost
         {
             int space = command.IndexOf(' ');
             string verb = space < 0 ? command : command.Substring(0, space), rest = space < 0 ? "" : command.Substring(space + 1).Trim();
+            if ((verb == "tap" || verb == "type") && Host.OnUi(() => dialogs.Count > 0))
+                throw new CommandException("a dialog is open: answer it or go back");
             switch (verb)
             {
                 case "tap":
@@ -187,6 +193,13 @@ namespace FormsHost
 
         void Back()
         {
+            if (dialogs.Count > 0)
+            {
+                var dialog = dialogs[0];
+                dialogs.RemoveAt(0);
+                dialog.Dismiss();
+                return;
+            }
             var flyout = chain.FirstOrDefault(p => p is FlyoutPage f && f.IsPresented || p is MasterDetailPage m && m.IsPresented);
             if (flyout != null)
             {
@@ -430,6 +443,12 @@ namespace FormsHost
                         Line(depth, $"Label {Quote(label)}", new Target { Name = label, Tap = tap });
                     else if (!string.IsNullOrEmpty(label))
                         Plain(depth, $"Label {Quote(label)}", label);
+                    foreach (var span in l.FormattedText?.Spans ?? Enumerable.Empty<Span>())
+                    {
+                        var spanTaps = span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                        if (spanTaps.Count > 0 && l.IsEnabled)
+                            Line(depth + 1, $"Span {Quote(span.Text)}", new Target { Name = span.Text, Tap = () => spanTaps.ForEach(t => sendTapped.Invoke(t, new object[] { l })) });
+                    }
                     return;
                 case Image img when tap != null:
                     Line(depth, $"Image {Quote(Source(img.Source))}", new Target { Name = Source(img.Source), Tap = tap });
