@@ -30,10 +30,19 @@ namespace FormsHost
             public Action<string> Type;
         }
 
+        sealed class CommandException : ArgumentException
+        {
+            public CommandException(string message)
+                : base(message)
+            {
+            }
+        }
+
         sealed class Dialog
         {
             public string Line;
             public Func<string, bool> Answer;
+            public Action Dismiss;
         }
 
         readonly List<Target> targets = new List<Target>();
@@ -72,16 +81,19 @@ namespace FormsHost
             {
                 Line = $"[alert] {a.Title}: {a.Message}" + Buttons(a.Accept, a.Cancel),
                 Answer = answer => Answered(answer == a.Accept || answer == a.Cancel, () => a.SetResult(answer == a.Accept && a.Accept != null)),
+                Dismiss = () => a.SetResult(false),
             }));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, a) => dialogs.Add(new Dialog
             {
                 Line = $"[sheet] {a.Title}" + Buttons((a.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { a.Destruction, a.Cancel }).ToArray()),
                 Answer = answer => Answered(answer != null && (answer == a.Cancel || answer == a.Destruction || (a.Buttons?.Contains(answer) ?? false)), () => a.SetResult(answer)),
+                Dismiss = () => a.SetResult(a.Cancel),
             }));
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) => dialogs.Add(new Dialog
             {
                 Line = $"[prompt] {a.Title}: {a.Message} \"{a.Placeholder}\" = \"{a.InitialValue}\"" + Buttons(a.Accept, a.Cancel),
                 Answer = answer => Answered(true, () => a.SetResult(answer == a.Cancel ? null : answer == a.Accept ? a.InitialValue ?? "" : answer)),
+                Dismiss = () => a.SetResult(null),
             }));
         }
 
@@ -117,7 +129,12 @@ namespace FormsHost
                     break;
                 output.WriteLine("> " + line);
                 try { output.WriteLine(Do(line)); }
-                catch (ArgumentException e) { output.WriteLine("[?] " + e.Message); }
+                catch (CommandException e) { output.WriteLine("[?] " + e.Message); }
+                catch (Exception e)
+                {
+                    Host.Report(e);
+                    output.WriteLine(Settle());
+                }
             }
         }
 
@@ -125,6 +142,8 @@ namespace FormsHost
         {
             int space = command.IndexOf(' ');
             string verb = space < 0 ? command : command.Substring(0, space), rest = space < 0 ? "" : command.Substring(space + 1).Trim();
+            if ((verb == "tap" || verb == "type") && Host.OnUi(() => dialogs.Count > 0))
+                throw new CommandException("a dialog is open: answer it or go back");
             switch (verb)
             {
                 case "tap":
@@ -140,13 +159,13 @@ namespace FormsHost
                     break;
                 case "answer":
                     if (!Host.OnUi(() => dialogs.Count > 0 && dialogs[0].Answer(rest)))
-                        throw new ArgumentException($"no dialog button \"{rest}\"");
+                        throw new CommandException($"no dialog button \"{rest}\"");
                     break;
                 case "wait":
                     Thread.Sleep(int.Parse(rest));
                     break;
                 default:
-                    throw new ArgumentException($"unknown command \"{command}\"");
+                    throw new CommandException($"unknown command \"{command}\"");
             }
             return Settle();
         }
@@ -155,11 +174,11 @@ namespace FormsHost
         {
             var list = candidates.ToList();
             if (int.TryParse(what, out int n))
-                return list.FirstOrDefault(t => targets.IndexOf(t) == n - 1) ?? throw new ArgumentException($"no target [{n}]");
+                return list.FirstOrDefault(t => targets.IndexOf(t) == n - 1) ?? throw new CommandException($"no target [{n}]");
             return list.FirstOrDefault(t => string.Equals(t.Name, what, StringComparison.OrdinalIgnoreCase))
                 ?? list.LastOrDefault(t => t.Texts.Any(s => string.Equals(s, what, StringComparison.OrdinalIgnoreCase)))
                 ?? list.FirstOrDefault(t => t.Name != null && t.Name.IndexOf(what, StringComparison.OrdinalIgnoreCase) >= 0)
-                ?? throw new ArgumentException($"no target \"{what}\"");
+                ?? throw new CommandException($"no target \"{what}\"");
         }
 
         (Target, string) FindField(string rest)
@@ -170,12 +189,19 @@ namespace FormsHost
             if (int.TryParse(first, out _))
                 return (Find(first, fields), value);
             var named = fields.Where(t => t.Name != null && (rest == t.Name || rest.StartsWith(t.Name + " ", StringComparison.Ordinal)))
-                .OrderByDescending(t => t.Name.Length).FirstOrDefault() ?? throw new ArgumentException($"no field for \"{rest}\"");
+                .OrderByDescending(t => t.Name.Length).FirstOrDefault() ?? throw new CommandException($"no field for \"{rest}\"");
             return (named, rest.Length > named.Name.Length ? rest.Substring(named.Name.Length + 1) : "");
         }
 
         void Back()
         {
+            if (dialogs.Count > 0)
+            {
+                var dialog = dialogs[0];
+                dialogs.RemoveAt(0);
+                dialog.Dismiss();
+                return;
+            }
             var flyout = chain.FirstOrDefault(p => p is FlyoutPage f && f.IsPresented || p is MasterDetailPage m && m.IsPresented);
             if (flyout != null)
             {
@@ -258,7 +284,7 @@ namespace FormsHost
                 return "== (no page) ==";
             var last = chain[chain.Count - 1];
             text.Append("== ").Append(string.Join(" > ", chain.Select(p => p.GetType().Name)));
-            text.Append(string.IsNullOrEmpty(last.Title) ? "" : $" \"{last.Title}\"").AppendLine(" ==");
+            text.Append(string.IsNullOrEmpty(last.Title) ? "" : $" \"{last.Title}\"").Append(" ==\n");
             foreach (var page in chain)
             {
                 if (page is FlyoutPage || page is MasterDetailPage)
@@ -282,7 +308,7 @@ namespace FormsHost
             foreach (var pair in usedItemViews)
                 itemViews[pair.Key] = pair.Value;
             if (dialogs.Count > 0)
-                text.AppendLine(dialogs[0].Line);
+                text.Append(dialogs[0].Line).Append('\n');
             return text.ToString().TrimEnd();
         }
 
@@ -347,7 +373,7 @@ namespace FormsHost
                     t.Texts.Add(target.Name);
                 target.Texts.Add(target.Name);
             }
-            text.Append(' ', depth * 2).Append(target != null ? $"[{targets.Count}] " : "    ").AppendLine(line);
+            text.Append(' ', depth * 2).Append(target != null ? $"[{targets.Count}] " : "    ").Append(line).Append('\n');
             return target;
         }
 
@@ -419,6 +445,12 @@ namespace FormsHost
                         Line(depth, $"Label {Quote(label)}", new Target { Name = label, Tap = tap });
                     else if (!string.IsNullOrEmpty(label))
                         Plain(depth, $"Label {Quote(label)}", label);
+                    foreach (var span in l.FormattedText?.Spans ?? Enumerable.Empty<Span>())
+                    {
+                        var spanTaps = span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                        if (spanTaps.Count > 0 && l.IsEnabled)
+                            Line(depth + 1, $"Span {Quote(span.Text)}", new Target { Name = span.Text, Tap = () => spanTaps.ForEach(t => sendTapped.Invoke(t, new object[] { l })) });
+                    }
                     return;
                 case Image img when tap != null:
                     Line(depth, $"Image {Quote(Source(img.Source))}", new Target { Name = Source(img.Source), Tap = tap });
@@ -427,6 +459,13 @@ namespace FormsHost
                     Line(depth, "WebView:");
                     foreach (var shownText in WebText(wv.Source))
                         Plain(depth + 1, Quote(shownText), shownText);
+                    return;
+                case RefreshView rv when tap == null:
+                    // Tapping it stands for the pull that starts a refresh.
+                    Line(depth, "RefreshView" + (rv.IsRefreshing ? " (refreshing)" : "") + Disabled(rv.IsEnabled),
+                        new Target { Name = "RefreshView", Tap = rv.IsEnabled ? () => rv.IsRefreshing = true : (Action)null });
+                    if (rv.Content != null)
+                        Walk(rv.Content, depth);
                     return;
                 case ListView lv:
                     Group(depth, "ListView:", tap, () => WalkList(lv, tap == null ? depth : depth + 1));
@@ -554,6 +593,8 @@ namespace FormsHost
                 return;
             if (value is View given)
             {
+                if (given.Parent == null)
+                    iv.AddLogicalChild(given);
                 Walk(given, depth);
                 return;
             }
