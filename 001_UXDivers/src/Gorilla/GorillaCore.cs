@@ -1,11 +1,10 @@
 /*
  * Registers the player's portable services with the DependencyService: JSON loading and
- * inspection over Newtonsoft, and XAML loading over Xamarin.Forms' own runtime loader. Platform
+ * inspection over Newtonsoft (objects load as JsonBindable, so their keys bind as properties), and XAML loading over Xamarin.Forms' own runtime loader. Platform
  * heads call SetupPcl once at start, after registering their platform services.
  */
 using System.Collections.Generic;
 using System.Linq;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -29,7 +28,7 @@ namespace UXDivers.Gorilla
         {
             public object LoadObject(string json)
             {
-                return JsonConvert.DeserializeObject(json);
+                return JsonBindable.Wrap(JToken.Parse(json));
             }
 
             public object LoadObjectAndGetProperty(string json, string propertyName)
@@ -42,13 +41,14 @@ namespace UXDivers.Gorilla
         {
             public object GetProperty(object obj, string propertyName)
             {
-                return (obj as JObject)?[propertyName];
+                var o = obj as JsonBindable;
+                return o == null ? null : JsonBindable.Wrap(o.Json[propertyName]);
             }
 
             public IEnumerable<string> GetPropertiesNames(object obj)
             {
-                var o = obj as JObject;
-                return o == null ? Enumerable.Empty<string>() : o.Properties().Select(p => p.Name);
+                var o = obj as JsonBindable;
+                return o == null ? Enumerable.Empty<string>() : o.Json.Properties().Select(p => p.Name);
             }
         }
 
