@@ -213,5 +213,27 @@ namespace Gorilla.Tests
             var output = WaitForServer("chars of type data");
             Assert.Matches(@"known assemblies \(2\):\s+Xamarin.Forms.Core [0-9.]+ \([1-9][0-9]* chars of type data\)", output);
         }
+
+        // G6: the target page is built with its App.xaml resources and sample data, wrapped in a
+        // NavigationPage when the options ask, and shown again when its file changes.
+        [Fact]
+        public void TargetIsShownWithResourcesAndSampleDataAndAgainWhenChanged()
+        {
+            File.WriteAllText(Path.Combine(_folder, "App.xaml"), @"<ResourceDictionary xmlns=""http://xamarin.com/schemas/2014/forms"" xmlns:x=""http://schemas.microsoft.com/winfx/2009/xaml"">
+    <x:String x:Key=""Caption"">From App.xaml</x:String>
+</ResourceDictionary>");
+            File.WriteAllText(Path.Combine(_folder, "Main.json"), @"{ ""bindingContext"": { ""Greeting"": ""Hello sample data"" } }");
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page.Replace(@"<Label Text=""Hello preview"" />", @"<Label Text=""{StaticResource Caption}"" /><Label Text=""{Binding Greeting}"" />"));
+            StartServer("--navigation-page");
+            var screen = StartPlayer(Address);
+
+            var text = WaitFor(screen, "Hello sample data");
+            Assert.Contains("NavigationPage > ContentPage \"Preview\"", text);
+            Assert.Contains("Label \"From App.xaml\"", text);
+            Assert.Contains("Label \"Hello sample data\"", text);
+
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page.Replace("Hello preview", "Changed page"));
+            Assert.Contains("Label \"Changed page\"", WaitFor(screen, "Changed page"));
+        }
     }
 }

@@ -29,7 +29,7 @@ namespace UXDivers.Gorilla
         {
             public object LoadObject(string json)
             {
-                return JsonConvert.DeserializeObject(json);
+                return JsonObject.From(JToken.Parse(json));
             }
 
             public object LoadObjectAndGetProperty(string json, string propertyName)
@@ -42,13 +42,12 @@ namespace UXDivers.Gorilla
         {
             public object GetProperty(object obj, string propertyName)
             {
-                return (obj as JObject)?[propertyName];
+                return (obj as JsonObject)?[propertyName];
             }
 
             public IEnumerable<string> GetPropertiesNames(object obj)
             {
-                var o = obj as JObject;
-                return o == null ? Enumerable.Empty<string>() : o.Properties().Select(p => p.Name);
+                return (obj as JsonObject)?.Names ?? Enumerable.Empty<string>();
             }
         }
 
