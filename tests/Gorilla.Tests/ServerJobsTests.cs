@@ -235,5 +235,24 @@ namespace Gorilla.Tests
             File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page.Replace("Hello preview", "Changed page"));
             Assert.Contains("Label \"Changed page\"", WaitFor(screen, "Changed page"));
         }
+
+        // G8: the server's issues for a broken XAML file show on the status page with the file
+        // and position; once the file is mended the page is shown again.
+        [Fact]
+        public void BrokenXamlShowsItsIssuesUntilMended()
+        {
+            var file = Path.Combine(_folder, "Main.xaml");
+            File.WriteAllText(file, Page);
+            StartServer();
+            var screen = StartPlayer(Address);
+            WaitFor(screen, "Hello preview");
+
+            File.WriteAllText(file, Page.Replace("</StackLayout>", ""));
+            var text = WaitFor(screen, "(Main.xaml)");
+            Assert.Contains("does not match the end tag of 'ContentPage'. Line 6, position 3. (Main.xaml)\" \"Error\"", text);
+
+            File.WriteAllText(file, Page.Replace("Hello preview", "Mended page"));
+            Assert.Contains("Label \"Mended page\"", WaitFor(screen, "Mended page"));
+        }
     }
 }
