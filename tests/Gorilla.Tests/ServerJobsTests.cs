@@ -254,5 +254,20 @@ namespace Gorilla.Tests
             File.WriteAllText(file, Page.Replace("Hello preview", "Mended page"));
             Assert.Contains("Label \"Mended page\"", WaitFor(screen, "Mended page"));
         }
+
+        // G9: an exception while showing the built page brings the error page, and the error is
+        // reported to the server.
+        [Fact]
+        public void ExceptionShowingThePageShowsTheErrorPageAndIsReported()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), @"<FlyoutPage xmlns=""http://xamarin.com/schemas/2014/forms"" Title=""No detail"" />");
+            StartServer();
+            var screen = StartPlayer(Address);
+
+            var text = WaitFor(screen, "ErrorPage");
+            Assert.Contains("rendering preview for type: \"Xamarin.Forms.FlyoutPage\"", text);
+            Assert.Contains("Flyout and Detail must be set", text);
+            Assert.Contains("Flyout and Detail must be set", WaitForServer("Error report"));
+        }
     }
 }
