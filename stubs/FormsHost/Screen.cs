@@ -77,7 +77,7 @@ namespace FormsHost
         {
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, a) => dialogs.Add(new Dialog
             {
-                Line = $"[alert] {a.Title}: {a.Message}" + Buttons(a.Accept, a.Cancel),
+                Line = "[alert] " + Join(a.Title, a.Message) + Buttons(a.Accept, a.Cancel),
                 Answer = answer => Answered(answer == a.Accept || answer == a.Cancel, () => a.SetResult(answer == a.Accept && a.Accept != null)),
                 Dismiss = () => a.SetResult(false),
             }));
@@ -89,7 +89,7 @@ namespace FormsHost
             }));
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) => dialogs.Add(new Dialog
             {
-                Line = $"[prompt] {a.Title}: {a.Message} \"{a.Placeholder}\" = \"{a.InitialValue}\"" + Buttons(a.Accept, a.Cancel),
+                Line = "[prompt] " + Join(a.Title, a.Message) + $" {Quote(a.Placeholder)} = {Quote(a.InitialValue)}" + Buttons(a.Accept, a.Cancel),
                 Answer = answer => Answered(true, () => a.SetResult(answer == a.Cancel ? null : answer == a.Accept ? a.InitialValue ?? "" : answer)),
                 Dismiss = () => a.SetResult(null),
             }));
@@ -101,6 +101,8 @@ namespace FormsHost
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
             MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
         }
+
+        static string Join(string title, string message) => string.Join(": ", new[] { title, message }.Where(s => !string.IsNullOrEmpty(s))).Replace("\n", "\\n");
 
         static string Buttons(params string[] buttons) => string.Concat(buttons.Where(b => b != null).Select(b => $" [{b}]"));
 
