@@ -416,15 +416,15 @@ namespace FormsHost
                     return;
                 case Entry en:
                     Line(depth, $"Entry {Quote(en.Placeholder)} = {Quote(en.IsPassword ? new string('*', en.Text?.Length ?? 0) : en.Text)}" + Disabled(en.IsEnabled),
-                        new Target { Name = en.Placeholder, Type = s => { en.Text = s; en.SendCompleted(); } });
+                        new Target { Name = en.Placeholder, Type = !en.IsEnabled ? null : s => { en.Text = s; en.SendCompleted(); } });
                     return;
                 case Editor ed:
                     Line(depth, $"Editor {Quote(ed.Placeholder)} = {Quote(ed.Text)}" + Disabled(ed.IsEnabled),
-                        new Target { Name = ed.Placeholder, Type = s => { ed.Text = s; ed.SendCompleted(); } });
+                        new Target { Name = ed.Placeholder, Type = !ed.IsEnabled ? null : s => { ed.Text = s; ed.SendCompleted(); } });
                     return;
                 case SearchBar sb:
                     Line(depth, $"SearchBar {Quote(sb.Placeholder)} = {Quote(sb.Text)}" + Disabled(sb.IsEnabled),
-                        new Target { Name = sb.Placeholder, Type = s => { sb.Text = s; ((ISearchBarController)sb).OnSearchButtonPressed(); } });
+                        new Target { Name = sb.Placeholder, Type = !sb.IsEnabled ? null : s => { sb.Text = s; ((ISearchBarController)sb).OnSearchButtonPressed(); } });
                     return;
                 case Switch sw:
                     Line(depth, "Switch " + (sw.IsToggled ? "on" : "off") + Disabled(sw.IsEnabled), new Target { Tap = sw.IsEnabled ? () => sw.IsToggled = !sw.IsToggled : (Action)null });
@@ -434,10 +434,10 @@ namespace FormsHost
                     return;
                 case Picker p:
                     Line(depth, $"Picker {Quote(p.Title)} = {Quote(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "")} ({string.Join("|", p.Items)})" + Disabled(p.IsEnabled),
-                        new Target { Name = p.Title, Type = s => p.SelectedIndex = p.Items.IndexOf(p.Items.FirstOrDefault(i => string.Equals(i, s, StringComparison.OrdinalIgnoreCase))) });
+                        new Target { Name = p.Title, Type = !p.IsEnabled ? null : s => p.SelectedIndex = p.Items.IndexOf(p.Items.FirstOrDefault(i => string.Equals(i, s, StringComparison.OrdinalIgnoreCase))) });
                     return;
                 case DatePicker dp:
-                    Line(depth, $"DatePicker = {dp.Date:yyyy-MM-dd}" + Disabled(dp.IsEnabled), new Target { Type = s => dp.Date = DateTime.Parse(s) });
+                    Line(depth, $"DatePicker = {dp.Date:yyyy-MM-dd}" + Disabled(dp.IsEnabled), new Target { Type = !dp.IsEnabled ? null : s => dp.Date = DateTime.Parse(s) });
                     return;
                 case Label l:
                     string label = l.Text ?? (l.FormattedText == null ? null : string.Concat(l.FormattedText.Spans.Select(s => s.Text)));

@@ -18,14 +18,21 @@ namespace Xamarin.Essentials
             this.name = name;
         }
 
-        string FilePath
+        public static string Folder
         {
             get
             {
                 var folder = Environment.GetEnvironmentVariable("APP_DATA");
-                folder = string.IsNullOrEmpty(folder) ? "appdata" : folder;
-                Directory.CreateDirectory(folder);
-                return Path.Combine(folder, name);
+                return Path.GetFullPath(string.IsNullOrEmpty(folder) ? "appdata" : folder);
+            }
+        }
+
+        string FilePath
+        {
+            get
+            {
+                Directory.CreateDirectory(Folder);
+                return Path.Combine(Folder, name);
             }
         }
 
@@ -93,22 +100,34 @@ namespace Xamarin.Essentials
         }
     }
 
-    // The versions launched so far, with the current one (env APP_VERSION, default 1.0) added at the first use.
+    // The versions launched so far, with the current one (env APP_VERSION, default 1.0) added at the first use
+    // in each app-data folder (a test that re-points APP_DATA starts a fresh install).
     public static class VersionTracking
     {
         static readonly KeyFile file = new KeyFile("versiontracking.json");
+        static readonly Dictionary<string, bool> firstLaunch = new Dictionary<string, bool>();
 
-        static VersionTracking()
+        public static bool IsFirstLaunchForCurrentVersion
         {
-            var version = Environment.GetEnvironmentVariable("APP_VERSION");
-            version = string.IsNullOrEmpty(version) ? "1.0" : version;
-            file.Change(values =>
+            get
             {
-                IsFirstLaunchForCurrentVersion = !values.ContainsKey(version);
-                values[version] = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture);
-            });
+                lock (firstLaunch)
+                {
+                    var folder = KeyFile.Folder;
+                    if (!firstLaunch.TryGetValue(folder, out var first))
+                    {
+                        var version = Environment.GetEnvironmentVariable("APP_VERSION");
+                        version = string.IsNullOrEmpty(version) ? "1.0" : version;
+                        file.Change(values =>
+                        {
+                            first = !values.ContainsKey(version);
+                            values[version] = DateTime.UtcNow.ToString("o", CultureInfo.InvariantCulture);
+                        });
+                        firstLaunch[folder] = first;
+                    }
+                    return first;
+                }
+            }
         }
-
-        public static bool IsFirstLaunchForCurrentVersion { get; private set; }
     }
 }
