@@ -298,11 +298,11 @@ namespace FormsHost
             }
             foreach (var item in chain.SelectMany(p => p.ToolbarItems))
                 Line(0, $"ToolbarItem \"{item.Text}\"" + Disabled(((IMenuItemController)item).IsEnabled),
-                    new Target { Name = item.Text, Tap = ((IMenuItemController)item).Activate });
+                    new Target { Name = item.Text, Tap = ((IMenuItemController)item).IsEnabled ? ((IMenuItemController)item).Activate : (Action)null });
             foreach (var child in ((IElementController)last).LogicalChildren)
                 Walk(child, 0);
-            foreach (var (view, views) in itemViews.Where(p => !usedItemViews.ContainsKey(p.Key)).ToList())
-                foreach (var v in views.Values)
+            foreach (var (view, views) in itemViews)
+                foreach (var v in views.Values.Except(usedItemViews.TryGetValue(view, out var used) ? used.Values : Enumerable.Empty<View>()))
                     view.RemoveLogicalChild(v);
             itemViews.Clear();
             foreach (var pair in usedItemViews)
