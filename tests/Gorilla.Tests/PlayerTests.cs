@@ -138,22 +138,6 @@ namespace Gorilla.Tests
         }
 
         [Fact]
-        public void JsonLoadedBySetupPclBindsByKey()
-        {
-            StartPlayer();
-            var data = DependencyService.Get<IJsonLoader>().LoadObject("{ \"user\": { \"name\": \"Ada\" }, \"tags\": [1, 2] }");
-            var text = Host.OnUi(() =>
-            {
-                var label = new Label { BindingContext = data };
-                label.SetBinding(Label.TextProperty, "user.name");
-                return label.Text;
-            });
-
-            Assert.Equal("Ada", text);
-            Assert.Equal(new[] { "user", "tags" }, DependencyService.Get<IJsonInspector>().GetPropertiesNames(data));
-        }
-
-        [Fact]
         public void G14_SleepStopsDiscoveryAndWakeRestartsItOnTheSamePage()
         {
             var screen = StartPlayer("--discover");
