@@ -269,5 +269,33 @@ namespace Gorilla.Tests
             Assert.Contains("Flyout and Detail must be set", text);
             Assert.Contains("Flyout and Detail must be set", WaitForServer("Error report"));
         }
+
+        // G11: the log kept in memory is uploaded to the server from the log viewer.
+        [Fact]
+        public void LogIsUploadedToTheServer()
+        {
+            var stored = Preferences.LogToMemory;
+            try
+            {
+                File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page);
+                StartServer();
+                var screen = StartPlayer(Address);
+                WaitFor(screen, "Hello preview");
+                screen.Do("tap Menu");
+                var settings = screen.Do("answer Settings");
+                if (!LogToMemory.Active)
+                    screen.Do("tap " + System.Text.RegularExpressions.Regex.Match(settings, @"\[(\d+)\] Switch").Groups[1].Value);
+                Logger.LogError("marker for the upload");
+                screen.Do("tap View log");
+
+                screen.Do("tap Upload");
+                Assert.Contains("Upload: Completed!", WaitFor(screen, "Completed", 5000));
+                Assert.Contains("marker for the upload", WaitForServer("marker for the upload"));
+            }
+            finally
+            {
+                Preferences.LogToMemory = stored;
+            }
+        }
     }
 }
