@@ -135,7 +135,7 @@ namespace GorillaServer
                 .Concat(Directory.GetFiles(Folder, "*.resx")));
             payload["errors"] = errors;
             payload["warnings"] = new JArray();
-            payload["xaml"] = Read(_target);
+            payload["xaml"] = WithImageDownloads(Read(_target));
             payload["xamlAffected"] = true;
             payload["appXaml"] = Read(AppXamlPath);
             payload["data"] = data;
@@ -204,6 +204,47 @@ namespace GorillaServer
                     return full;
             }
             return null;
+        }
+
+        static readonly string[] ImageProperties = { "Source", "ImageSource", "BackgroundImageSource", "IconImageSource" };
+        const string PlayerNamespace = "clr-namespace:UXDivers.Gorilla;assembly=UXDivers.Gorilla";
+
+        /// <summary>
+        /// Images named in the XAML are loaded by the player from this server: an image property
+        /// set to a name (not a markup extension) becomes the player's ImageProperties and an
+        /// ImageDownloader behavior. Menu and toolbar items (no visual elements) keep their names.
+        /// </summary>
+        string WithImageDownloads(string xaml)
+        {
+            if (xaml == null || Check().Count > 0)
+                return xaml;
+            var document = XDocument.Parse(xaml, LoadOptions.PreserveWhitespace);
+            XNamespace g = PlayerNamespace;
+            var changed = false;
+            foreach (var element in document.Descendants().ToList())
+            {
+                if (element.Name.LocalName.Contains('.') || element.Name.LocalName.EndsWith("Item"))
+                    continue;
+                var image = element.Attributes().FirstOrDefault(a => !a.IsNamespaceDeclaration && a.Name.Namespace == XNamespace.None
+                    && ImageProperties.Contains(a.Name.LocalName) && !a.Value.TrimStart().StartsWith("{"));
+                if (image == null)
+                    continue;
+                image.Remove();
+                element.Add(new XAttribute(g + "ImageProperties.ImageName", image.Value),
+                    new XAttribute(g + "ImageProperties.ImageProject", Path.GetFileName(Folder)),
+                    new XAttribute(g + "ImageProperties.ImagePropertyName", image.Name.LocalName));
+                var behaviors = element.Name.Namespace + (element.Name.LocalName + ".Behaviors");
+                var holder = element.Element(behaviors);
+                if (holder == null)
+                    element.AddFirst(holder = new XElement(behaviors));
+                holder.Add(new XElement(g + "ImageDownloader"));
+                changed = true;
+            }
+            if (!changed)
+                return xaml;
+            if (document.Root.GetPrefixOfNamespace(g) == null)
+                document.Root.Add(new XAttribute(XNamespace.Xmlns + "gorillaImages", PlayerNamespace));
+            return document.ToString(SaveOptions.DisableFormatting);
         }
 
         static string Read(string file)

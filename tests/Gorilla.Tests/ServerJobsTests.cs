@@ -297,5 +297,24 @@ namespace Gorilla.Tests
                 Preferences.LogToMemory = stored;
             }
         }
+
+        // G12: an image the XAML names is downloaded from the server; a missing one gets the
+        // fallback image.
+        [Fact]
+        public void ImagesAreDownloadedFromTheServerWithFallback()
+        {
+            var logo = new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3, 4 };
+            Directory.CreateDirectory(Path.Combine(_folder, "images"));
+            File.WriteAllBytes(Path.Combine(_folder, "images", "logo.png"), logo);
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page.Replace(@"<Label Text=""Hello preview"" />", @"<ImageButton Source=""logo.png"" /><ImageButton Source=""missing.png"" />"));
+            StartServer();
+            var screen = StartPlayer(Address);
+
+            var text = WaitFor(screen, t => System.Text.RegularExpressions.Regex.Matches(t, @"ImageButton ""/").Count == 2);
+            var files = System.Text.RegularExpressions.Regex.Matches(text, @"ImageButton ""([^""]+)""");
+            Assert.Equal(logo, File.ReadAllBytes(files[0].Groups[1].Value));
+            Assert.EndsWith("error_image.png", files[1].Groups[1].Value);
+            Assert.Contains("missing.png: not found", _serverOutput.ToString());
+        }
     }
 }
