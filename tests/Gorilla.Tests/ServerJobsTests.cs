@@ -316,5 +316,25 @@ namespace Gorilla.Tests
             Assert.EndsWith("error_image.png", files[1].Groups[1].Value);
             Assert.Contains("missing.png: not found", _serverOutput.ToString());
         }
+
+        // G13: a {Localize} text shows the resx value of the language picked in the settings.
+        [Fact]
+        public void LocalizedTextFollowsTheLanguagePickedInSettings()
+        {
+            const string resx = @"<root><data name=""Welcome"" xml:space=""preserve""><value>{0}</value></data></root>";
+            File.WriteAllText(Path.Combine(_folder, "Strings.resx"), string.Format(resx, "Welcome"));
+            File.WriteAllText(Path.Combine(_folder, "Strings.es.resx"), string.Format(resx, "Bienvenido"));
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page.Replace(@"<Label Text=""Hello preview"" />", @"<Label Text=""{g:Localize Welcome}"" />").Replace(@"Title=""Preview""", @"xmlns:g=""clr-namespace:UXDivers.Gorilla;assembly=UXDivers.Gorilla"" Title=""Preview"""));
+            StartServer();
+            var screen = StartPlayer(Address);
+            Assert.Contains("Label \"Welcome\"", WaitFor(screen, "Welcome"));
+
+            screen.Do("tap Menu");
+            var settings = screen.Do("answer Settings");
+            var picker = System.Text.RegularExpressions.Regex.Match(settings, @"\[(\d+)\] Picker .*\(es\|Default\)").Groups[1].Value;
+            screen.Do("type " + picker + " es");
+            screen.Do("tap Back");
+            Assert.Contains("Label \"Bienvenido\"", WaitFor(screen, "Bienvenido"));
+        }
     }
 }
