@@ -336,5 +336,19 @@ namespace Gorilla.Tests
             screen.Do("tap Back");
             Assert.Contains("Label \"Bienvenido\"", WaitFor(screen, "Bienvenido"));
         }
+
+        // G15: a page whose list has no sample data gets the design-time data recommendation
+        // once it is shown.
+        [Fact]
+        public void RecommendationIsShownAfterThePage()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page.Replace(@"<Label Text=""Hello preview"" />", @"<Label Text=""Hello preview"" /><ListView />"));
+            StartServer();
+            var screen = StartPlayer(Address);
+
+            var text = WaitFor(screen, "[alert]");
+            Assert.Contains("Hello preview", text);
+            Assert.Contains("[alert] Missing Design-Time Data", text);
+        }
     }
 }
