@@ -269,5 +269,86 @@ namespace Gorilla.Tests
             Assert.Contains("Flyout and Detail must be set", text);
             Assert.Contains("Flyout and Detail must be set", WaitForServer("Error report"));
         }
+
+        // G11: the log kept in memory is uploaded to the server from the log viewer.
+        [Fact]
+        public void LogIsUploadedToTheServer()
+        {
+            var stored = Preferences.LogToMemory;
+            try
+            {
+                File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page);
+                StartServer();
+                var screen = StartPlayer(Address);
+                WaitFor(screen, "Hello preview");
+                screen.Do("tap Menu");
+                var settings = screen.Do("answer Settings");
+                if (!LogToMemory.Active)
+                    screen.Do("tap " + System.Text.RegularExpressions.Regex.Match(settings, @"\[(\d+)\] Switch").Groups[1].Value);
+                Logger.LogError("marker for the upload");
+                screen.Do("tap View log");
+
+                screen.Do("tap Upload");
+                Assert.Contains("Upload: Completed!", WaitFor(screen, "Completed", 5000));
+                Assert.Contains("marker for the upload", WaitForServer("marker for the upload"));
+            }
+            finally
+            {
+                Preferences.LogToMemory = stored;
+            }
+        }
+
+        // G12: an image the XAML names is downloaded from the server; a missing one gets the
+        // fallback image.
+        [Fact]
+        public void ImagesAreDownloadedFromTheServerWithFallback()
+        {
+            var logo = new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3, 4 };
+            Directory.CreateDirectory(Path.Combine(_folder, "images"));
+            File.WriteAllBytes(Path.Combine(_folder, "images", "logo.png"), logo);
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page.Replace(@"<Label Text=""Hello preview"" />", @"<ImageButton Source=""logo.png"" /><ImageButton Source=""missing.png"" />"));
+            StartServer();
+            var screen = StartPlayer(Address);
+
+            var text = WaitFor(screen, t => System.Text.RegularExpressions.Regex.Matches(t, @"ImageButton ""/").Count == 2);
+            var files = System.Text.RegularExpressions.Regex.Matches(text, @"ImageButton ""([^""]+)""");
+            Assert.Equal(logo, File.ReadAllBytes(files[0].Groups[1].Value));
+            Assert.EndsWith("error_image.png", files[1].Groups[1].Value);
+            Assert.Contains("missing.png: not found", _serverOutput.ToString());
+        }
+
+        // G13: a {Localize} text shows the resx value of the language picked in the settings.
+        [Fact]
+        public void LocalizedTextFollowsTheLanguagePickedInSettings()
+        {
+            const string resx = @"<root><data name=""Welcome"" xml:space=""preserve""><value>{0}</value></data></root>";
+            File.WriteAllText(Path.Combine(_folder, "Strings.resx"), string.Format(resx, "Welcome"));
+            File.WriteAllText(Path.Combine(_folder, "Strings.es.resx"), string.Format(resx, "Bienvenido"));
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page.Replace(@"<Label Text=""Hello preview"" />", @"<Label Text=""{g:Localize Welcome}"" />").Replace(@"Title=""Preview""", @"xmlns:g=""clr-namespace:UXDivers.Gorilla;assembly=UXDivers.Gorilla"" Title=""Preview"""));
+            StartServer();
+            var screen = StartPlayer(Address);
+            Assert.Contains("Label \"Welcome\"", WaitFor(screen, "Welcome"));
+
+            screen.Do("tap Menu");
+            var settings = screen.Do("answer Settings");
+            var picker = System.Text.RegularExpressions.Regex.Match(settings, @"\[(\d+)\] Picker .*\(es\|Default\)").Groups[1].Value;
+            screen.Do("type " + picker + " es");
+            screen.Do("tap Back");
+            Assert.Contains("Label \"Bienvenido\"", WaitFor(screen, "Bienvenido"));
+        }
+
+        // G15: a page whose list has no sample data gets the design-time data recommendation
+        // once it is shown.
+        [Fact]
+        public void RecommendationIsShownAfterThePage()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page.Replace(@"<Label Text=""Hello preview"" />", @"<Label Text=""Hello preview"" /><ListView />"));
+            StartServer();
+            var screen = StartPlayer(Address);
+
+            var text = WaitFor(screen, "[alert]");
+            Assert.Contains("Hello preview", text);
+            Assert.Contains("[alert] Missing Design-Time Data", text);
+        }
     }
 }
