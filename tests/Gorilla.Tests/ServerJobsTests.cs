@@ -236,6 +236,20 @@ namespace Gorilla.Tests
             Assert.Contains("Label \"Changed page\"", WaitFor(screen, "Changed page"));
         }
 
+        // G7: with the client mappings in the server's options, an object of a mapped type is
+        // shown as the type it maps to, keeping its properties.
+        [Fact]
+        public void MappedTypeIsShownAsTheTypeItMapsTo()
+        {
+            var mappings = Path.Combine(NewFolder("gorilla-mappings-"), "mappings.json");
+            File.WriteAllText(mappings, @"{ ""Demo.Badge, Demo"": ""Xamarin.Forms.Button, Xamarin.Forms.Core"" }");
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page.Replace(@"<Label Text=""Hello preview"" />", @"<demo:Badge Text=""Mapped badge"" />").Replace(@"Title=""Preview""", @"xmlns:demo=""clr-namespace:Demo;assembly=Demo"" Title=""Preview"""));
+            StartServer("--mappings", mappings);
+            var screen = StartPlayer(Address);
+
+            Assert.Contains("Button \"Mapped badge\"", WaitFor(screen, "Mapped badge"));
+        }
+
         // G8: the server's issues for a broken XAML file show on the status page with the file
         // and position; once the file is mended the page is shown again.
         [Fact]
