@@ -4,8 +4,10 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -28,10 +30,19 @@ namespace FormsHost
             public Action<string> Type;
         }
 
+        sealed class CommandException : ArgumentException
+        {
+            public CommandException(string message)
+                : base(message)
+            {
+            }
+        }
+
         sealed class Dialog
         {
             public string Line;
             public Func<string, bool> Answer;
+            public Action Dismiss;
         }
 
         readonly List<Target> targets = new List<Target>();
@@ -68,18 +79,21 @@ namespace FormsHost
         {
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, a) => dialogs.Add(new Dialog
             {
-                Line = $"[alert] {a.Title}: {a.Message}" + Buttons(a.Accept, a.Cancel),
+                Line = "[alert] " + Join(a.Title, a.Message) + Buttons(a.Accept, a.Cancel),
                 Answer = answer => Answered(answer == a.Accept || answer == a.Cancel, () => a.SetResult(answer == a.Accept && a.Accept != null)),
+                Dismiss = () => a.SetResult(false),
             }));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, a) => dialogs.Add(new Dialog
             {
                 Line = $"[sheet] {a.Title}" + Buttons((a.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { a.Destruction, a.Cancel }).ToArray()),
                 Answer = answer => Answered(answer != null && (answer == a.Cancel || answer == a.Destruction || (a.Buttons?.Contains(answer) ?? false)), () => a.SetResult(answer)),
+                Dismiss = () => a.SetResult(a.Cancel),
             }));
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) => dialogs.Add(new Dialog
             {
-                Line = $"[prompt] {a.Title}: {a.Message} \"{a.Placeholder}\" = \"{a.InitialValue}\"" + Buttons(a.Accept, a.Cancel),
+                Line = "[prompt] " + Join(a.Title, a.Message) + $" {Quote(a.Placeholder)} = {Quote(a.InitialValue)}" + Buttons(a.Accept, a.Cancel),
                 Answer = answer => Answered(true, () => a.SetResult(answer == a.Cancel ? null : answer == a.Accept ? a.InitialValue ?? "" : answer)),
+                Dismiss = () => a.SetResult(null),
             }));
         }
 
@@ -89,6 +103,8 @@ namespace FormsHost
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
             MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
         }
+
+        static string Join(string title, string message) => string.Join(": ", new[] { title, message }.Where(s => !string.IsNullOrEmpty(s))).Replace("\n", "\\n");
 
         static string Buttons(params string[] buttons) => string.Concat(buttons.Where(b => b != null).Select(b => $" [{b}]"));
 
@@ -115,7 +131,12 @@ namespace FormsHost
                     break;
                 output.WriteLine("> " + line);
                 try { output.WriteLine(Do(line)); }
-                catch (ArgumentException e) { output.WriteLine("[?] " + e.Message); }
+                catch (CommandException e) { output.WriteLine("[?] " + e.Message); }
+                catch (Exception e)
+                {
+                    Host.Report(e);
+                    output.WriteLine(Settle());
+                }
             }
         }
 
@@ -123,6 +144,8 @@ namespace FormsHost
         {
             int space = command.IndexOf(' ');
             string verb = space < 0 ? command : command.Substring(0, space), rest = space < 0 ? "" : command.Substring(space + 1).Trim();
+            if ((verb == "tap" || verb == "type") && Host.OnUi(() => dialogs.Count > 0))
+                throw new CommandException("a dialog is open: answer it or go back");
             switch (verb)
             {
                 case "tap":
@@ -138,13 +161,13 @@ namespace FormsHost
                     break;
                 case "answer":
                     if (!Host.OnUi(() => dialogs.Count > 0 && dialogs[0].Answer(rest)))
-                        throw new ArgumentException($"no dialog button \"{rest}\"");
+                        throw new CommandException($"no dialog button \"{rest}\"");
                     break;
                 case "wait":
                     Thread.Sleep(int.Parse(rest));
                     break;
                 default:
-                    throw new ArgumentException($"unknown command \"{command}\"");
+                    throw new CommandException($"unknown command \"{command}\"");
             }
             return Settle();
         }
@@ -153,11 +176,11 @@ namespace FormsHost
         {
             var list = candidates.ToList();
             if (int.TryParse(what, out int n))
-                return list.FirstOrDefault(t => targets.IndexOf(t) == n - 1) ?? throw new ArgumentException($"no target [{n}]");
+                return list.FirstOrDefault(t => targets.IndexOf(t) == n - 1) ?? throw new CommandException($"no target [{n}]");
             return list.FirstOrDefault(t => string.Equals(t.Name, what, StringComparison.OrdinalIgnoreCase))
                 ?? list.LastOrDefault(t => t.Texts.Any(s => string.Equals(s, what, StringComparison.OrdinalIgnoreCase)))
                 ?? list.FirstOrDefault(t => t.Name != null && t.Name.IndexOf(what, StringComparison.OrdinalIgnoreCase) >= 0)
-                ?? throw new ArgumentException($"no target \"{what}\"");
+                ?? throw new CommandException($"no target \"{what}\"");
         }
 
         (Target, string) FindField(string rest)
@@ -168,12 +191,19 @@ namespace FormsHost
             if (int.TryParse(first, out _))
                 return (Find(first, fields), value);
             var named = fields.Where(t => t.Name != null && (rest == t.Name || rest.StartsWith(t.Name + " ", StringComparison.Ordinal)))
-                .OrderByDescending(t => t.Name.Length).FirstOrDefault() ?? throw new ArgumentException($"no field for \"{rest}\"");
+                .OrderByDescending(t => t.Name.Length).FirstOrDefault() ?? throw new CommandException($"no field for \"{rest}\"");
             return (named, rest.Length > named.Name.Length ? rest.Substring(named.Name.Length + 1) : "");
         }
 
         void Back()
         {
+            if (dialogs.Count > 0)
+            {
+                var dialog = dialogs[0];
+                dialogs.RemoveAt(0);
+                dialog.Dismiss();
+                return;
+            }
             var flyout = chain.FirstOrDefault(p => p is FlyoutPage f && f.IsPresented || p is MasterDetailPage m && m.IsPresented);
             if (flyout != null)
             {
@@ -220,7 +250,7 @@ namespace FormsHost
                 roots.Add(modals[i]);
             if (App.MainPage != null && (roots.Count == 0 || IsPopup(roots[roots.Count - 1])))
                 roots.Add(App.MainPage);
-            var visible = roots.SelectMany(Chain).ToList();
+            var visible = roots.SelectMany(Visible).ToList();
             chain = roots.Count > 0 ? Chain(roots[0]) : new List<Page>();
             foreach (var page in shown.Where(p => !visible.Contains(p)).Reverse().ToList())
             {
@@ -228,23 +258,35 @@ namespace FormsHost
                 shown.Remove(page);
                 changed = true;
             }
+            foreach (var page in new[] { App.MainPage }.Concat(modals).Where(p => p != null))
+                EnableAll(page);
             foreach (var page in visible.Where(p => !shown.Contains(p)))
             {
                 shown.Add(page);
-                Enable(page);
                 page.SendAppearing();
                 changed = true;
             }
-            foreach (var root in roots.Where(r => r.Bounds.Size != Device.Info.ScaledScreenSize))
+            var screen = new Rectangle(Point.Zero, Device.Info.ScaledScreenSize);
+            foreach (var root in roots.Where(r => r.Bounds != screen))
             {
-                root.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+                root.Layout(screen);
                 changed = true;
             }
+            foreach (var page in visible)
+                if (page is IFlyoutPageController f && f.DetailBounds != screen || page is IMasterDetailPageController m && m.DetailBounds != screen)
+                {
+                    if (page is IFlyoutPageController fc)
+                        fc.DetailBounds = fc.FlyoutBounds = screen;
+                    else
+                        ((IMasterDetailPageController)page).DetailBounds = ((IMasterDetailPageController)page).MasterBounds = screen;
+                    page.ForceLayout();
+                    changed = true;
+                }
             if (chain.Count == 0)
                 return "== (no page) ==";
             var last = chain[chain.Count - 1];
             text.Append("== ").Append(string.Join(" > ", chain.Select(p => p.GetType().Name)));
-            text.Append(string.IsNullOrEmpty(last.Title) ? "" : $" \"{last.Title}\"").AppendLine(" ==");
+            text.Append(string.IsNullOrEmpty(last.Title) ? "" : $" \"{last.Title}\"").Append(" ==\n");
             foreach (var page in chain)
             {
                 if (page is FlyoutPage || page is MasterDetailPage)
@@ -258,17 +300,17 @@ namespace FormsHost
             }
             foreach (var item in chain.SelectMany(p => p.ToolbarItems))
                 Line(0, $"ToolbarItem \"{item.Text}\"" + Disabled(((IMenuItemController)item).IsEnabled),
-                    new Target { Name = item.Text, Tap = ((IMenuItemController)item).Activate });
+                    new Target { Name = item.Text, Tap = ((IMenuItemController)item).IsEnabled ? ((IMenuItemController)item).Activate : (Action)null });
             foreach (var child in ((IElementController)last).LogicalChildren)
                 Walk(child, 0);
-            foreach (var (view, views) in itemViews.Where(p => !usedItemViews.ContainsKey(p.Key)).ToList())
-                foreach (var v in views.Values)
+            foreach (var (view, views) in itemViews)
+                foreach (var v in views.Values.Except(usedItemViews.TryGetValue(view, out var used) ? used.Values : Enumerable.Empty<View>()))
                     view.RemoveLogicalChild(v);
             itemViews.Clear();
             foreach (var pair in usedItemViews)
                 itemViews[pair.Key] = pair.Value;
             if (dialogs.Count > 0)
-                text.AppendLine(dialogs[0].Line);
+                text.Append(dialogs[0].Line).Append('\n');
             return text.ToString().TrimEnd();
         }
 
@@ -294,6 +336,23 @@ namespace FormsHost
             return list;
         }
 
+        // The pages a phone would have on screen: the current page of each container, and both sides of a flyout.
+        static IEnumerable<Page> Visible(Page page)
+        {
+            var inner = page is IPageContainer<Page> container ? new[] { container.CurrentPage }
+                : page is FlyoutPage f ? new[] { f.Flyout, f.Detail }
+                : page is MasterDetailPage m ? new[] { m.Master, m.Detail }
+                : new Page[0];
+            return new[] { page }.Concat(inner.Where(p => p != null).SelectMany(Visible));
+        }
+
+        void EnableAll(Page page)
+        {
+            Enable(page);
+            foreach (var child in ((IElementController)page).LogicalChildren.OfType<Page>())
+                EnableAll(child);
+        }
+
         void Enable(VisualElement element)
         {
             if (!((IVisualElementController)element).IsPlatformEnabled)
@@ -316,7 +375,7 @@ namespace FormsHost
                     t.Texts.Add(target.Name);
                 target.Texts.Add(target.Name);
             }
-            text.Append(' ', depth * 2).Append(target != null ? $"[{targets.Count}] " : "    ").AppendLine(line);
+            text.Append(' ', depth * 2).Append(target != null ? $"[{targets.Count}] " : "    ").Append(line).Append('\n');
             return target;
         }
 
@@ -359,15 +418,15 @@ namespace FormsHost
                     return;
                 case Entry en:
                     Line(depth, $"Entry {Quote(en.Placeholder)} = {Quote(en.IsPassword ? new string('*', en.Text?.Length ?? 0) : en.Text)}" + Disabled(en.IsEnabled),
-                        new Target { Name = en.Placeholder, Type = s => { en.Text = s; en.SendCompleted(); } });
+                        new Target { Name = en.Placeholder, Type = !en.IsEnabled ? null : s => { en.Text = s; en.SendCompleted(); } });
                     return;
                 case Editor ed:
                     Line(depth, $"Editor {Quote(ed.Placeholder)} = {Quote(ed.Text)}" + Disabled(ed.IsEnabled),
-                        new Target { Name = ed.Placeholder, Type = s => { ed.Text = s; ed.SendCompleted(); } });
+                        new Target { Name = ed.Placeholder, Type = !ed.IsEnabled ? null : s => { ed.Text = s; ed.SendCompleted(); } });
                     return;
                 case SearchBar sb:
                     Line(depth, $"SearchBar {Quote(sb.Placeholder)} = {Quote(sb.Text)}" + Disabled(sb.IsEnabled),
-                        new Target { Name = sb.Placeholder, Type = s => { sb.Text = s; ((ISearchBarController)sb).OnSearchButtonPressed(); } });
+                        new Target { Name = sb.Placeholder, Type = !sb.IsEnabled ? null : s => { sb.Text = s; ((ISearchBarController)sb).OnSearchButtonPressed(); } });
                     return;
                 case Switch sw:
                     Line(depth, "Switch " + (sw.IsToggled ? "on" : "off") + Disabled(sw.IsEnabled), new Target { Tap = sw.IsEnabled ? () => sw.IsToggled = !sw.IsToggled : (Action)null });
@@ -377,10 +436,10 @@ namespace FormsHost
                     return;
                 case Picker p:
                     Line(depth, $"Picker {Quote(p.Title)} = {Quote(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "")} ({string.Join("|", p.Items)})" + Disabled(p.IsEnabled),
-                        new Target { Name = p.Title, Type = s => p.SelectedIndex = p.Items.IndexOf(p.Items.FirstOrDefault(i => string.Equals(i, s, StringComparison.OrdinalIgnoreCase))) });
+                        new Target { Name = p.Title, Type = !p.IsEnabled ? null : s => p.SelectedIndex = p.Items.IndexOf(p.Items.FirstOrDefault(i => string.Equals(i, s, StringComparison.OrdinalIgnoreCase))) });
                     return;
                 case DatePicker dp:
-                    Line(depth, $"DatePicker = {dp.Date:yyyy-MM-dd}" + Disabled(dp.IsEnabled), new Target { Type = s => dp.Date = DateTime.Parse(s) });
+                    Line(depth, $"DatePicker = {dp.Date:yyyy-MM-dd}" + Disabled(dp.IsEnabled), new Target { Type = !dp.IsEnabled ? null : s => dp.Date = DateTime.Parse(s) });
                     return;
                 case Label l:
                     string label = l.Text ?? (l.FormattedText == null ? null : string.Concat(l.FormattedText.Spans.Select(s => s.Text)));
@@ -388,9 +447,27 @@ namespace FormsHost
                         Line(depth, $"Label {Quote(label)}", new Target { Name = label, Tap = tap });
                     else if (!string.IsNullOrEmpty(label))
                         Plain(depth, $"Label {Quote(label)}", label);
+                    foreach (var span in l.FormattedText?.Spans ?? Enumerable.Empty<Span>())
+                    {
+                        var spanTaps = span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                        if (spanTaps.Count > 0 && l.IsEnabled)
+                            Line(depth + 1, $"Span {Quote(span.Text)}", new Target { Name = span.Text, Tap = () => spanTaps.ForEach(t => sendTapped.Invoke(t, new object[] { l })) });
+                    }
                     return;
                 case Image img when tap != null:
                     Line(depth, $"Image {Quote(Source(img.Source))}", new Target { Name = Source(img.Source), Tap = tap });
+                    return;
+                case WebView wv:
+                    Line(depth, "WebView:");
+                    foreach (var shownText in WebText(wv.Source))
+                        Plain(depth + 1, Quote(shownText), shownText);
+                    return;
+                case RefreshView rv when tap == null:
+                    // Tapping it stands for the pull that starts a refresh.
+                    Line(depth, "RefreshView" + (rv.IsRefreshing ? " (refreshing)" : "") + Disabled(rv.IsEnabled),
+                        new Target { Name = "RefreshView", Tap = rv.IsEnabled ? () => rv.IsRefreshing = true : (Action)null });
+                    if (rv.Content != null)
+                        Walk(rv.Content, depth);
                     return;
                 case ListView lv:
                     Group(depth, "ListView:", tap, () => WalkList(lv, tap == null ? depth : depth + 1));
@@ -407,6 +484,11 @@ namespace FormsHost
                     Walk(child, tap == null ? depth : depth + 1);
             });
         }
+
+        // The text a web view shows: its HTML's text between tags, one line per element, or its URL.
+        static IEnumerable<string> WebText(WebViewSource source) => source is HtmlWebViewSource h && h.Html != null
+            ? Regex.Split(Regex.Replace(h.Html, "<(style|script)[^>]*>.*?</\\1>", "", RegexOptions.Singleline), "<[^>]+>").Select(t => WebUtility.HtmlDecode(t).Trim()).Where(t => t.Length > 0)
+            : source is UrlWebViewSource u ? new[] { u.Url } : Enumerable.Empty<string>();
 
         static string Source(ImageSource source) => source is FileImageSource f ? f.File : source is UriImageSource u ? u.Uri?.ToString() : source?.GetType().Name;
 
@@ -446,13 +528,11 @@ namespace FormsHost
                 changed = true;
             }
             Action tap = tapped == null || !lv.IsEnabled || !cell.IsEnabled ? null : () => tapped(cell);
+            string selected = tapped != null && lv.SelectedItem != null && Equals(lv.SelectedItem, cell.BindingContext) ? " (selected)" : "";
             switch (cell)
             {
-                case ImageCell ic:
-                    Line(depth, $"ImageCell {Quote(ic.Text)} {Quote(ic.Detail)}", new Target { Name = ic.Text, Tap = tap });
-                    break;
                 case TextCell tc:
-                    Line(depth, $"TextCell {Quote(tc.Text)} {Quote(tc.Detail)}", new Target { Name = tc.Text, Tap = tap });
+                    Line(depth, $"{cell.GetType().Name} {Quote(tc.Text)} {Quote(tc.Detail)}{selected}", tap == null ? null : new Target { Name = tc.Text, Tap = tap });
                     break;
                 case SwitchCell sc:
                     Line(depth, $"SwitchCell {Quote(sc.Text)} " + (sc.On ? "on" : "off"), new Target { Name = sc.Text, Tap = () => sc.On = !sc.On });
@@ -461,7 +541,7 @@ namespace FormsHost
                     Line(depth, $"EntryCell {Quote(ec.Label)} = {Quote(ec.Text)}", new Target { Name = ec.Label, Type = s => { ec.Text = s; ec.SendCompleted(); } });
                     break;
                 case ViewCell vc when vc.View != null:
-                    Group(depth, "ViewCell:", tap, () => Walk(vc.View, tap == null ? depth : depth + 1));
+                    Group(depth, $"ViewCell{selected}:", tap, () => Walk(vc.View, tap == null ? depth : depth + 1));
                     break;
             }
         }
@@ -515,6 +595,8 @@ namespace FormsHost
                 return;
             if (value is View given)
             {
+                if (given.Parent == null)
+                    iv.AddLogicalChild(given);
                 Walk(given, depth);
                 return;
             }

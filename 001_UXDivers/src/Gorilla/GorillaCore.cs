@@ -19,16 +19,17 @@ namespace UXDivers.Gorilla
             DependencyService.Register<IJsonLoader, JsonLoader>();
             DependencyService.Register<IJsonInspector, JsonInspector>();
             DependencyService.Register<IXamlLoader, XamlLoader>();
-
-            // Backend and discovery (IBackend, IBackendDiscovery) and the XAML transformation
-            // services (UXDivers.Xaml.ITransformationManager, IXamlManager) are registered here.
+            DependencyService.Register<IBackend, Backend>();
+            DependencyService.Register<IBackendDiscovery, BackendDiscovery>();
+            DependencyService.Register<UXDivers.Xaml.ITransformationManager, UXDivers.Xaml.TransformationManager>();
+            DependencyService.Register<UXDivers.Xaml.IXamlManager, UXDivers.Xaml.XamlManager>();
         }
 
         class JsonLoader : IJsonLoader
         {
             public object LoadObject(string json)
             {
-                return JsonConvert.DeserializeObject(json);
+                return JsonObject.From(JToken.Parse(json));
             }
 
             public object LoadObjectAndGetProperty(string json, string propertyName)
@@ -41,13 +42,12 @@ namespace UXDivers.Gorilla
         {
             public object GetProperty(object obj, string propertyName)
             {
-                return (obj as JObject)?[propertyName];
+                return (obj as JsonObject)?[propertyName];
             }
 
             public IEnumerable<string> GetPropertiesNames(object obj)
             {
-                var o = obj as JObject;
-                return o == null ? Enumerable.Empty<string>() : o.Properties().Select(p => p.Name);
+                return (obj as JsonObject)?.Names ?? Enumerable.Empty<string>();
             }
         }
 
