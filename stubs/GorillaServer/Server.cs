@@ -218,6 +218,10 @@ namespace GorillaServer
                         payload = _project.Target == null ? null : _project.Combined();
                     _out.WriteLine("Target output sent: {0}", _project.Target ?? "(none)");
                     await Reply(response, 200, payload?.ToString(Formatting.None) ?? "null");
+                    // The player applies only an output without errors; the errors follow as
+                    // issues once it has taken the target.
+                    if (payload != null && ((JArray)payload["errors"]).Count > 0)
+                        _ = Task.Delay(500).ContinueWith(t => Push("issuesOccurred", _project.Issues((JArray)payload["errors"])));
                     return;
                 }
                 if (path.StartsWith("/image/") && request.HttpMethod == "GET")
