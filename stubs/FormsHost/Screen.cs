@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -68,6 +69,13 @@ namespace FormsHost
                 current = screen;
                 screen.Subscribe();
                 screen.App = create();
+                var modals = new ModalNavigation();
+                screen.App.NavigationProxy.Inner = modals;
+                screen.App.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == nameof(Application.MainPage))
+                        modals.Clear();
+                };
             });
             screen.Settle();
             return screen;
@@ -297,8 +305,8 @@ namespace FormsHost
                         Line(0, $"Tab \"{child.Title}\"" + (child == tabs.CurrentPage ? " *" : ""), new Target { Name = child.Title, Tap = () => tabs.CurrentPage = child });
             }
             foreach (var item in chain.SelectMany(p => p.ToolbarItems))
-                Line(0, $"ToolbarItem \"{item.Text}\"" + Disabled(((IMenuItemController)item).IsEnabled),
-                    new Target { Name = item.Text, Tap = ((IMenuItemController)item).IsEnabled ? ((IMenuItemController)item).Activate : (Action)null });
+                Line(0, $"ToolbarItem {Quote(ItemName(item))}" + Disabled(((IMenuItemController)item).IsEnabled),
+                    new Target { Name = ItemName(item), Tap = ((IMenuItemController)item).IsEnabled ? ((IMenuItemController)item).Activate : (Action)null });
             foreach (var child in ((IElementController)last).LogicalChildren)
                 Walk(child, 0);
             foreach (var (view, views) in itemViews)
@@ -478,6 +486,8 @@ namespace FormsHost
             });
         }
 
+        static string ItemName(ToolbarItem item) => string.IsNullOrEmpty(item.Text) ? Source(item.IconImageSource) : item.Text;
+
         static string Source(ImageSource source) => source is FileImageSource f ? f.File : source is UriImageSource u ? u.Uri?.ToString() : source?.GetType().Name;
 
         void WalkList(ListView lv, int depth)
@@ -612,5 +622,44 @@ namespace FormsHost
             }
             Walk(view, depth);
         }
+    }
+
+    // The platform's navigation under the Application: it holds the modal pages, and a new main page clears them,
+    // as a phone's platform does when its root page is set. Pages are pushed in a NavigationPage, not here.
+    sealed class ModalNavigation : INavigation
+    {
+        readonly List<Page> modals = new List<Page>();
+
+        public IReadOnlyList<Page> ModalStack => modals.ToList();
+        public IReadOnlyList<Page> NavigationStack => new List<Page>();
+
+        public void Clear() => modals.Clear();
+
+        public Task PushModalAsync(Page page) => PushModalAsync(page, true);
+
+        public Task PushModalAsync(Page page, bool animated)
+        {
+            modals.Add(page);
+            return Task.CompletedTask;
+        }
+
+        public Task<Page> PopModalAsync() => PopModalAsync(true);
+
+        public Task<Page> PopModalAsync(bool animated)
+        {
+            var page = modals[modals.Count - 1];
+            modals.RemoveAt(modals.Count - 1);
+            return Task.FromResult(page);
+        }
+
+        static InvalidOperationException NoNavigationPage() => new InvalidOperationException("PushAsync is not supported globally, use a NavigationPage.");
+        public void InsertPageBefore(Page page, Page before) => throw NoNavigationPage();
+        public void RemovePage(Page page) => throw NoNavigationPage();
+        public Task<Page> PopAsync() => throw NoNavigationPage();
+        public Task<Page> PopAsync(bool animated) => throw NoNavigationPage();
+        public Task PopToRootAsync() => throw NoNavigationPage();
+        public Task PopToRootAsync(bool animated) => throw NoNavigationPage();
+        public Task PushAsync(Page page) => throw NoNavigationPage();
+        public Task PushAsync(Page page, bool animated) => throw NoNavigationPage();
     }
 }
