@@ -470,6 +470,15 @@ namespace FormsHost
                     if (rv.Content != null)
                         Walk(rv.Content, depth);
                     return;
+                case TableView tv:
+                    foreach (var section in tv.Root)
+                    {
+                        if (!string.IsNullOrEmpty(section.Title))
+                            Plain(depth, $"Section {Quote(section.Title)}", section.Title);
+                        foreach (var cell in section)
+                            WalkCell(tv, cell, depth, cell is ViewCell ? null : (Action<Cell>)(c => ((ITableViewController)tv).Model.RowSelected(c)));
+                    }
+                    return;
                 case ListView lv:
                     Group(depth, "ListView:", tap, () => WalkList(lv, tap == null ? depth : depth + 1));
                     return;
@@ -518,15 +527,15 @@ namespace FormsHost
                 Walk(controller.FooterElement, depth);
         }
 
-        void WalkCell(ListView lv, Cell cell, int depth, Action<Cell> tapped)
+        void WalkCell(View owner, Cell cell, int depth, Action<Cell> tapped)
         {
             if (cellsShown.Add(cell))
             {
                 ((ICellController)cell).SendAppearing();
                 changed = true;
             }
-            Action tap = tapped == null || !lv.IsEnabled || !cell.IsEnabled ? null : () => tapped(cell);
-            string selected = tapped != null && lv.SelectedItem != null && Equals(lv.SelectedItem, cell.BindingContext) ? " (selected)" : "";
+            Action tap = tapped == null || !owner.IsEnabled || !cell.IsEnabled ? null : () => tapped(cell);
+            string selected = tapped != null && owner is ListView lv && lv.SelectedItem != null && Equals(lv.SelectedItem, cell.BindingContext) ? " (selected)" : "";
             switch (cell)
             {
                 case TextCell tc:
