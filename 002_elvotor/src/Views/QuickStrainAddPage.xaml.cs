@@ -6,7 +6,6 @@ using Plugin.Connectivity;
 using System.Linq;
 using Syncfusion.XForms.Chat;
 using elvotor.Helpers;
-using Firebase.Auth;
 using elvotor.Interfaces;
 using elvotor.Enum;
 
