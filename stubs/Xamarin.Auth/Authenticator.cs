@@ -1,0 +1,38 @@
+// Stand-in of Xamarin.Auth's Authenticator: raises Completed with the account, or Error.
+using System;
+
+namespace Xamarin.Auth
+{
+    public abstract class Authenticator
+    {
+        public event EventHandler<AuthenticatorCompletedEventArgs> Completed;
+
+        public event EventHandler<AuthenticatorErrorEventArgs> Error;
+
+        protected void OnSucceeded(Account account) => Completed?.Invoke(this, new AuthenticatorCompletedEventArgs(account));
+
+        protected void OnError(string message) => Error?.Invoke(this, new AuthenticatorErrorEventArgs(message));
+    }
+
+    public class AuthenticatorCompletedEventArgs : EventArgs
+    {
+        public AuthenticatorCompletedEventArgs(Account account)
+        {
+            Account = account;
+        }
+
+        public bool IsAuthenticated => Account != null;
+
+        public Account Account { get; }
+    }
+
+    public class AuthenticatorErrorEventArgs : EventArgs
+    {
+        public AuthenticatorErrorEventArgs(string message)
+        {
+            Message = message;
+        }
+
+        public string Message { get; }
+    }
+}
