@@ -6,11 +6,5 @@ namespace elvotor
 {
     public partial class App : Application
     {
-        public App()
-        {
-            InitializeComponent();
-
-            MainPage = new Views.LogInPage();
-        }
     }
 }

@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Akavache;
 using elvotor.Data;
 using elvotor.Interface;
 using elvotor.Interfaces;
-using elvotor.Resources.Toolbar;
 using elvotor.Services;
-using elvotor.ViewModels;
 using elvotor.Views;
-using elvotor.Views.Dashboard;
 using Xamarin.Auth;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -211,6 +207,8 @@ namespace elvotor
                 ServerURI = "https://parseapi.back4app.com/",
                 VersionInfo = Parse.ParseClient.Configuration.VersionInformation.Inferred
             });
+
+            parseManager = new ParseManager();
 
             DependencyService.Register<ICacheService, CacheService>();
             DependencyService.Register<IFirebaseService, FirebaseService>();

@@ -40,7 +40,7 @@ namespace elvotor
                 }
             }
 
-            if (!Helpers.Constants.InAppPurchased)
+            if (!Constants.InAppPurchased)
             {
                 List<StrainsModel> strain = await _firebaseService.GetStrainNotesAsync();
 

@@ -58,6 +58,7 @@ namespace elvotor
 
             var popuplayout = new StackLayout
             {
+                Children = {
                 new Label()
                 {
                     TextColor=Color.Black,
@@ -71,7 +72,7 @@ namespace elvotor
                 },
                 strainrate,
                 closeButton
-
+                }
             };
 
             popuplayout.BackgroundColor = Color.White;
