@@ -4,11 +4,8 @@ using System.Threading.Tasks;
 using elvotor.Data;
 using elvotor.Interface;
 using elvotor.Interfaces;
-using elvotor.Resources.Toolbar;
 using elvotor.Services;
-using elvotor.ViewModels;
 using elvotor.Views;
-using elvotor.Views.Dashboard;
 using Xamarin.Auth;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -210,6 +207,8 @@ namespace elvotor
                 ServerURI = "https://parseapi.back4app.com/",
                 VersionInfo = Parse.ParseClient.Configuration.VersionInformation.Inferred
             });
+
+            parseManager = new ParseManager();
 
             DependencyService.Register<ICacheService, CacheService>();
             DependencyService.Register<IFirebaseService, FirebaseService>();
