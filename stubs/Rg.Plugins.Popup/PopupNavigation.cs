@@ -55,24 +55,24 @@ namespace Rg.Plugins.Popup
     using Rg.Plugins.Popup.Contracts;
 
     /// <summary>
-    /// Keeps the popup stack. A popup is shown as a modal page of the main page that is current when
-    /// it is pushed and is popped from that same navigation; with no main page yet it is only kept on the stack.
+    /// Keeps the popup stack. A popup is shown as a modal page of the application's main page (the modal
+    /// stack is the application's); with no main page yet it is only kept on the stack.
     /// </summary>
     class PopupNavigationImpl : IPopupNavigation
     {
-        readonly List<KeyValuePair<PopupPage, INavigation>> _stack = new List<KeyValuePair<PopupPage, INavigation>>();
+        readonly List<PopupPage> _stack = new List<PopupPage>();
 
-        public IReadOnlyList<PopupPage> PopupStack => _stack.ConvertAll(p => p.Key);
+        public IReadOnlyList<PopupPage> PopupStack => _stack.AsReadOnly();
 
         public async Task PushAsync(PopupPage page, bool animate = true)
         {
             if (page == null)
                 throw new ArgumentNullException(nameof(page));
-            if (_stack.Exists(p => p.Key == page))
+            if (_stack.Contains(page))
                 throw new InvalidOperationException("The page has been pushed already.");
 
+            _stack.Add(page);
             var navigation = Application.Current?.MainPage?.Navigation;
-            _stack.Add(new KeyValuePair<PopupPage, INavigation>(page, navigation));
             if (navigation != null)
                 await navigation.PushModalAsync(page, animate);
         }
@@ -82,10 +82,10 @@ namespace Rg.Plugins.Popup
             if (_stack.Count == 0)
                 throw new InvalidOperationException("No page in the popup stack.");
 
-            var top = _stack[_stack.Count - 1];
+            var page = _stack[_stack.Count - 1];
             _stack.RemoveAt(_stack.Count - 1);
-            var navigation = top.Value;
-            if (navigation != null && navigation.ModalStack.Count > 0 && navigation.ModalStack[navigation.ModalStack.Count - 1] == top.Key)
+            var navigation = Application.Current?.MainPage?.Navigation;
+            if (navigation != null && navigation.ModalStack.Count > 0 && navigation.ModalStack[navigation.ModalStack.Count - 1] == page)
                 await navigation.PopModalAsync(animate);
         }
     }
