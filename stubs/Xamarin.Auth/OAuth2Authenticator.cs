@@ -11,29 +11,14 @@ namespace Xamarin.Auth
     {
         readonly GetUsernameAsyncFunc getUsernameAsync;
 
-        public OAuth2Authenticator(string clientId, string scope, Uri authorizeUrl, Uri redirectUrl,
-            GetUsernameAsyncFunc getUsernameAsync = null, bool isUsingNativeUI = false)
-            : this(clientId, null, scope, authorizeUrl, redirectUrl, null, getUsernameAsync, isUsingNativeUI)
-        {
-        }
-
         public OAuth2Authenticator(string clientId, string clientSecret, string scope, Uri authorizeUrl, Uri redirectUrl,
             Uri accessTokenUrl, GetUsernameAsyncFunc getUsernameAsync = null, bool isUsingNativeUI = false)
         {
             ClientId = clientId;
-            Scope = scope;
-            AuthorizeUrl = authorizeUrl;
-            RedirectUrl = redirectUrl;
             this.getUsernameAsync = getUsernameAsync;
         }
 
-        public string ClientId { get; }
-
-        public string Scope { get; }
-
-        public Uri AuthorizeUrl { get; }
-
-        public Uri RedirectUrl { get; }
+        internal string ClientId { get; }
 
         // An "error" in the response fails the sign-in; otherwise the account is named by getUsernameAsync, else by the signed-in user.
         internal async void OnRetrievedAccountProperties(IDictionary<string, string> properties, string signedInUser)
