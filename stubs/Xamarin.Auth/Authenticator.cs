@@ -1,4 +1,4 @@
-// Stand-in of Xamarin.Auth's Authenticator: raises Completed with the account, or Error.
+// Stand-in of Xamarin.Auth's Authenticator: raises Completed with the account (the sign-in stand-in never fails, so Error is only there to subscribe to).
 using System;
 
 namespace Xamarin.Auth
@@ -7,11 +7,9 @@ namespace Xamarin.Auth
     {
         public event EventHandler<AuthenticatorCompletedEventArgs> Completed;
 
-        public event EventHandler<AuthenticatorErrorEventArgs> Error;
+        public event EventHandler<AuthenticatorErrorEventArgs> Error { add { } remove { } }
 
         protected void OnSucceeded(Account account) => Completed?.Invoke(this, new AuthenticatorCompletedEventArgs(account));
-
-        protected void OnError(string message) => Error?.Invoke(this, new AuthenticatorErrorEventArgs(message));
     }
 
     public class AuthenticatorCompletedEventArgs : EventArgs

@@ -20,15 +20,9 @@ namespace Xamarin.Auth
 
         internal string ClientId { get; }
 
-        // An "error" in the response fails the sign-in; otherwise the account is named by getUsernameAsync, else by the signed-in user.
+        // The account is named by getUsernameAsync, else by the signed-in user.
         internal async void OnRetrievedAccountProperties(IDictionary<string, string> properties, string signedInUser)
         {
-            if (properties.TryGetValue("error", out var error))
-            {
-                OnError(error);
-                return;
-            }
-
             var username = getUsernameAsync != null ? await getUsernameAsync(properties) : signedInUser;
             OnSucceeded(new Account(username, properties));
         }
