@@ -51,7 +51,8 @@ namespace Syncfusion.XForms.Chat
         }
 
         /// <summary>
-        /// Raised when the user sends a message (typed or a chosen suggestion), before it is added to Messages.
+        /// Raised when the user sends a message (typed or a chosen suggestion), just after it is added to
+        /// Messages; a handler that sets Handled takes it out again.
         /// </summary>
         public event EventHandler<SendMessageEventArgs> SendMessage;
 
@@ -154,15 +155,18 @@ namespace Syncfusion.XForms.Chat
                 return;
             _entry.Text = string.Empty;
             var message = new TextMessage { Author = CurrentUser, Text = text.Trim(), DateTime = DateTime.Now };
+            if (Messages == null)
+                Messages = new ObservableCollection<object>();
+            var messages = Messages;
+            messages.Add(message);
+            Refresh();
             var args = new SendMessageEventArgs { Message = message };
             SendMessage?.Invoke(this, args);
             if (args.Handled)
-                return;
-            if (Messages == null)
-                Messages = new ObservableCollection<object>();
-            Messages.Add(message);
-            if (!(Messages is INotifyCollectionChanged))
+            {
+                messages.Remove(message);
                 Refresh();
+            }
         }
     }
 }
