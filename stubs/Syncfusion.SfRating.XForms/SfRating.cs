@@ -58,6 +58,7 @@ namespace Syncfusion.SfRating.XForms
         public SfRating()
         {
             _entry.TextChanged += Entry_TextChanged;
+            _entry.Completed += (s, e) => _entry.Text = Value.ToString(CultureInfo.InvariantCulture);
             Content = new StackLayout { Orientation = StackOrientation.Horizontal, Children = { _stars, _entry } };
             ShowValue();
         }
