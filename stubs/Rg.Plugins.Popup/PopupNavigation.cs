@@ -61,6 +61,7 @@ namespace Rg.Plugins.Popup
     class PopupNavigationImpl : IPopupNavigation
     {
         readonly List<PopupPage> _stack = new List<PopupPage>();
+        Application _watched;
 
         public IReadOnlyList<PopupPage> PopupStack => _stack.AsReadOnly();
 
@@ -72,6 +73,7 @@ namespace Rg.Plugins.Popup
                 throw new InvalidOperationException("The page has been pushed already.");
 
             _stack.Add(page);
+            WatchBackButton();
             var navigation = Application.Current?.MainPage?.Navigation;
             if (navigation != null)
                 await navigation.PushModalAsync(page, animate);
@@ -87,6 +89,26 @@ namespace Rg.Plugins.Popup
             var navigation = Application.Current?.MainPage?.Navigation;
             if (navigation != null && navigation.ModalStack.Count > 0 && navigation.ModalStack[navigation.ModalStack.Count - 1] == page)
                 await navigation.PopModalAsync(animate);
+        }
+
+        /// <summary>
+        /// A popup closed by the back button leaves the popup stack too.
+        /// </summary>
+        void WatchBackButton()
+        {
+            var app = Application.Current;
+            if (app == null || app == _watched)
+                return;
+            if (_watched != null)
+                _watched.ModalPopped -= App_ModalPopped;
+            _watched = app;
+            app.ModalPopped += App_ModalPopped;
+        }
+
+        void App_ModalPopped(object sender, ModalPoppedEventArgs e)
+        {
+            if (e.Modal is PopupPage page)
+                _stack.Remove(page);
         }
     }
 }
