@@ -159,14 +159,20 @@ namespace Syncfusion.XForms.Chat
                 Messages = new ObservableCollection<object>();
             var messages = Messages;
             messages.Add(message);
-            Refresh();
+            RefreshUnlessNotified(messages);
             var args = new SendMessageEventArgs { Message = message };
             SendMessage?.Invoke(this, args);
             if (args.Handled)
             {
                 messages.Remove(message);
-                Refresh();
+                RefreshUnlessNotified(messages);
             }
+        }
+
+        void RefreshUnlessNotified(IList messages)
+        {
+            if (!(messages is INotifyCollectionChanged))
+                Refresh();
         }
     }
 }
