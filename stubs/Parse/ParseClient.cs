@@ -19,9 +19,7 @@ namespace Parse
             }
         }
 
-        internal static Configuration CurrentConfiguration { get; private set; }
-
-        // The objects are read from the file named by env PARSE_DATA, else the sample file shipped beside this assembly.
+        // No server is asked: the objects are read from the file named by env PARSE_DATA, else the sample file shipped beside this assembly.
         public static void Initialize(Configuration configuration)
         {
             var file = Environment.GetEnvironmentVariable("PARSE_DATA");
@@ -29,7 +27,6 @@ namespace Parse
                 file = Path.Combine(Path.GetDirectoryName(typeof(ParseClient).Assembly.Location), "parse-data.json");
 
             ParseStore.Load(file);
-            CurrentConfiguration = configuration;
         }
     }
 }
