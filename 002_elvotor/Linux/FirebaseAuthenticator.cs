@@ -1,5 +1,6 @@
 // Stand-in of the platform's Firebase sign-in: email, Google and Apple accounts kept by Accounts in the app-data folder.
 using System;
+using System.Text.Json;
 using System.Threading.Tasks;
 using elvotor.Enum;
 using elvotor.Interface;
@@ -58,16 +59,30 @@ namespace elvotor.Linux
             return Task.FromResult(SignInResult.Success);
         }
 
-        // Signs in the Google account that the id token names, making an account for it the first time.
+        // Signs in the Google user that the id token (a JWT) names by its subject, making an account for it the first time.
         public Task<string> SignUpWithGoogle(string accessToken, string idToken)
         {
-            if (string.IsNullOrEmpty(accessToken) || string.IsNullOrEmpty(idToken))
+            var parts = idToken?.Split('.');
+            if (string.IsNullOrEmpty(accessToken) || parts == null || parts.Length < 2)
             {
                 return Task.FromResult(SignInResult.Failed);
             }
+            var payload = parts[1].Replace('-', '+').Replace('_', '/');
+            payload = payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '=');
+            using var claims = JsonDocument.Parse(Convert.FromBase64String(payload));
+            if (!claims.RootElement.TryGetProperty("sub", out var sub))
+            {
+                return Task.FromResult(SignInResult.Failed);
+            }
+            var email = claims.RootElement.TryGetProperty("email", out var e) ? e.GetString() : null;
+
             var accounts = Accounts.Load();
-            var account = accounts.List.Find(a => a.GoogleId == idToken) ?? accounts.Add(null);
-            account.GoogleId = idToken;
+            var account = accounts.List.Find(a => a.GoogleId == sub.GetString());
+            if (account == null)
+            {
+                account = accounts.Add(email);
+                account.GoogleId = sub.GetString();
+            }
             accounts.SignedInUid = account.Uid;
             accounts.Save();
             return Task.FromResult(SignInResult.Success);
