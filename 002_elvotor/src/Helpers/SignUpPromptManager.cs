@@ -10,12 +10,12 @@ namespace elvotor.Helpers
     {
         public static Task ShowTerms()
         {
-            return Browser.OpenAsync(Constants.TermsURL, BrowserLaunchMode.SystemPreferred);
+            return Browser.OpenAsync(new System.Uri(Constants.TermsURL), BrowserLaunchMode.SystemPreferred);
         }
 
         public static Task ShowPrivacyPolicy()
         {
-            return Browser.OpenAsync(Constants.PrivacyPolicyURL, BrowserLaunchMode.SystemPreferred);
+            return Browser.OpenAsync(new System.Uri(Constants.PrivacyPolicyURL), BrowserLaunchMode.SystemPreferred);
         }
     }
 }
