@@ -38,6 +38,7 @@ namespace elvotor.Linux
             File.WriteAllText(FilePath, JsonSerializer.Serialize(this, new JsonSerializerOptions { WriteIndented = true }));
         }
 
+        [System.Text.Json.Serialization.JsonIgnore]
         public Account SignedIn => List.FirstOrDefault(a => a.Uid == SignedInUid);
 
         public Account ByEmail(string email) => List.FirstOrDefault(a => string.Equals(a.Email, email, StringComparison.OrdinalIgnoreCase));

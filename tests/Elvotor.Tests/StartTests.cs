@@ -20,8 +20,9 @@ namespace Elvotor.Tests
             Assert.Contains("OnboardingPage", screen.Text);
             while (screen.Text.Contains("OnboardingPage"))
             {
-                screen.Do("tap Next");
+                screen.Do(screen.Text.Contains("Get Started") ? "tap Get Started" : "tap Next");
             }
+            Assert.Contains("SignInPage", screen.Text);
             Program.Quit(screen);
 
             screen = Program.Start(appData);
