@@ -40,6 +40,7 @@ namespace FormsHost
         {
             public string Line;
             public Func<string, bool> Answer;
+            public Action Dismiss;
         }
 
         readonly List<Target> targets = new List<Target>();
@@ -76,18 +77,21 @@ namespace FormsHost
         {
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, a) => dialogs.Add(new Dialog
             {
-                Line = $"[alert] {a.Title}: {a.Message}" + Buttons(a.Accept, a.Cancel),
+                Line = "[alert] " + Join(a.Title, a.Message) + Buttons(a.Accept, a.Cancel),
                 Answer = answer => Answered(answer == a.Accept || answer == a.Cancel, () => a.SetResult(answer == a.Accept && a.Accept != null)),
+                Dismiss = () => a.SetResult(false),
             }));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, a) => dialogs.Add(new Dialog
             {
                 Line = $"[sheet] {a.Title}" + Buttons((a.Buttons ?? Enumerable.Empty<string>()).Concat(new[] { a.Destruction, a.Cancel }).ToArray()),
                 Answer = answer => Answered(answer != null && (answer == a.Cancel || answer == a.Destruction || (a.Buttons?.Contains(answer) ?? false)), () => a.SetResult(answer)),
+                Dismiss = () => a.SetResult(a.Cancel),
             }));
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) => dialogs.Add(new Dialog
             {
-                Line = $"[prompt] {a.Title}: {a.Message} \"{a.Placeholder}\" = \"{a.InitialValue}\"" + Buttons(a.Accept, a.Cancel),
+                Line = "[prompt] " + Join(a.Title, a.Message) + $" {Quote(a.Placeholder)} = {Quote(a.InitialValue)}" + Buttons(a.Accept, a.Cancel),
                 Answer = answer => Answered(true, () => a.SetResult(answer == a.Cancel ? null : answer == a.Accept ? a.InitialValue ?? "" : answer)),
+                Dismiss = () => a.SetResult(null),
             }));
         }
 
@@ -97,6 +101,8 @@ namespace FormsHost
             MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
             MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
         }
+
+        static string Join(string title, string message) => string.Join(": ", new[] { title, message }.Where(s => !string.IsNullOrEmpty(s))).Replace("\n", "\\n");
 
         static string Buttons(params string[] buttons) => string.Concat(buttons.Where(b => b != null).Select(b => $" [{b}]"));
 
@@ -136,6 +142,8 @@ namespace FormsHost
         {
             int space = command.IndexOf(' ');
             string verb = space < 0 ? command : command.Substring(0, space), rest = space < 0 ? "" : command.Substring(space + 1).Trim();
+            if ((verb == "tap" || verb == "type") && Host.OnUi(() => dialogs.Count > 0))
+                throw new CommandException("a dialog is open: answer it or go back");
             switch (verb)
             {
                 case "tap":
@@ -187,6 +195,13 @@ namespace FormsHost
 
         void Back()
         {
+            if (dialogs.Count > 0)
+            {
+                var dialog = dialogs[0];
+                dialogs.RemoveAt(0);
+                dialog.Dismiss();
+                return;
+            }
             var flyout = chain.FirstOrDefault(p => p is FlyoutPage f && f.IsPresented || p is MasterDetailPage m && m.IsPresented);
             if (flyout != null)
             {
@@ -283,11 +298,11 @@ namespace FormsHost
             }
             foreach (var item in chain.SelectMany(p => p.ToolbarItems))
                 Line(0, $"ToolbarItem \"{item.Text}\"" + Disabled(((IMenuItemController)item).IsEnabled),
-                    new Target { Name = item.Text, Tap = ((IMenuItemController)item).Activate });
+                    new Target { Name = item.Text, Tap = ((IMenuItemController)item).IsEnabled ? ((IMenuItemController)item).Activate : (Action)null });
             foreach (var child in ((IElementController)last).LogicalChildren)
                 Walk(child, 0);
-            foreach (var (view, views) in itemViews.Where(p => !usedItemViews.ContainsKey(p.Key)).ToList())
-                foreach (var v in views.Values)
+            foreach (var (view, views) in itemViews)
+                foreach (var v in views.Values.Except(usedItemViews.TryGetValue(view, out var used) ? used.Values : Enumerable.Empty<View>()))
                     view.RemoveLogicalChild(v);
             itemViews.Clear();
             foreach (var pair in usedItemViews)
@@ -401,15 +416,15 @@ namespace FormsHost
                     return;
                 case Entry en:
                     Line(depth, $"Entry {Quote(en.Placeholder)} = {Quote(en.IsPassword ? new string('*', en.Text?.Length ?? 0) : en.Text)}" + Disabled(en.IsEnabled),
-                        new Target { Name = en.Placeholder, Type = s => { en.Text = s; en.SendCompleted(); } });
+                        new Target { Name = en.Placeholder, Type = !en.IsEnabled ? null : s => { en.Text = s; en.SendCompleted(); } });
                     return;
                 case Editor ed:
                     Line(depth, $"Editor {Quote(ed.Placeholder)} = {Quote(ed.Text)}" + Disabled(ed.IsEnabled),
-                        new Target { Name = ed.Placeholder, Type = s => { ed.Text = s; ed.SendCompleted(); } });
+                        new Target { Name = ed.Placeholder, Type = !ed.IsEnabled ? null : s => { ed.Text = s; ed.SendCompleted(); } });
                     return;
                 case SearchBar sb:
                     Line(depth, $"SearchBar {Quote(sb.Placeholder)} = {Quote(sb.Text)}" + Disabled(sb.IsEnabled),
-                        new Target { Name = sb.Placeholder, Type = s => { sb.Text = s; ((ISearchBarController)sb).OnSearchButtonPressed(); } });
+                        new Target { Name = sb.Placeholder, Type = !sb.IsEnabled ? null : s => { sb.Text = s; ((ISearchBarController)sb).OnSearchButtonPressed(); } });
                     return;
                 case Switch sw:
                     Line(depth, "Switch " + (sw.IsToggled ? "on" : "off") + Disabled(sw.IsEnabled), new Target { Tap = sw.IsEnabled ? () => sw.IsToggled = !sw.IsToggled : (Action)null });
@@ -419,10 +434,10 @@ namespace FormsHost
                     return;
                 case Picker p:
                     Line(depth, $"Picker {Quote(p.Title)} = {Quote(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "")} ({string.Join("|", p.Items)})" + Disabled(p.IsEnabled),
-                        new Target { Name = p.Title, Type = s => p.SelectedIndex = p.Items.IndexOf(p.Items.FirstOrDefault(i => string.Equals(i, s, StringComparison.OrdinalIgnoreCase))) });
+                        new Target { Name = p.Title, Type = !p.IsEnabled ? null : s => p.SelectedIndex = p.Items.IndexOf(p.Items.FirstOrDefault(i => string.Equals(i, s, StringComparison.OrdinalIgnoreCase))) });
                     return;
                 case DatePicker dp:
-                    Line(depth, $"DatePicker = {dp.Date:yyyy-MM-dd}" + Disabled(dp.IsEnabled), new Target { Type = s => dp.Date = DateTime.Parse(s) });
+                    Line(depth, $"DatePicker = {dp.Date:yyyy-MM-dd}" + Disabled(dp.IsEnabled), new Target { Type = !dp.IsEnabled ? null : s => dp.Date = DateTime.Parse(s) });
                     return;
                 case Label l:
                     string label = l.Text ?? (l.FormattedText == null ? null : string.Concat(l.FormattedText.Spans.Select(s => s.Text)));
@@ -430,6 +445,12 @@ namespace FormsHost
                         Line(depth, $"Label {Quote(label)}", new Target { Name = label, Tap = tap });
                     else if (!string.IsNullOrEmpty(label))
                         Plain(depth, $"Label {Quote(label)}", label);
+                    foreach (var span in l.FormattedText?.Spans ?? Enumerable.Empty<Span>())
+                    {
+                        var spanTaps = span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
+                        if (spanTaps.Count > 0 && l.IsEnabled)
+                            Line(depth + 1, $"Span {Quote(span.Text)}", new Target { Name = span.Text, Tap = () => spanTaps.ForEach(t => sendTapped.Invoke(t, new object[] { l })) });
+                    }
                     return;
                 case Image img when tap != null:
                     Line(depth, $"Image {Quote(Source(img.Source))}", new Target { Name = Source(img.Source), Tap = tap });
