@@ -1,8 +1,9 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
+using elvotor.Enum;
 using elvotor.Interface;
 using elvotor.Linux;
-using FormsHost;
 using Xamarin.Forms;
 using Xunit;
 
@@ -12,7 +13,7 @@ namespace Elvotor.Tests
     public class StartTests
     {
         [Fact]
-        public void StartShowsOnboardingThenSignInThenTabsWhenSignedIn()
+        public async Task StartShowsOnboardingThenSignInThenTabsWhenSignedIn()
         {
             var appData = Path.Combine(Path.GetTempPath(), "elvotor-start-" + Guid.NewGuid().ToString("N"));
 
@@ -25,18 +26,31 @@ namespace Elvotor.Tests
             Assert.Contains("SignInPage", screen.Text);
             Program.Quit(screen);
 
-            screen = Program.Start(appData);
+            screen = Program.Start(appData = Later(appData));
             Assert.Contains("SignInPage", screen.Text);
-            Assert.False(string.IsNullOrEmpty(Host.OnUi(() => DependencyService.Get<IFirebaseAuthenticator>().SignUp("first@example.org", "secret1")).Result));
+            Assert.Equal(SignInResult.Success, await DependencyService.Get<IFirebaseAuthenticator>().SignUp("first@example.org", "secret1"));
             Program.Quit(screen);
 
-            screen = Program.Start(appData);
+            screen = Program.Start(Later(appData));
             Assert.Contains("DashboardPage", screen.Text);
             foreach (var tab in new[] { "Home", "Strains", "My Strains", "My Notes", "Health" })
             {
                 Assert.Contains(tab, screen.Text);
             }
             Program.Quit(screen);
+        }
+
+        // A later launch in this process: the app data the earlier start left, in a folder of its own,
+        // since the platform tracks versions once per launch and folder.
+        static string Later(string appData)
+        {
+            var later = appData + "-later";
+            Directory.CreateDirectory(later);
+            foreach (var file in Directory.GetFiles(appData))
+            {
+                File.Copy(file, Path.Combine(later, Path.GetFileName(file)), true);
+            }
+            return later;
         }
     }
 }
