@@ -19,7 +19,7 @@ namespace Elvotor.Tests
 
             var screen = Program.Start(appData);
             Assert.Contains("OnboardingPage", screen.Text);
-            while (screen.Text.Contains("OnboardingPage"))
+            for (int slide = 0; slide < 4 && screen.Text.Contains("OnboardingPage"); slide++)
             {
                 screen.Do(screen.Text.Contains("Get Started") ? "tap Get Started" : "tap Next");
             }
@@ -35,7 +35,7 @@ namespace Elvotor.Tests
             Assert.Contains("DashboardPage", screen.Text);
             foreach (var tab in new[] { "Home", "Strains", "My Strains", "My Notes", "Health" })
             {
-                Assert.Contains(tab, screen.Text);
+                Assert.Contains($"Tab \"{tab}\"", screen.Text);
             }
             Program.Quit(screen);
         }
