@@ -430,6 +430,8 @@ namespace FormsHost
                         Line(depth, $"Label {Quote(label)}", new Target { Name = label, Tap = tap });
                     else if (!string.IsNullOrEmpty(label))
                         Plain(depth, $"Label {Quote(label)}", label);
+                    foreach (var span in l.FormattedText?.Spans.Where(s => s.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) ?? Enumerable.Empty<Span>())
+                        Line(depth + 1, $"Span {Quote(span.Text)}", new Target { Name = span.Text, Tap = () => span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList().ForEach(t => sendTapped.Invoke(t, new object[] { l })) });
                     return;
                 case Image img when tap != null:
                     Line(depth, $"Image {Quote(Source(img.Source))}", new Target { Name = Source(img.Source), Tap = tap });
@@ -440,6 +442,14 @@ namespace FormsHost
                         new Target { Name = "RefreshView", Tap = rv.IsEnabled ? () => rv.IsRefreshing = true : (Action)null });
                     if (rv.Content != null)
                         Walk(rv.Content, depth);
+                    return;
+                case TableView tv:
+                    for (int si = 0; si < tv.Root.Count; si++)
+                        for (int ri = 0; ri < tv.Root[si].Count; ri++)
+                        {
+                            int ss = si, rr = ri;
+                            WalkCell(tv, tv.Root[si][ri], depth, c => ((ITableViewController)tv).Model.RowSelected(ss, rr));
+                        }
                     return;
                 case ListView lv:
                     Group(depth, "ListView:", tap, () => WalkList(lv, tap == null ? depth : depth + 1));
@@ -487,7 +497,7 @@ namespace FormsHost
                 Walk(controller.FooterElement, depth);
         }
 
-        void WalkCell(ListView lv, Cell cell, int depth, Action<Cell> tapped)
+        void WalkCell(View lv, Cell cell, int depth, Action<Cell> tapped)
         {
             if (cellsShown.Add(cell))
             {
@@ -495,7 +505,7 @@ namespace FormsHost
                 changed = true;
             }
             Action tap = tapped == null || !lv.IsEnabled || !cell.IsEnabled ? null : () => tapped(cell);
-            string selected = tapped != null && lv.SelectedItem != null && Equals(lv.SelectedItem, cell.BindingContext) ? " (selected)" : "";
+            string selected = tapped != null && lv is ListView list && list.SelectedItem != null && Equals(list.SelectedItem, cell.BindingContext) ? " (selected)" : "";
             switch (cell)
             {
                 case TextCell tc:

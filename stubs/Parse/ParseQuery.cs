@@ -78,6 +78,9 @@ namespace Parse
             return Task.FromResult<IEnumerable<T>>(results);
         }
 
+        // The number of objects that meet the constraints, whatever the skip and limit.
+        public Task<int> CountAsync() => Task.FromResult(ParseStore.Rows(className).Count(row => constraints.All(c => c(row))));
+
         static bool Same(object field, object value)
         {
             if (value is ParseObject po)

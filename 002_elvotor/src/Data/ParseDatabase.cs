@@ -939,11 +939,11 @@ namespace elvotor.Data
         /// </summary>
         public static async Task<StrainsModel> GetStrainOfDayAsync()
         {
-            var randomObjectId = new Random().Next(0, 1820);
+            var randomObjectId = new Random().Next(0, await ParseObject.GetQuery("straindatabaseV3").CountAsync());
 
             var query = ParseObject.GetQuery("straindatabaseV3")
                 .OrderBy("name")
-                .Skip(randomObjectId);
+                .Skip(randomObjectId).Limit(1);
 
             var results = await query.FindAsync();
 
@@ -972,7 +972,7 @@ namespace elvotor.Data
             var query = ParseObject.GetQuery("straindatabaseV3")
                                    .OrderBy("objectId")
                                    .WhereContains("strain", straintype)
-                                   .Limit(10).WhereNotContainedIn("ObjectId", DashboardRecommendation.StrainDashboardList);
+                                   .Limit(10).WhereNotContainedIn("objectId", DashboardRecommendation.StrainDashboardList.Select(o => o.ObjectId));
 
             IEnumerable<ParseObject> results = new ParseObject[] { };
             try
@@ -1005,7 +1005,7 @@ namespace elvotor.Data
             var query = ParseObject.GetQuery("straindatabaseV3")
                 .OrderBy("conditions")
                 .WhereContains("conditions", conditionname)
-                .Limit(10).WhereNotContainedIn("ObjectId",DashboardRecommendation.StrainDashboardList);
+                .Limit(10).WhereNotContainedIn("objectId",DashboardRecommendation.StrainDashboardList.Select(o => o.ObjectId));
 
             IEnumerable<ParseObject> results = new ParseObject[] { };
             try
@@ -1039,7 +1039,7 @@ namespace elvotor.Data
             var query = ParseObject.GetQuery("straindatabaseV3")
                 .OrderBy("symptoms")
                 .WhereContains("symptoms", symptomname)
-                .Limit(10).WhereNotContainedIn("ObjectId", DashboardRecommendation.StrainDashboardList);
+                .Limit(10).WhereNotContainedIn("objectId", DashboardRecommendation.StrainDashboardList.Select(o => o.ObjectId));
 
 
             IEnumerable<ParseObject> results = new ParseObject[] { };
@@ -1074,7 +1074,7 @@ namespace elvotor.Data
             var query = ParseObject.GetQuery("straindatabaseV3")
                 .OrderBy("effects")
                 .WhereContains("effects", effectname)
-                .Limit(10).WhereNotContainedIn("ObjectId", DashboardRecommendation.StrainDashboardList);
+                .Limit(10).WhereNotContainedIn("objectId", DashboardRecommendation.StrainDashboardList.Select(o => o.ObjectId));
 
 
             IEnumerable<ParseObject> results = new ParseObject[] { };
