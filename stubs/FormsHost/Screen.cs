@@ -417,6 +417,9 @@ namespace FormsHost
                 case CheckBox cb:
                     Line(depth, "CheckBox " + (cb.IsChecked ? "[x]" : "[ ]") + Disabled(cb.IsEnabled), new Target { Tap = cb.IsEnabled ? () => cb.IsChecked = !cb.IsChecked : (Action)null });
                     return;
+                case RadioButton rb when rb.Content is string:
+                    Line(depth, $"RadioButton {Quote((string)rb.Content)} " + (rb.IsChecked ? "(o)" : "( )") + Disabled(rb.IsEnabled), new Target { Name = (string)rb.Content, Tap = rb.IsEnabled ? () => rb.IsChecked = true : (Action)null });
+                    return;
                 case Picker p:
                     Line(depth, $"Picker {Quote(p.Title)} = {Quote(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "")} ({string.Join("|", p.Items)})" + Disabled(p.IsEnabled),
                         new Target { Name = p.Title, Type = s => p.SelectedIndex = p.Items.IndexOf(p.Items.FirstOrDefault(i => string.Equals(i, s, StringComparison.OrdinalIgnoreCase))) });
