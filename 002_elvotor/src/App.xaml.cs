@@ -313,7 +313,7 @@ namespace elvotor
                         case Model.AppleSignInCredentialState.NotFound:
                             SecureStorage.Remove(AppleUserIdKey);
                             Preferences.Set(LoggedInKey, false);
-                            MainPage = new LogInPage();
+                            MainPage = new NavigationPage(new LogInPage());
                             break;
                     }
                 }

@@ -26,7 +26,7 @@ namespace elvotor.Helpers
             string clientId = Device.RuntimePlatform == Device.iOS ? Constants.iOSClientID : Constants.AndroidClientID;
             string redirectUri = Device.RuntimePlatform == Device.iOS ? Constants.iOSRedirectURL : Constants.AndroidRedirectURL;
 
-            var authenticator = new OAuth2Authenticator(clientId, null, Scope, new Uri(AuthorizeUrl), new Uri(redirectUri), new Uri(AccessTokenUrl), null, true);
+            var authenticator = new OAuth2Authenticator(clientId, null, Scope, new Uri(AuthorizeUrl), new Uri(redirectUri, UriKind.RelativeOrAbsolute), new Uri(AccessTokenUrl), null, true);
             authenticator.Completed += OnAuthCompleted;
             authenticator.Error += OnAuthError;
             AuthenticationState.Authenticator = authenticator;
