@@ -199,7 +199,7 @@ namespace Elvotor.Tests
         {
             var screen = Skipped(NewAppData("e8"));
             screen.Do("tap Strains");
-            screen.Do("tap " + Number(screen.Text, "ToolbarItem \"\""));
+            screen.Do("tap filtericon.png");
             Assert.Contains("Apply (4 Results)", screen.Do("tap Hybrid"));
             Assert.Contains("Apply (3 Results)", screen.Do("tap " + Box(screen.Text, "Relaxed")));
             Assert.Contains("Apply (2 Results)", screen.Do("tap " + Box(screen.Text, "Anxiety")));
@@ -223,7 +223,7 @@ namespace Elvotor.Tests
             var screen = WithData("e9", data => ((JArray)data["straindatabaseV5LEAN"]).Add(
                 Enumerable.Range(0, 140).Select(i => new JObject { ["name"] = $"Zeta {i:000}", ["name2"] = $"zeta {i:000}", ["image"] = "", ["strain"] = "Hybrid" })));
             screen.Do("tap Strains");
-            var all = screen.Do("tap " + Regex.Matches(screen.Text, @"\[(\d+)\] ToolbarItem """"")[1].Groups[1].Value);
+            var all = screen.Do("tap azicon.png");
             Assert.Contains("ViewAllStrainsPage", all);
             Assert.Contains("    Label \"B\"\n", all);
             Assert.Contains("    Label \"Z\"\n", all);
@@ -295,8 +295,8 @@ namespace Elvotor.Tests
             screen.Do("tap Skip for now");
             screen.Do("answer Yes");
             screen.Do("answer Ok");
-            // the dashboard shows its loading popup while it loads
-            for (int i = 0; i < 50 && !screen.Text.Contains("DashboardPage"); i++)
+            // until the dashboard has loaded its carousels
+            for (int i = 0; i < 50 && !screen.Text.Contains("] Frame:"); i++)
             {
                 screen.Do("wait 100");
             }
