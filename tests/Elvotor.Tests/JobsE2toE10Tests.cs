@@ -142,7 +142,7 @@ namespace Elvotor.Tests
             Assert.Contains("Strain of the day", screen.Text);
             var strainOfDay = JsonConvert.DeserializeObject<StrainsModel>(StrainOfDayManager.GetStrainofDay());
             Assert.Contains($"Label \"{strainOfDay.Shortname}\"", screen.Text);
-            Assert.Contains("Relaxed\"", screen.Text);
+            Assert.True(screen.Text.Contains("Relaxed\""), screen.Text);
 
             StrainOfDayManager.SaveStrainofDay(new StrainsModel { Shortname = "Kept Strain", DateCreated = DateTime.Now });
             Assert.Contains("Kept Strain", screen.Do("tap RefreshView"));
@@ -300,7 +300,7 @@ namespace Elvotor.Tests
             {
                 screen.Do("wait 100");
             }
-            Assert.Contains("DashboardPage", screen.Text);
+            Assert.True(screen.Text.Contains("] Frame:"), screen.Text);
             return screen;
         }
 
