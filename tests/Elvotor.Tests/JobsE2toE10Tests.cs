@@ -83,11 +83,13 @@ namespace Elvotor.Tests
         [Fact]
         public void LogInRefusesAWrongPasswordSendsAResetAndLogsInAndOutFromTheMenu()
         {
-            var screen = AtSignIn(NewAppData("e4"));
+            var screen = Skipped(NewAppData("e4"));
             var authenticator = DependencyService.Get<IFirebaseAuthenticator>();
             authenticator.SignUp("ann@example.org", "secret1").Wait();
             authenticator.Logout();
 
+            screen.Do("tap Menu");
+            Assert.Contains("SignInPage", screen.Do("tap Log In"));
             screen.Do("tap Log In");
             screen.Do("type Email ann@example.org");
             screen.Do("type Password wrong");
