@@ -54,7 +54,7 @@ namespace elvotor.Services
             {
                 var savedStrains = await _cacheRepository.GetCacheEntityAsync<List<StrainsModel>>(CacheConstants.SavedStrainsKey,!CrossConnectivity.Current.IsConnected);
                 if (!_loggedin || (!CrossConnectivity.Current.IsConnected && savedStrains != null))
-                    return savedStrains;
+                    return savedStrains ?? new List<StrainsModel>();
 
                 var data = await _firebaseClient.Child("SavedStrains").Child(_userId).OnceAsync<StrainsModel>();
                 return await _cacheRepository.UpdateCacheEntityAsync<List<StrainsModel>>(CacheConstants.SavedStrainsKey, data?.Select(x=>x.Object).ToList());
@@ -148,7 +148,7 @@ namespace elvotor.Services
             {
                 var strainRatings = await _cacheRepository.GetCacheEntityAsync<List<StrainsModel>>(CacheConstants.StrainRatingsKey,!CrossConnectivity.Current.IsConnected);
                 if (!_loggedin || (!CrossConnectivity.Current.IsConnected && strainRatings != null))
-                    return strainRatings;
+                    return strainRatings ?? new List<StrainsModel>();
 
                 var data = await _firebaseClient.Child("StrainRatings").Child(_userId).OnceAsync<StrainsModel>();
                 return await _cacheRepository.UpdateCacheEntityAsync<List<StrainsModel>>(CacheConstants.StrainRatingsKey, data?.Select(x => x.Object).ToList());
@@ -271,7 +271,7 @@ namespace elvotor.Services
             {
                 var strainNotes = await _cacheRepository.GetCacheEntityAsync<List<StrainsModel>>(CacheConstants.StrainNotesKey,!CrossConnectivity.Current.IsConnected);
                 if (!_loggedin || (!CrossConnectivity.Current.IsConnected && strainNotes != null))
-                    return strainNotes;
+                    return strainNotes ?? new List<StrainsModel>();
 
                 var data = await _firebaseClient.Child("StrainNotes").Child(_userId).OnceAsync<StrainsModel>();
                 return await _cacheRepository.UpdateCacheEntityAsync<List<StrainsModel>>(CacheConstants.StrainNotesKey, data?.Select(x => x.Object).ToList());
