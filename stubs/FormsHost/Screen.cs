@@ -453,6 +453,9 @@ namespace FormsHost
                 case Image img when tap != null:
                     Line(depth, $"Image {Quote(Source(img.Source))}", new Target { Name = Source(img.Source), Tap = tap });
                     return;
+                case Image img when img.Source is FileImageSource file && !string.IsNullOrEmpty(file.File):
+                    Plain(depth, $"Image {Quote(file.File)}", file.File);
+                    return;
                 case RefreshView rv when tap == null:
                     // Tapping it stands for the pull that starts a refresh.
                     Line(depth, "RefreshView" + (rv.IsRefreshing ? " (refreshing)" : "") + Disabled(rv.IsEnabled),
@@ -534,6 +537,9 @@ namespace FormsHost
                     Group(depth, $"ViewCell{selected}:", tap, () => Walk(vc.View, tap == null ? depth : depth + 1));
                     break;
             }
+            // The actions a swipe or long press shows.
+            foreach (var action in cell.ContextActions)
+                Line(depth + 1, $"MenuItem {Quote(action.Text)}", new Target { Name = action.Text, Tap = ((IMenuItemController)action).Activate });
         }
 
         void WalkItems(ItemsView iv, int depth)
