@@ -47,7 +47,7 @@ namespace elvotor.Views
                                 await this.Navigation.PushPopupAsync(new LoadingPage());
                                 if (!await PurchaseInApp.InAppPurchase())
                                 {
-                                    return;
+                                    break;
                                 }
                             }
                             catch (Exception)
