@@ -241,7 +241,7 @@ namespace elvotor
                 if (purchases?.Any(p => p.ProductId == productId) == true)
                 {
                     //Was purchased
-                    Application.Current.Properties[Constants.InAppProductId] = true;
+                    Preferences.Set(Constants.InAppProductId, true);
                     await DisplayAlert("Restore Successful", "Your in-app purchase was restored.", "Ok");
                     return true;
 
