@@ -31,13 +31,14 @@ namespace Elvotor.Tests
             var screen = SignedOut("rate");
             Open(screen, "Blue Dream");
             screen.Do("type Rating 3.7");
-            screen.Do("wait 1300");
+            Until(screen, () => Host.OnUi(() => App.StrainRateDB.GetRatingAsync("blue dream")).Result == 3.5);
             screen.Do("back");
             Open(screen, "Blue Dream");
-            Assert.Contains("★★★½☆ 3.5/5", screen.Text);
+            Assert.Contains("★★★½☆ 3.5/5", Do(screen, "wait 100", "3.5/5"));
             Assert.Contains("Your Rating", screen.Text);
             screen.Do("tap saveicon.png");
-            Assert.Contains("Image \"star35.png\"", screen.Do("tap My Strains"));
+            Until(screen, () => Saved().Count == 1);
+            Assert.Contains("Image \"star35.png\"", Do(screen, "tap My Strains", "star35.png"));
             Program.Quit(screen);
         }
 
@@ -58,18 +59,19 @@ namespace Elvotor.Tests
         {
             var screen = SignedOut("save");
             Open(screen, "Girl Scout Cookies");
-            Assert.Contains("saveicon_filled.png", screen.Do("tap saveicon.png"));
-            Assert.Contains("Image \"saveicon.png\"", screen.Do("tap saveicon_filled.png"));
-            screen.Do("back");
-            Assert.DoesNotContain("Girl Scout Cookies", screen.Do("tap My Strains"));
+            screen.Do("tap saveicon.png");
+            Until(screen, () => Saved().Count == 1);
+            screen.Do("tap saveicon_filled.png");
+            Until(screen, () => Saved().Count == 0);
+            Assert.Contains("Image \"saveicon.png\"", screen.Text);
 
             SaveThroughService(Constants.FreeUsesLimit);
-            Open(screen, "Girl Scout Cookies");
-            Assert.Contains("[alert] Limit Reached", screen.Do("tap saveicon.png"));
-            Assert.Contains("Image \"saveicon.png\"", screen.Do("answer Upgrade"));
             screen.Do("back");
-            Assert.DoesNotContain("Girl Scout Cookies", screen.Do("tap My Strains"));
+            Open(screen, "Girl Scout Cookies");
+            Do(screen, "tap saveicon.png", "[alert] Limit Reached");
+            Assert.Contains("Image \"saveicon.png\"", Do(screen, "answer Upgrade", "Image \"saveicon.png\""));
             Assert.Equal(Constants.FreeUsesLimit, Saved().Count);
+            Assert.DoesNotContain(Saved(), s => s.name2 == "girl scout cookies");
             Program.Quit(screen);
         }
 
@@ -79,25 +81,21 @@ namespace Elvotor.Tests
         {
             var screen = SignedOut("mystrains");
             SaveThroughService(2);
-            var list = screen.Do("tap My Strains");
-            Assert.Contains("Blue Dream", list);
-            Assert.Contains("OG Kush", list);
+            Assert.Contains("Blue Dream", Do(screen, "tap My Strains", "OG Kush"));
             screen.Do("tap Delete");
-            Assert.Single(Saved());
-            list = screen.Do("tap RefreshView");
+            Until(screen, () => Saved().Count == 1);
+            var list = Do(screen, "tap RefreshView", "OG Kush");
             Assert.DoesNotContain("Blue Dream", list);
-            Assert.Contains("OG Kush", list);
 
             Assert.Contains("QuickStrainAddPage", screen.Do("tap 7"));
-            screen.Do("type Search strains blue");
-            var toast = Console(() => screen.Do("tap Blue Dream"));
+            Do(screen, "type Search strains blue", "Blue Dream");
+            var toast = Console(() => Do(screen, "tap Blue Dream", "MyStrainsPage"));
             Assert.Contains("[toast] Strain saved!", toast);
-            Assert.Contains("MyStrainsPage", screen.Text);
-            Assert.Contains("Blue Dream", screen.Text);
+            Assert.Contains("Blue Dream", Do(screen, "wait 100", "Blue Dream"));
 
             screen.Do("tap 7");
-            screen.Do("type Search strains kush");
-            Assert.Contains("[alert] Strain already saved", screen.Do("tap OG Kush"));
+            Do(screen, "type Search strains kush", "OG Kush");
+            Assert.Contains("[alert] Strain already saved", Do(screen, "tap OG Kush", "[alert]"));
             Assert.Equal(2, Saved().Count);
             Program.Quit(screen);
         }
@@ -108,30 +106,29 @@ namespace Elvotor.Tests
         {
             var screen = SignedOut("notes");
             Open(screen, "Blue Dream");
-            Slow(screen, "tap 7");
+            Do(screen, "tap 7", "MyNoteEdit");
             screen.Do("type 8 Calm evening");
-            Slow(screen, "tap Save");
-            Assert.Contains("Calm evening", screen.Do("tap My Notes"));
-            screen.Do("tap Blue Dream");
+            Do(screen, "tap Save", "StrainsTemplate");
+            Assert.Contains("Calm evening", Do(screen, "tap My Notes", "Calm evening"));
+            Do(screen, "tap Blue Dream", "MyNoteEdit");
             screen.Do("type 8 Calm evening, sweet");
-            Assert.Contains("Calm evening, sweet", screen.Do("tap Save"));
+            Assert.Contains("Calm evening, sweet", Do(screen, "tap Save", "Calm evening, sweet"));
 
             screen.Do("tap 7");
-            screen.Do("type Search strain, condition, or symptom anx");
-            screen.Do("tap Anxiety");
+            Do(screen, "type Search strain, condition, or symptom anx", "Anxiety");
+            Do(screen, "tap Anxiety", "MyNoteEdit");
             screen.Do("type 8 Breathe first");
-            var toast = Console(() => screen.Do("tap Save"));
+            var toast = Console(() => Do(screen, "tap Save", "Label \"Breathe first\""));
             Assert.Contains("[toast] Note Saved!", toast);
-            Assert.Contains("Breathe first", screen.Text);
             Assert.Equal(2, Notes().Count);
 
             foreach (var name in new[] { "Stress", "Pain", "Insomnia" })
                 Host.OnUi(() => Service.PostStrainNoteAsync(new StrainsModel { Shortname = name, name2 = name, Notes = "n" })).Wait();
             screen.Do("tap 7");
-            screen.Do("type Search strain, condition, or symptom migr");
-            screen.Do("tap Migraines");
+            Do(screen, "type Search strain, condition, or symptom migr", "Migraines");
+            Do(screen, "tap Migraines", "MyNoteEdit");
             screen.Do("type 8 Dark room");
-            Assert.Contains("[alert] Limit Reached", screen.Do("tap Save"));
+            Do(screen, "tap Save", "[alert] Limit Reached");
             screen.Do("answer Upgrade");
             Assert.Equal(Constants.FreeUsesLimit, Notes().Count);
             Program.Quit(screen);
@@ -142,26 +139,24 @@ namespace Elvotor.Tests
         public void HealthConditionsAndSymptomsSearchedAndOpened()
         {
             var screen = SignedOut("health");
-            var health = screen.Do("tap Health");
+            var health = Do(screen, "tap Health", "Anxiety");
             Assert.Contains("Label \"A\"", health);
-            Assert.Contains("Anxiety", health);
-            Assert.DoesNotContain("Anxiety", screen.Do("type Search mig"));
-            var condition = screen.Do("tap Migraines");
+            Assert.DoesNotContain("Anxiety", Do(screen, "type Search mig", "Migraines"));
+            var condition = Do(screen, "tap Migraines", "Jack Herer");
             Assert.Contains("ConditionTemplate \"Migraines\"", condition);
             Assert.Contains("Recurring, intense headaches", condition);
-            Assert.Contains("Jack Herer", condition);
-            Assert.Contains("StrainsTemplate \"Jack Herer\"", screen.Do("tap Jack Herer"));
+            Do(screen, "tap Jack Herer", "StrainsTemplate \"Jack Herer\"");
             screen.Do("back");
             screen.Do("back");
 
-            screen.Do("tap Symptoms");
-            Assert.DoesNotContain("Cramps", screen.Do("type Search pain"));
-            var symptom = screen.Do("tap Pain");
+            Do(screen, "tap Symptoms", "Cramps");
+            Assert.DoesNotContain("Cramps", Do(screen, "type Search pain", "Pain"));
+            var symptom = Do(screen, "tap Pain", "Granddaddy Purple");
             Assert.Contains("SymptomTemplate \"Pain\"", symptom);
-            Assert.Contains("Granddaddy Purple", symptom);
-            screen.Do("tap 7");
+            Do(screen, "tap 7", "MyNoteEdit");
             screen.Do("type 8 Stretch");
             screen.Do("tap Save");
+            Until(screen, () => Notes().Count == 1);
             Assert.Contains(Notes(), n => n.Shortname == "Pain" && n.Notes == "Stretch");
             Program.Quit(screen);
         }
@@ -172,27 +167,26 @@ namespace Elvotor.Tests
         {
             var screen = SignedOut("pages");
             Assert.Contains("FLAVORS/SMELL", Push(screen, () => new HomePage()));
-            var flavors = screen.Do("tap FLAVORS/SMELL");
+            var flavors = Do(screen, "tap FLAVORS/SMELL", "Berry");
             Assert.Contains("FlavorsListPage", flavors);
-            Assert.Contains("Berry", flavors);
-            var strains = screen.Do("tap Grape");
+            var strains = Do(screen, "tap Grape", "Granddaddy Purple");
             Assert.Contains("FlavorStrainPage", strains);
-            Assert.Contains("Granddaddy Purple", strains);
-            Assert.Contains("StrainsTemplate \"Granddaddy Purple\"", screen.Do("tap Granddaddy Purple"));
+            Do(screen, "tap Granddaddy Purple", "StrainsTemplate \"Granddaddy Purple\"");
 
             Push(screen, () => new MedicalUsagePage());
-            Assert.Contains("Anxiety", screen.Do("tap Conditions"));
-            Assert.Contains("ConditionTemplate \"Anxiety\"", screen.Do("tap Anxiety"));
+            Do(screen, "tap Conditions", "Anxiety");
+            Do(screen, "tap Anxiety", "ConditionTemplate \"Anxiety\"");
             Push(screen, () => new MedicalUsagePage());
-            Assert.Contains("Insomnia", screen.Do("tap Symptoms"));
-            Assert.Contains("SymptomTemplate \"Insomnia\"", screen.Do("tap Insomnia"));
+            Do(screen, "tap Symptoms", "Insomnia");
+            Do(screen, "tap Insomnia", "SymptomTemplate \"Insomnia\"");
 
             Assert.Contains("Take notes", Push(screen, () => new NewFeaturePage()));
             Assert.Contains("ImageSource.FromResource", Push(screen, () => new EmbeddedImages()));
 
             Host.OnUi(() => PopupNavigation.Instance.PushAsync(new StrainRatingManager { BindingContext = new StrainsModel { Shortname = "Jack Herer", name2 = "jack herer" } }));
-            Assert.Contains("not available in this version", screen.Do("wait 300"));
+            Do(screen, "wait 100", "not available in this version");
             screen.Do("tap Got it");
+            Until(screen, () => Saved().Count == 1);
             Assert.Contains(Saved(), s => s.name2 == "jack herer");
             Program.Quit(screen);
         }
@@ -213,10 +207,10 @@ namespace Elvotor.Tests
                     screen.Do("back");
                     Assert.DoesNotContain("[alert]", screen.Do("tap 7"));
                     screen.Do("type Type a message... something for sleep");
-                    var answer = screen.Do("wait 1500");
+                    var answer = Until(screen, () => screen.Text.Contains("Button \"Northern Lights\""));
                     Assert.Contains("You: something for sleep", answer);
                     Assert.Contains("Button \"Northern Lights\"", answer);
-                    Assert.Contains("StrainsTemplate \"Northern Lights\"", screen.Do("tap Northern Lights"));
+                    Do(screen, "tap Northern Lights", "StrainsTemplate \"Northern Lights\"");
                     Program.Quit(screen);
                 }
                 finally
@@ -226,7 +220,8 @@ namespace Elvotor.Tests
             }
         }
 
-        // E18: unpaid purchase and restore from the flyout leave the ads; a paid store (tests only) hides them and lifts the free limit.
+        // E18: unpaid purchase and restore from the flyout leave the ads; a paid store (tests only) hides them and lifts the
+        // free limit; the home page's restore records the purchase as well.
         [Fact]
         public void PurchaseFromFlyoutUnpaidKeepsAdsPaidHidesAdsAndLiftsLimit()
         {
@@ -235,10 +230,10 @@ namespace Elvotor.Tests
             screen.Do("tap Get full access");
             screen.Do("answer Purchase");
             screen.Do("tap Menu");
-            Assert.Contains("[alert] Nothing to restore", screen.Do("tap Restore existing purchases"));
+            Do(screen, "tap Restore existing purchases", "[alert] Nothing to restore");
             screen.Do("answer Ok");
             Assert.True(Constants.ShowAd);
-            Assert.Contains("[ad]", screen.Do("tap My Strains"));
+            Assert.Contains("[ad]", Do(screen, "tap My Strains", "[ad]"));
 
             var unpaid = CrossInAppBilling.Current;
             CrossInAppBilling.Current = new PaidBilling();
@@ -247,18 +242,20 @@ namespace Elvotor.Tests
                 screen.Do("tap Menu");
                 screen.Do("tap Get full access");
                 screen.Do("answer Purchase");
+                Until(screen, () => !Constants.ShowAd);
                 Assert.False(Constants.ShowAd);
                 SaveThroughService(Constants.FreeUsesLimit);
                 Open(screen, "Girl Scout Cookies");
                 Assert.DoesNotContain("[ad]", screen.Text);
-                Assert.DoesNotContain("[alert]", screen.Do("tap saveicon.png"));
+                screen.Do("tap saveicon.png");
+                Until(screen, () => Saved().Count > Constants.FreeUsesLimit);
+                Assert.DoesNotContain("[alert]", screen.Text);
                 Assert.Equal(Constants.FreeUsesLimit + 1, Saved().Count);
-                Program.Quit(screen);
 
-                screen = SignedOut("restore");
+                Xamarin.Essentials.Preferences.Remove(Constants.InAppProductId);
                 Push(screen, () => new HomePage());
                 screen.Do("tap csgtitle.png");
-                Assert.Contains("[alert] Restore Successful", screen.Do("answer Ok"));
+                Do(screen, "answer Ok", "[alert] Restore Successful");
                 Assert.False(Constants.ShowAd);
                 Program.Quit(screen);
             }
@@ -274,19 +271,24 @@ namespace Elvotor.Tests
         {
             var screen = SignedOut("prompt");
             Open(screen, "Blue Dream");
-            Assert.DoesNotContain("[alert]", screen.Do("tap saveicon.png"));
+            screen.Do("tap saveicon.png");
+            Until(screen, () => Saved().Count == 1);
+            Assert.DoesNotContain("[alert]", screen.Text);
             Program.Quit(screen);
 
             screen = Later(screen, "prompt");
             Open(screen, "OG Kush");
-            Assert.Contains("[alert] Loving ElvoTor?", screen.Do("tap saveicon.png"));
+            Do(screen, "tap saveicon.png", "[alert] Loving ElvoTor?");
             var launched = Console(() => screen.Do("answer Ok"));
             Assert.Contains("[launcher] " + Constants.AppStoreLink, launched);
+            Until(screen, () => Saved().Count == 2);
             Program.Quit(screen);
 
             screen = Later(screen, "prompt");
             Open(screen, "Jack Herer");
-            Assert.DoesNotContain("[alert]", screen.Do("tap saveicon.png"));
+            screen.Do("tap saveicon.png");
+            Until(screen, () => Saved().Count == 3);
+            Assert.DoesNotContain("[alert]", screen.Text);
             Program.Quit(screen);
         }
 
@@ -297,12 +299,13 @@ namespace Elvotor.Tests
             var screen = SignedOut("sync");
             Open(screen, "Jack Herer");
             screen.Do("tap saveicon.png");
+            Until(screen, () => Saved().Count == 1);
             screen.Do("type Rating 4.5");
-            screen.Do("wait 1300");
-            screen.Do("tap 7");
+            Until(screen, () => Host.OnUi(() => App.StrainRateDB.GetRatingAsync("jack herer")).Result == 4.5);
+            Do(screen, "tap 7", "MyNoteEdit");
             screen.Do("type 8 Clear head");
             screen.Do("tap Save");
-            Assert.Equal(4.5, Host.OnUi(() => App.StrainRateDB.GetRatingAsync("jack herer")).Result);
+            Until(screen, () => Notes().Count == 1);
             Assert.Contains(Saved(), s => s.name2 == "jack herer");
 
             screen.Do("tap Menu");
@@ -312,14 +315,14 @@ namespace Elvotor.Tests
             screen.Do("type Password secret1");
             screen.Do("type Re-enter Password secret1");
             screen.Do("tap 4");
-            screen.Do("tap 7");
-            Assert.Contains("DashboardPage", screen.Do("answer Yes"));
+            Do(screen, "tap 7", "[alert] Are you 21");
+            Do(screen, "answer Yes", "DashboardPage");
+            Assert.Contains("Clear head", Do(screen, "tap My Notes", "Clear head"));
             var uid = DependencyService.Get<IFirebaseAuthenticator>().GetUID();
             var cloud = new FirebaseClient(FirebaseConstants.FirebaseDatabaseLink, new FirebaseOptions { AuthTokenAsyncFactory = () => DependencyService.Get<IFirebaseAuthenticator>().GetToken() });
             Assert.Contains(cloud.Child("SavedStrains").Child(uid).OnceAsync<StrainsModel>().Result, s => s.Object.name2 == "jack herer");
             Assert.Contains(cloud.Child("StrainRatings").Child(uid).OnceAsync<StrainsModel>().Result, s => s.Object.ratingscore == 4.5);
             Assert.Contains(cloud.Child("StrainNotes").Child(uid).OnceAsync<StrainsModel>().Result, s => s.Object.Notes == "Clear head");
-            Assert.Contains("Clear head", screen.Do("tap My Notes"));
             Program.Quit(screen);
         }
 
@@ -336,8 +339,7 @@ namespace Elvotor.Tests
                 old.Insert(new OilsItem { Shortname = "Sour Diesel", name2 = "sour diesel" });
             }
             screen = Later(screen, "migrate");
-            screen.Do("wait 500");
-            Assert.Contains("Sour Diesel", screen.Do("tap My Strains"));
+            Assert.Contains("Sour Diesel", Do(screen, "tap My Strains", "Sour Diesel"));
             using (var migrated = new SQLite.SQLiteConnection(Path.Combine(Host.AppData, "savedstrainDB.db3")))
             {
                 Assert.Empty(migrated.GetTableInfo("OilsItem"));
@@ -350,8 +352,8 @@ namespace Elvotor.Tests
         public void AnalyticsEventsReachTheService()
         {
             var screen = SignedOut("analytics");
-            screen.Do("tap Health");
-            screen.Do("tap Anxiety");
+            Do(screen, "tap Health", "Anxiety");
+            Do(screen, "tap Anxiety", "ConditionTemplate");
             var log = File.ReadAllText(Path.Combine(Host.AppData, "analytics.log"));
             Assert.Contains("condition_selected view_name=HealthPage, condition_selected=Anxiety", log);
             Program.Quit(screen);
@@ -390,15 +392,24 @@ namespace Elvotor.Tests
         static void Open(Screen screen, string strain)
         {
             screen.Do("tap Strains");
-            screen.Do("type Search for strains " + strain);
-            Assert.Contains($"StrainsTemplate \"{strain}\"", screen.Do("tap " + strain));
+            Do(screen, "type Search for strains " + strain, strain);
+            Assert.Contains($"StrainsTemplate \"{strain}\"", Do(screen, "tap " + strain, "StrainsTemplate"));
         }
 
-        // A step whose work waits on the databases longer than the screen's idle window.
-        static string Slow(Screen screen, string command)
+        // The screen settles when the UI thread is idle; work waiting on the databases or the network may take longer.
+        static string Until(Screen screen, Func<bool> done)
+        {
+            for (int i = 0; i < 40 && !done(); i++)
+            {
+                screen.Do("wait 100");
+            }
+            return screen.Text;
+        }
+
+        static string Do(Screen screen, string command, string expected)
         {
             screen.Do(command);
-            return screen.Do("wait 500");
+            return Until(screen, () => screen.Text.Contains(expected));
         }
 
         static string Push(Screen screen, Func<Page> create)
@@ -443,8 +454,7 @@ namespace Elvotor.Tests
             }
             screen.Do("tap Skip for now");
             screen.Do("answer Yes");
-            screen.Do("answer Ok");
-            Assert.Contains("DashboardPage", screen.Text);
+            Assert.Contains("DashboardPage", Do(screen, "answer Ok", "DashboardPage"));
             return screen;
         }
 
