@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -68,6 +69,13 @@ namespace FormsHost
                 current = screen;
                 screen.Subscribe();
                 screen.App = create();
+                var modals = new ModalNavigation();
+                screen.App.NavigationProxy.Inner = modals;
+                screen.App.PropertyChanged += (s, e) =>
+                {
+                    if (e.PropertyName == nameof(Application.MainPage))
+                        modals.Clear();
+                };
             });
             screen.Settle();
             return screen;
@@ -297,8 +305,8 @@ namespace FormsHost
                         Line(0, $"Tab \"{child.Title}\"" + (child == tabs.CurrentPage ? " *" : ""), new Target { Name = child.Title, Tap = () => tabs.CurrentPage = child });
             }
             foreach (var item in chain.SelectMany(p => p.ToolbarItems))
-                Line(0, $"ToolbarItem \"{item.Text}\"" + Disabled(((IMenuItemController)item).IsEnabled),
-                    new Target { Name = item.Text, Tap = ((IMenuItemController)item).IsEnabled ? ((IMenuItemController)item).Activate : (Action)null });
+                Line(0, $"ToolbarItem {Quote(ItemName(item))}" + Disabled(((IMenuItemController)item).IsEnabled),
+                    new Target { Name = ItemName(item), Tap = ((IMenuItemController)item).IsEnabled ? ((IMenuItemController)item).Activate : (Action)null });
             foreach (var child in ((IElementController)last).LogicalChildren)
                 Walk(child, 0);
             foreach (var (view, views) in itemViews)
@@ -465,6 +473,15 @@ namespace FormsHost
                     if (rv.Content != null)
                         Walk(rv.Content, depth);
                     return;
+                case TableView tv:
+                    foreach (var section in tv.Root)
+                    {
+                        if (!string.IsNullOrEmpty(section.Title))
+                            Plain(depth, $"Section {Quote(section.Title)}", section.Title);
+                        foreach (var cell in section)
+                            WalkCell(tv, cell, depth, cell is ViewCell ? null : (Action<Cell>)(c => ((ITableViewController)tv).Model.RowSelected(c)));
+                    }
+                    return;
                 case ListView lv:
                     Group(depth, "ListView:", tap, () => WalkList(lv, tap == null ? depth : depth + 1));
                     return;
@@ -484,6 +501,8 @@ namespace FormsHost
                     Walk(child, tap == null ? depth : depth + 1);
             });
         }
+
+        static string ItemName(ToolbarItem item) => string.IsNullOrEmpty(item.Text) ? Source(item.IconImageSource) : item.Text;
 
         static string Source(ImageSource source) => source is FileImageSource f ? f.File : source is UriImageSource u ? u.Uri?.ToString() : source?.GetType().Name;
 
@@ -515,15 +534,15 @@ namespace FormsHost
                 Walk(controller.FooterElement, depth);
         }
 
-        void WalkCell(ListView lv, Cell cell, int depth, Action<Cell> tapped)
+        void WalkCell(View owner, Cell cell, int depth, Action<Cell> tapped)
         {
             if (cellsShown.Add(cell))
             {
                 ((ICellController)cell).SendAppearing();
                 changed = true;
             }
-            Action tap = tapped == null || !lv.IsEnabled || !cell.IsEnabled ? null : () => tapped(cell);
-            string selected = tapped != null && lv.SelectedItem != null && Equals(lv.SelectedItem, cell.BindingContext) ? " (selected)" : "";
+            Action tap = tapped == null || !owner.IsEnabled || !cell.IsEnabled ? null : () => tapped(cell);
+            string selected = tapped != null && owner is ListView lv && lv.SelectedItem != null && Equals(lv.SelectedItem, cell.BindingContext) ? " (selected)" : "";
             switch (cell)
             {
                 case TextCell tc:
@@ -622,5 +641,44 @@ namespace FormsHost
             }
             Walk(view, depth);
         }
+    }
+
+    // The platform's navigation under the Application: it holds the modal pages, and a new main page clears them,
+    // as a phone's platform does when its root page is set. Pages are pushed in a NavigationPage, not here.
+    sealed class ModalNavigation : INavigation
+    {
+        readonly List<Page> modals = new List<Page>();
+
+        public IReadOnlyList<Page> ModalStack => modals.ToList();
+        public IReadOnlyList<Page> NavigationStack => new List<Page>();
+
+        public void Clear() => modals.Clear();
+
+        public Task PushModalAsync(Page page) => PushModalAsync(page, true);
+
+        public Task PushModalAsync(Page page, bool animated)
+        {
+            modals.Add(page);
+            return Task.CompletedTask;
+        }
+
+        public Task<Page> PopModalAsync() => PopModalAsync(true);
+
+        public Task<Page> PopModalAsync(bool animated)
+        {
+            var page = modals[modals.Count - 1];
+            modals.RemoveAt(modals.Count - 1);
+            return Task.FromResult(page);
+        }
+
+        static InvalidOperationException NoNavigationPage() => new InvalidOperationException("PushAsync is not supported globally, use a NavigationPage.");
+        public void InsertPageBefore(Page page, Page before) => throw NoNavigationPage();
+        public void RemovePage(Page page) => throw NoNavigationPage();
+        public Task<Page> PopAsync() => throw NoNavigationPage();
+        public Task<Page> PopAsync(bool animated) => throw NoNavigationPage();
+        public Task PopToRootAsync() => throw NoNavigationPage();
+        public Task PopToRootAsync(bool animated) => throw NoNavigationPage();
+        public Task PushAsync(Page page) => throw NoNavigationPage();
+        public Task PushAsync(Page page, bool animated) => throw NoNavigationPage();
     }
 }
