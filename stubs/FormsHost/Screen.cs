@@ -488,10 +488,6 @@ namespace FormsHost
                 case ItemsView iv:
                     Group(depth, iv.GetType().Name + ":", tap, () => WalkItems(iv, tap == null ? depth : depth + 1));
                     return;
-                case TableView tv:
-                    foreach (var cell in tv.Root.SelectMany(section => section).OfType<ViewCell>().Where(c => c.View != null))
-                        Walk(cell.View, depth);
-                    return;
             }
             Group(depth, element.GetType().Name + ":", tap, () =>
             {
