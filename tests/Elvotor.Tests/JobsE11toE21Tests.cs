@@ -1,0 +1,494 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading.Tasks;
+using elvotor;
+using elvotor.AppConstants;
+using elvotor.Interface;
+using elvotor.Interfaces;
+using elvotor.Linux;
+using Firebase.Database;
+using Firebase.Database.Query;
+using FormsHost;
+using Plugin.InAppBilling;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+using Xunit;
+
+namespace Elvotor.Tests
+{
+    // E11-E21: ratings, saves, My Strains, notes, health, flavors and unopened pages, chat, purchase, rating prompt,
+    // sync and analytics, each from the head's start, signed out past the onboarding unless said otherwise.
+    public class JobsE11toE21Tests
+    {
+        // E11: a typed rating is kept in half stars, shown again when the strain is opened again and as stars in My Strains.
+        [Fact]
+        public void RatingKeptInHalfStarsShownAgainAndInMyStrains()
+        {
+            var screen = SignedOut("rate");
+            Open(screen, "Blue Dream");
+            screen.Do("type Rating 3.7");
+            Until(screen, () => Host.OnUi(() => App.StrainRateDB.GetRatingAsync("blue dream")).Result == 3.5);
+            screen.Do("back");
+            Open(screen, "Blue Dream");
+            Assert.Contains("★★★½☆ 3.5/5", Do(screen, "wait 100", "3.5/5"));
+            Assert.Contains("Your Rating", screen.Text);
+            screen.Do("tap saveicon.png");
+            Until(screen, () => Saved().Count == 1);
+            Assert.Contains("Image \"star35.png\"", Do(screen, "tap My Strains", "star35.png"));
+            Program.Quit(screen);
+        }
+
+        // The stars My Strains shows for each half-star rating.
+        [Theory]
+        [InlineData(0.5, "star05.png")]
+        [InlineData(2.5, "star25.png")]
+        [InlineData(4.0, "star40.png")]
+        [InlineData(5.0, "star50.png")]
+        public void StarPickerShowsTheHalfStarImage(double rating, string image)
+        {
+            Assert.Equal(image, ((FileImageSource)new StarPicker().Convert(rating, typeof(ImageSource), null, null)).File);
+        }
+
+        // E12: save and unsave; past the free limit the purchase is offered, the billing stand-in answers unpaid and the save is refused.
+        [Fact]
+        public void SaveUnsaveAndPastFreeLimitUnpaidSaveRefused()
+        {
+            var screen = SignedOut("save");
+            Open(screen, "Girl Scout Cookies");
+            screen.Do("tap saveicon.png");
+            Until(screen, () => Saved().Count == 1);
+            screen.Do("tap saveicon_filled.png");
+            Until(screen, () => Saved().Count == 0);
+            Assert.Contains("Image \"saveicon.png\"", screen.Text);
+
+            SaveThroughService(Constants.FreeUsesLimit);
+            screen.Do("back");
+            Open(screen, "Girl Scout Cookies");
+            Do(screen, "tap saveicon.png", "[alert] Limit Reached");
+            Assert.Contains("Image \"saveicon.png\"", Do(screen, "answer Upgrade", "Image \"saveicon.png\""));
+            Assert.Equal(Constants.FreeUsesLimit, Saved().Count);
+            Assert.DoesNotContain(Saved(), s => s.name2 == "girl scout cookies");
+            Program.Quit(screen);
+        }
+
+        // E13: My Strains lists saved strains, deletes by the swipe action, refreshes, quick adds with "+" and toasts.
+        [Fact]
+        public void MyStrainsDeleteRefreshAndQuickAdd()
+        {
+            var screen = SignedOut("mystrains");
+            SaveThroughService(2);
+            Assert.Contains("Blue Dream", Do(screen, "tap My Strains", "OG Kush"));
+            screen.Do("tap Delete");
+            Until(screen, () => Saved().Count == 1);
+            var list = Do(screen, "tap RefreshView", "OG Kush");
+            Assert.DoesNotContain("Blue Dream", list);
+
+            Assert.Contains("QuickStrainAddPage", screen.Do("tap 7"));
+            Do(screen, "type Search strains blue", "Blue Dream");
+            var toast = Console(() => Do(screen, "tap Blue Dream", "MyStrainsPage"));
+            Assert.Contains("[toast] Strain saved!", toast);
+            Assert.Contains("Blue Dream", Do(screen, "wait 100", "Blue Dream"));
+
+            screen.Do("tap 7");
+            Do(screen, "type Search strains kush", "OG Kush");
+            Assert.Contains("[alert] Strain already saved", Do(screen, "tap OG Kush", "[alert]"));
+            Assert.Equal(2, Saved().Count);
+            Program.Quit(screen);
+        }
+
+        // E14: a note added from a strain's page, listed, edited, quick added from the grouped search; past the free limit refused unpaid.
+        [Fact]
+        public void NotesAddEditListQuickAddAndFreeLimit()
+        {
+            var screen = SignedOut("notes");
+            Open(screen, "Blue Dream");
+            Do(screen, "tap 7", "MyNoteEdit");
+            screen.Do("type 8 Calm evening");
+            Do(screen, "tap Save", "StrainsTemplate");
+            Assert.Contains("Calm evening", Do(screen, "tap My Notes", "Calm evening"));
+            Do(screen, "tap Blue Dream", "MyNoteEdit");
+            screen.Do("type 8 Calm evening, sweet");
+            Assert.Contains("Calm evening, sweet", Do(screen, "tap Save", "Calm evening, sweet"));
+
+            screen.Do("tap 7");
+            Do(screen, "type Search strain, condition, or symptom anx", "Anxiety");
+            Do(screen, "tap Anxiety", "MyNoteEdit");
+            screen.Do("type 8 Breathe first");
+            var toast = Console(() => Do(screen, "tap Save", "Label \"Breathe first\""));
+            Assert.Contains("[toast] Note Saved!", toast);
+            Assert.Equal(2, Notes().Count);
+
+            foreach (var name in new[] { "Stress", "Pain", "Insomnia" })
+                Host.OnUi(() => Service.PostStrainNoteAsync(new StrainsModel { Shortname = name, name2 = name, Notes = "n" })).Wait();
+            screen.Do("tap 7");
+            Do(screen, "type Search strain, condition, or symptom migr", "Migraines");
+            Do(screen, "tap Migraines", "MyNoteEdit");
+            screen.Do("type 8 Dark room");
+            Do(screen, "tap Save", "[alert] Limit Reached");
+            screen.Do("answer Upgrade");
+            Assert.Equal(Constants.FreeUsesLimit, Notes().Count);
+            Program.Quit(screen);
+        }
+
+        // E15: conditions and symptoms grouped by letter, searched, opened with description, best strains and note button.
+        [Fact]
+        public void HealthConditionsAndSymptomsSearchedAndOpened()
+        {
+            var screen = SignedOut("health");
+            var health = Do(screen, "tap Health", "Anxiety");
+            Assert.Contains("Label \"A\"", health);
+            Assert.DoesNotContain("Anxiety", Do(screen, "type Search mig", "Migraines"));
+            var condition = Do(screen, "tap Migraines", "Jack Herer");
+            Assert.Contains("ConditionTemplate \"Migraines\"", condition);
+            Assert.Contains("Recurring, intense headaches", condition);
+            Do(screen, "tap Jack Herer", "StrainsTemplate \"Jack Herer\"");
+            screen.Do("back");
+            screen.Do("back");
+
+            Do(screen, "tap Symptoms", "Cramps");
+            Assert.DoesNotContain("Cramps", Do(screen, "type Search pain", "Pain"));
+            var symptom = Do(screen, "tap Pain", "Granddaddy Purple");
+            Assert.Contains("SymptomTemplate \"Pain\"", symptom);
+            Do(screen, "tap 7", "MyNoteEdit");
+            screen.Do("type 8 Stretch");
+            screen.Do("tap Save");
+            Until(screen, () => Notes().Count == 1);
+            Assert.Contains(Notes(), n => n.Shortname == "Pain" && n.Notes == "Stretch");
+            Program.Quit(screen);
+        }
+
+        // E16: the pages no menu opens still open when pushed and do what their code does (flavors through the home page).
+        [Fact]
+        public void PagesNoMenuOpensOpenAndWork()
+        {
+            var screen = SignedOut("pages");
+            Assert.Contains("FLAVORS/SMELL", Push(screen, () => new HomePage()));
+            var flavors = Do(screen, "tap FLAVORS/SMELL", "Berry");
+            Assert.Contains("FlavorsListPage", flavors);
+            var strains = Do(screen, "tap Grape", "Granddaddy Purple");
+            Assert.Contains("FlavorStrainPage", strains);
+            Do(screen, "tap Granddaddy Purple", "StrainsTemplate \"Granddaddy Purple\"");
+
+            Push(screen, () => new MedicalUsagePage());
+            Do(screen, "tap Conditions", "Anxiety");
+            Do(screen, "tap Anxiety", "ConditionTemplate \"Anxiety\"");
+            Push(screen, () => new MedicalUsagePage());
+            Do(screen, "tap Symptoms", "Insomnia");
+            Do(screen, "tap Insomnia", "SymptomTemplate \"Insomnia\"");
+
+            Assert.Contains("Take notes", Push(screen, () => new NewFeaturePage()));
+            Assert.Contains("ImageSource.FromResource", Push(screen, () => new EmbeddedImages()));
+
+            Host.OnUi(() => PopupNavigation.Instance.PushAsync(new StrainRatingManager { BindingContext = new StrainsModel { Shortname = "Jack Herer", name2 = "jack herer" } }));
+            Do(screen, "wait 100", "not available in this version");
+            screen.Do("tap Got it");
+            Until(screen, () => Saved().Count == 1);
+            Assert.Contains(Saved(), s => s.name2 == "jack herer");
+            Program.Quit(screen);
+        }
+
+        // E17: the first-open notice once, a message answered by the assistant stand-in with suggestions, a suggestion opens its strain.
+        [Fact]
+        public void ChatAnswersWithSuggestionsThatOpenTheStrain()
+        {
+            var port = FreePort();
+            using (AssistantServer.Server.Start(port))
+            {
+                Environment.SetEnvironmentVariable("ASSISTANT_URL", $"http://127.0.0.1:{port}/");
+                try
+                {
+                    var screen = SignedOut("chat");
+                    Assert.Contains("[alert] Welcome to ElvoTor Chat!", screen.Do("tap 7"));
+                    screen.Do("answer Ok");
+                    screen.Do("back");
+                    Assert.DoesNotContain("[alert]", screen.Do("tap 7"));
+                    screen.Do("type Type a message... something for sleep");
+                    var answer = Until(screen, () => screen.Text.Contains("Button \"Northern Lights\""));
+                    Assert.Contains("You: something for sleep", answer);
+                    Assert.Contains("Button \"Northern Lights\"", answer);
+                    Do(screen, "tap Northern Lights", "StrainsTemplate \"Northern Lights\"");
+                    Program.Quit(screen);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("ASSISTANT_URL", null);
+                }
+            }
+        }
+
+        // E18: unpaid purchase and restore from the flyout leave the ads; a paid store (tests only) hides them and lifts the
+        // free limit; the home page's restore records the purchase as well.
+        [Fact]
+        public void PurchaseFromFlyoutUnpaidKeepsAdsPaidHidesAdsAndLiftsLimit()
+        {
+            var screen = SignedOut("purchase");
+            screen.Do("tap Menu");
+            screen.Do("tap Get full access");
+            screen.Do("answer Purchase");
+            screen.Do("tap Menu");
+            Do(screen, "tap Restore existing purchases", "[alert] Nothing to restore");
+            screen.Do("answer Ok");
+            Assert.True(Constants.ShowAd);
+            Assert.Contains("[ad]", Do(screen, "tap My Strains", "[ad]"));
+
+            var unpaid = CrossInAppBilling.Current;
+            CrossInAppBilling.Current = new PaidBilling();
+            try
+            {
+                screen.Do("tap Menu");
+                screen.Do("tap Get full access");
+                screen.Do("answer Purchase");
+                Until(screen, () => !Constants.ShowAd);
+                Assert.False(Constants.ShowAd);
+                SaveThroughService(Constants.FreeUsesLimit);
+                Open(screen, "Girl Scout Cookies");
+                Assert.DoesNotContain("[ad]", screen.Text);
+                screen.Do("tap saveicon.png");
+                Until(screen, () => Saved().Count > Constants.FreeUsesLimit);
+                Assert.DoesNotContain("[alert]", screen.Text);
+                Assert.Equal(Constants.FreeUsesLimit + 1, Saved().Count);
+
+                Xamarin.Essentials.Preferences.Remove(Constants.InAppProductId);
+                Push(screen, () => new HomePage());
+                screen.Do("tap csgtitle.png");
+                Do(screen, "answer Ok", "[alert] Restore Successful");
+                Assert.False(Constants.ShowAd);
+                Program.Quit(screen);
+            }
+            finally
+            {
+                CrossInAppBilling.Current = unpaid;
+            }
+        }
+
+        // E19: the rating prompt on a save from the second launch on, until it was answered for this version.
+        [Fact]
+        public void RatingPromptOncePerVersion()
+        {
+            var screen = SignedOut("prompt");
+            Open(screen, "Blue Dream");
+            screen.Do("tap saveicon.png");
+            Until(screen, () => Saved().Count == 1);
+            Assert.DoesNotContain("[alert]", screen.Text);
+            Program.Quit(screen);
+
+            screen = Later(screen, "prompt");
+            Open(screen, "OG Kush");
+            Do(screen, "tap saveicon.png", "[alert] Loving ElvoTor?");
+            var launched = Console(() => screen.Do("answer Ok"));
+            Assert.Contains("[launcher] " + Constants.AppStoreLink, launched);
+            Until(screen, () => Saved().Count == 2);
+            Program.Quit(screen);
+
+            screen = Later(screen, "prompt");
+            Open(screen, "Jack Herer");
+            screen.Do("tap saveicon.png");
+            Until(screen, () => Saved().Count == 3);
+            Assert.DoesNotContain("[alert]", screen.Text);
+            Program.Quit(screen);
+        }
+
+        // E20: saves, ratings and notes made signed out are read from SQLite and the cache, and uploaded after sign-in.
+        [Fact]
+        public void SignedOutDataUploadedAfterSignIn()
+        {
+            var screen = SignedOut("sync");
+            Open(screen, "Jack Herer");
+            screen.Do("tap saveicon.png");
+            Until(screen, () => Saved().Count == 1);
+            screen.Do("type Rating 4.5");
+            Until(screen, () => Host.OnUi(() => App.StrainRateDB.GetRatingAsync("jack herer")).Result == 4.5);
+            Do(screen, "tap 7", "MyNoteEdit");
+            screen.Do("type 8 Clear head");
+            screen.Do("tap Save");
+            Until(screen, () => Notes().Count == 1);
+            Assert.Contains(Saved(), s => s.name2 == "jack herer");
+
+            screen.Do("tap Menu");
+            screen.Do("tap Log In");
+            screen.Do("tap Sign Up");
+            screen.Do("type Email Address sync@example.org");
+            screen.Do("type Password secret1");
+            screen.Do("type Re-enter Password secret1");
+            screen.Do("tap 4");
+            Do(screen, "tap 7", "[alert] Are you 21");
+            Do(screen, "answer Yes", "DashboardPage");
+            Assert.Contains("Clear head", Do(screen, "tap My Notes", "Clear head"));
+            var uid = DependencyService.Get<IFirebaseAuthenticator>().GetUID();
+            var cloud = new FirebaseClient(FirebaseConstants.FirebaseDatabaseLink, new FirebaseOptions { AuthTokenAsyncFactory = () => DependencyService.Get<IFirebaseAuthenticator>().GetToken() });
+            Assert.Contains(cloud.Child("SavedStrains").Child(uid).OnceAsync<StrainsModel>().Result, s => s.Object.name2 == "jack herer");
+            Assert.Contains(cloud.Child("StrainRatings").Child(uid).OnceAsync<StrainsModel>().Result, s => s.Object.ratingscore == 4.5);
+            Assert.Contains(cloud.Child("StrainNotes").Child(uid).OnceAsync<StrainsModel>().Result, s => s.Object.Notes == "Clear head");
+            Program.Quit(screen);
+        }
+
+        // E20: an old OilsItem table is moved into the strains table when the database opens.
+        [Fact]
+        public void OldOilsItemTableMigrated()
+        {
+            var screen = SignedOut("migrate");
+            Program.Quit(screen);
+            var file = Path.Combine(Host.AppData, "savedstrainDB.db3");
+            using (var old = new SQLite.SQLiteConnection(file))
+            {
+                old.CreateTable<OilsItem>();
+                old.Insert(new OilsItem { Shortname = "Sour Diesel", name2 = "sour diesel" });
+            }
+            screen = Later(screen, "migrate");
+            Assert.Contains("Sour Diesel", Do(screen, "tap My Strains", "Sour Diesel"));
+            using (var migrated = new SQLite.SQLiteConnection(Path.Combine(Host.AppData, "savedstrainDB.db3")))
+            {
+                Assert.Empty(migrated.GetTableInfo("OilsItem"));
+            }
+            Program.Quit(screen);
+        }
+
+        // E21: events reach the head's analytics service with the names of AnalyticsOptions.
+        [Fact]
+        public void AnalyticsEventsReachTheService()
+        {
+            var screen = SignedOut("analytics");
+            Do(screen, "tap Health", "Anxiety");
+            Do(screen, "tap Anxiety", "ConditionTemplate");
+            var log = File.ReadAllText(Path.Combine(Host.AppData, "analytics.log"));
+            Assert.Contains("condition_selected view_name=HealthPage, condition_selected=Anxiety", log);
+            Program.Quit(screen);
+        }
+
+        // The billing store a test may put in place: every purchase made, and found again on restore.
+        sealed class PaidBilling : IInAppBilling
+        {
+            public Task<bool> ConnectAsync(bool enablePendingPurchases = true) => Task.FromResult(true);
+
+            public Task<InAppBillingPurchase> PurchaseAsync(string productId, ItemType itemType, string obfuscatedAccountId = null, string obfuscatedProfileId = null) =>
+                Task.FromResult(new InAppBillingPurchase { ProductId = productId });
+
+            public Task<System.Collections.Generic.IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType) =>
+                Task.FromResult<System.Collections.Generic.IEnumerable<InAppBillingPurchase>>(new[] { new InAppBillingPurchase { ProductId = Constants.InAppProductId } });
+
+            public Task DisconnectAsync() => Task.CompletedTask;
+        }
+
+        static IFirebaseService Service => DependencyService.Get<IFirebaseService>();
+
+        static System.Collections.Generic.List<StrainsModel> Saved() => Host.OnUi(() => Service.GetSavedStrainsAsync()).Result;
+
+        static System.Collections.Generic.List<StrainsModel> Notes() => Host.OnUi(() => Service.GetStrainNotesAsync()).Result;
+
+        // Saves the first strains of the data file through the app's service, as the strain pages do.
+        static void SaveThroughService(int count)
+        {
+            foreach (var name in new[] { "blue dream", "og kush", "granddaddy purple", "northern lights", "sour diesel", "jack herer" }.Where(n => !Saved().Exists(s => s.name2 == n)).Take(count - Saved().Count))
+            {
+                Host.OnUi(async () => await Service.PostSavedStrainAsync(await App.parseManager.GetCompleteSelectedStrainDataAsync(name))).Wait();
+            }
+        }
+
+        // Through the Strains tab's search.
+        static void Open(Screen screen, string strain)
+        {
+            screen.Do("tap Strains");
+            Do(screen, "type Search for strains " + strain, strain);
+            Assert.Contains($"StrainsTemplate \"{strain}\"", Do(screen, "tap " + strain, "StrainsTemplate"));
+        }
+
+        // The screen settles when the UI thread is idle; work waiting on the databases or the network may take longer.
+        static string Until(Screen screen, Func<bool> done)
+        {
+            for (int i = 0; i < 40 && !done(); i++)
+            {
+                screen.Do("wait 100");
+            }
+            return screen.Text;
+        }
+
+        static string Do(Screen screen, string command, string expected)
+        {
+            screen.Do(command);
+            return Until(screen, () => screen.Text.Contains(expected));
+        }
+
+        static string Push(Screen screen, Func<Page> create)
+        {
+            Host.OnUi(() => ((TabbedPage)((Xamarin.Forms.MasterDetailPage)screen.App.MainPage).Detail).CurrentPage.Navigation.PushAsync(create()));
+            return screen.Do("wait 300");
+        }
+
+        static string Console(Func<string> act)
+        {
+            var output = System.Console.Out;
+            var captured = new StringWriter();
+            System.Console.SetOut(captured);
+            try
+            {
+                act();
+            }
+            finally
+            {
+                System.Console.SetOut(output);
+            }
+            return captured.ToString();
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        // A fresh folder, first launch past the onboarding, then "Skip for now" to the tabs, signed out.
+        static Screen SignedOut(string name)
+        {
+            NewProcess();
+            var screen = Program.Start(Path.Combine(Path.GetTempPath(), $"elvotor-{name}-{Guid.NewGuid():N}"));
+            for (int slide = 0; slide < 4 && screen.Text.Contains("OnboardingPage"); slide++)
+            {
+                screen.Do(screen.Text.Contains("Get Started") ? "tap Get Started" : "tap Next");
+            }
+            screen.Do("tap Skip for now");
+            screen.Do("answer Yes");
+            Assert.Contains("DashboardPage", Do(screen, "answer Ok", "DashboardPage"));
+            return screen;
+        }
+
+        // A later launch on the data the last one left (a folder of its own, as the platform tracks versions once per folder).
+        static Screen Later(Screen last, string name)
+        {
+            var later = Path.Combine(Path.GetTempPath(), $"elvotor-{name}-{Guid.NewGuid():N}");
+            Directory.CreateDirectory(later);
+            foreach (var file in Directory.GetFiles(Host.AppData))
+            {
+                File.Copy(file, Path.Combine(later, Path.GetFileName(file)));
+            }
+            NewProcess();
+            var screen = Program.Start(later);
+            if (screen.Text.Contains("SignInPage"))
+            {
+                screen.Do("tap Skip for now");
+                screen.Do("answer Yes");
+                screen.Do("answer Ok");
+            }
+            return screen;
+        }
+
+        // What a new process starts with: the app's databases not yet opened, its keys not yet suffixed with the version, no prompt shown.
+        static void NewProcess()
+        {
+            foreach (var field in new[] { "database", "notesdatabase", "strainratingdatabase" })
+            {
+                typeof(App).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
+            typeof(RatingManager).GetField("ShowedPrompt", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            Constants.popupversion = "Popup";
+            Constants.AppOpenedCount = "AppOpenedCount";
+            Constants.CurrentVersionStrainSaves = "Saves";
+        }
+    }
+}
