@@ -84,7 +84,8 @@ namespace Elvotor.Tests
             Assert.Contains("Blue Dream", Do(screen, "tap My Strains", "OG Kush"));
             screen.Do("tap Delete");
             Until(screen, () => Saved().Count == 1);
-            var list = Do(screen, "tap RefreshView", "OG Kush");
+            screen.Do("tap RefreshView");
+            var list = Until(screen, () => screen.Text.Contains("OG Kush") && !screen.Text.Contains("Blue Dream"));
             Assert.DoesNotContain("Blue Dream", list);
 
             Assert.Contains("QuickStrainAddPage", screen.Do("tap 7"));
@@ -317,9 +318,11 @@ namespace Elvotor.Tests
             screen.Do("tap 4");
             Do(screen, "tap 7", "[alert] Are you 21");
             Do(screen, "answer Yes", "DashboardPage");
-            Assert.Contains("Clear head", Do(screen, "tap My Notes", "Clear head"));
             var uid = DependencyService.Get<IFirebaseAuthenticator>().GetUID();
             var cloud = new FirebaseClient(FirebaseConstants.FirebaseDatabaseLink, new FirebaseOptions { AuthTokenAsyncFactory = () => DependencyService.Get<IFirebaseAuthenticator>().GetToken() });
+            // the upload runs beside the tabs' own loading: My Notes shows the note once it is in the cloud
+            Until(screen, () => cloud.Child("StrainNotes").Child(uid).OnceAsync<StrainsModel>().Result.Any());
+            Assert.Contains("Clear head", Do(screen, "tap My Notes", "Clear head"));
             Assert.Contains(cloud.Child("SavedStrains").Child(uid).OnceAsync<StrainsModel>().Result, s => s.Object.name2 == "jack herer");
             Assert.Contains(cloud.Child("StrainRatings").Child(uid).OnceAsync<StrainsModel>().Result, s => s.Object.ratingscore == 4.5);
             Assert.Contains(cloud.Child("StrainNotes").Child(uid).OnceAsync<StrainsModel>().Result, s => s.Object.Notes == "Clear head");

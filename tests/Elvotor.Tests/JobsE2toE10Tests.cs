@@ -144,10 +144,11 @@ namespace Elvotor.Tests
             Assert.Contains("Strain of the day", screen.Text);
             var strainOfDay = JsonConvert.DeserializeObject<StrainsModel>(StrainOfDayManager.GetStrainofDay());
             Assert.Contains($"Label \"{strainOfDay.Shortname}\"", screen.Text);
-            Assert.True(screen.Text.Contains("Relaxed\""), screen.Text);
+            Assert.True(Until(screen, "Relaxed\"").Contains("Relaxed\""), screen.Text);
 
             StrainOfDayManager.SaveStrainofDay(new StrainsModel { Shortname = "Kept Strain", DateCreated = DateTime.Now });
-            Assert.Contains("Kept Strain", screen.Do("tap RefreshView"));
+            screen.Do("tap RefreshView");
+            Assert.Contains("Kept Strain", Until(screen, "Kept Strain"));
             StrainOfDayManager.SaveStrainofDay(new StrainsModel { Shortname = "Kept Strain", DateCreated = DateTime.Now.AddDays(-1) });
             screen.Do("tap RefreshView");
             Assert.NotEqual("Kept Strain", JsonConvert.DeserializeObject<StrainsModel>(StrainOfDayManager.GetStrainofDay()).Shortname);
@@ -298,12 +299,18 @@ namespace Elvotor.Tests
             screen.Do("answer Yes");
             screen.Do("answer Ok");
             // until the dashboard has loaded its carousels
-            for (int i = 0; i < 50 && !screen.Text.Contains("] Frame:"); i++)
+            Assert.True(Until(screen, "] Frame:").Contains("] Frame:"), screen.Text);
+            return screen;
+        }
+
+        // The dashboard and the lists load after the screen settles: the screen once it shows expected, or after a while.
+        static string Until(Screen screen, string expected)
+        {
+            for (int i = 0; i < 50 && !screen.Text.Contains(expected); i++)
             {
                 screen.Do("wait 100");
             }
-            Assert.True(screen.Text.Contains("] Frame:"), screen.Text);
-            return screen;
+            return screen.Text;
         }
 
         // The tabs on the sample data of the Parse stand-in changed by change, as a data file named by PARSE_DATA.
