@@ -482,7 +482,7 @@ namespace Elvotor.Tests
         }
 
         // What a new process starts with: the app's databases not yet opened, its keys not yet suffixed with the version, no prompt shown.
-        static void NewProcess()
+        internal static void NewProcess()
         {
             foreach (var field in new[] { "database", "notesdatabase", "strainratingdatabase" })
             {

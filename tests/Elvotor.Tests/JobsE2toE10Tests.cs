@@ -23,6 +23,9 @@ namespace Elvotor.Tests
     // each driven on the text screen of the app as its head starts it.
     public class JobsE2toE10Tests
     {
+        // Each test starts as a new process would: the app's statics of an earlier test are dropped.
+        public JobsE2toE10Tests() => JobsE11toE21Tests.NewProcess();
+
         [Fact]
         public void OnboardingSlidesLeadToSignInOnceAndOnlyTheChatSlideAfterAnUpdate()
         {

@@ -12,6 +12,9 @@ namespace Elvotor.Tests
     // E1: App chooses onboarding (first launch of a version), the sign-in page, or the flyout with tabs (signed in).
     public class StartTests
     {
+        // Each test starts as a new process would: the app's statics of an earlier test are dropped.
+        public StartTests() => JobsE11toE21Tests.NewProcess();
+
         [Fact]
         public async Task StartShowsOnboardingThenSignInThenTabsWhenSignedIn()
         {
