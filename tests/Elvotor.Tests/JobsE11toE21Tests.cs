@@ -90,7 +90,7 @@ namespace Elvotor.Tests
 
             Assert.Contains("QuickStrainAddPage", screen.Do("tap 7"));
             Do(screen, "type Search strains blue", "Blue Dream");
-            var toast = Console(() => Do(screen, "tap Blue Dream", "MyStrainsPage"));
+            var toast = Console(printed => { screen.Do("tap Blue Dream"); Until(screen, () => printed.ToString().Contains("[toast]")); });
             Assert.Contains("[toast] Strain saved!", toast);
             Assert.Contains("Blue Dream", Do(screen, "wait 100", "Blue Dream"));
 
@@ -119,7 +119,7 @@ namespace Elvotor.Tests
             Do(screen, "type Search strain, condition, or symptom anx", "Anxiety");
             Do(screen, "tap Anxiety", "MyNoteEdit");
             screen.Do("type 8 Breathe first");
-            var toast = Console(() => Do(screen, "tap Save", "Label \"Breathe first\""));
+            var toast = Console(printed => { Do(screen, "tap Save", "Label \"Breathe first\""); Until(screen, () => printed.ToString().Contains("[toast]")); });
             Assert.Contains("[toast] Note Saved!", toast);
             Assert.Equal(2, Notes().Count);
 
@@ -280,7 +280,7 @@ namespace Elvotor.Tests
             screen = Later(screen, "prompt");
             Open(screen, "OG Kush");
             Do(screen, "tap saveicon.png", "[alert] Loving ElvoTor?");
-            var launched = Console(() => screen.Do("answer Ok"));
+            var launched = Console(printed => { screen.Do("answer Ok"); Until(screen, () => printed.ToString().Contains("[launcher]")); });
             Assert.Contains("[launcher] " + Constants.AppStoreLink, launched);
             Until(screen, () => Saved().Count == 2);
             Program.Quit(screen);
@@ -421,14 +421,14 @@ namespace Elvotor.Tests
             return screen.Do("wait 300");
         }
 
-        static string Console(Func<string> act)
+        static string Console(Action<StringWriter> act)
         {
             var output = System.Console.Out;
             var captured = new StringWriter();
             System.Console.SetOut(captured);
             try
             {
-                act();
+                act(captured);
             }
             finally
             {

@@ -147,7 +147,10 @@ namespace Elvotor.Tests
             Assert.Contains("Strain of the day", screen.Text);
             var strainOfDay = JsonConvert.DeserializeObject<StrainsModel>(StrainOfDayManager.GetStrainofDay());
             Assert.Contains($"Label \"{strainOfDay.Shortname}\"", screen.Text);
-            Assert.True(Until(screen, "Relaxed\"").Contains("Relaxed\""), screen.Text);
+            // the carousels the dashboard computed are shown, each under its title
+            Assert.NotEmpty(Constants.CurrentRecommendedStrains);
+            foreach (var title in Constants.CurrentRecommendedStrains.Keys)
+                Assert.Contains($"\"{title}\"", Until(screen, $"\"{title}\""));
 
             StrainOfDayManager.SaveStrainofDay(new StrainsModel { Shortname = "Kept Strain", DateCreated = DateTime.Now });
             screen.Do("tap RefreshView");
