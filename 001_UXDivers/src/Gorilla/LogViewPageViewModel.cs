@@ -208,11 +208,12 @@ namespace UXDivers.Gorilla
         }
 
         /// <summary>
-        /// Any add or clear simply makes the binding re-read the whole LogContent.
+        /// Any add or clear simply makes the binding re-read the whole LogContent, on the UI thread:
+        /// messages are logged from any thread.
         /// </summary>
         void LogChangedHandler(object sender, LogEventArgs e)
         {
-            RaisePropertyChanged("LogContent");
+            Device.BeginInvokeOnMainThread(() => RaisePropertyChanged("LogContent"));
         }
     }
 }
