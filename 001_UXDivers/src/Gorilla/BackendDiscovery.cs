@@ -68,11 +68,13 @@ namespace UXDivers.Gorilla
 				if (_udp != null)
 					return;
 				var address = IPAddress.Parse(Environment.GetEnvironmentVariable(AddressVariable) ?? "127.0.0.1");
-				_udp = IPAddress.IsLoopback(address) ? new UdpClient(new IPEndPoint(address, 0)) : new UdpClient(address.AddressFamily);
-				_cts = new CancellationTokenSource();
+				var udp = IPAddress.IsLoopback(address) ? new UdpClient(new IPEndPoint(address, 0)) : new UdpClient(address.AddressFamily);
+				var cts = new CancellationTokenSource();
+				_udp = udp;
+				_cts = cts;
 				_servers.Clear();
-				Task.Run(() => Probing(_udp, new IPEndPoint(address, port), _cts.Token));
-				Task.Run(() => Listening(_udp));
+				Task.Run(() => Probing(udp, new IPEndPoint(address, port), cts.Token));
+				Task.Run(() => Listening(udp));
 			}
 			Logger.LogVerbose("[Discovery] Started on port {0}.", port);
 		}
