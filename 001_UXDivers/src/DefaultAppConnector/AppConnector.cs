@@ -61,10 +61,10 @@ namespace DefaultAppConnector
                 SetMainPage(previous);
                 if (previous == _connectionPage)
                     Coordinator.Instance.PlayerStatus = PlayerVisualStatus.ConnectionPage;
-                else if (previous == _shownPage)
-                    Coordinator.Instance.PlayerStatus = PlayerVisualStatus.Page;
                 else if (previous == _errorPage)
                     Coordinator.Instance.PlayerStatus = PlayerVisualStatus.ErrorPage;
+                else
+                    Coordinator.Instance.PlayerStatus = PlayerVisualStatus.Page;
             };
         }
 

@@ -68,7 +68,7 @@ namespace UXDivers.Gorilla
 				if (_udp != null)
 					return;
 				var address = IPAddress.Parse(Environment.GetEnvironmentVariable(AddressVariable) ?? "127.0.0.1");
-				var udp = IPAddress.IsLoopback(address) ? new UdpClient(new IPEndPoint(address, 0)) : new UdpClient(address.AddressFamily);
+				var udp = new UdpClient(0, address.AddressFamily);
 				var cts = new CancellationTokenSource();
 				_udp = udp;
 				_cts = cts;
@@ -85,9 +85,10 @@ namespace UXDivers.Gorilla
 			{
 				if (_udp == null)
 					return;
-				_cts.Cancel();
-				_udp.Dispose();
+				var udp = _udp;
 				_udp = null;
+				_cts.Cancel();
+				udp.Dispose();
 			}
 			Logger.LogVerbose("[Discovery] Stopped.");
 		}

@@ -847,7 +847,7 @@ namespace UXDivers.Gorilla {
                 }
             } catch (Exception ex) {
                 Logger.LogError (ex, "Show current page / setup");
-                ProcessRuntimeException (String.Format (SR.PageRenderingError, page?.GetType ().FullName, ex.Message), ex).Forget ();
+                ProcessRuntimeException (String.Format (SR.PageRenderingError, _currentPage?.GetType ().FullName, ex.Message), ex).Forget ();
                 if (TargetUpdateCancelled != null) {
                     Logger.LogVerbose ("[Coordinator] Notifing TargetUpdateCancelled.");
                     TargetUpdateCancelled (this, null);
@@ -866,7 +866,7 @@ namespace UXDivers.Gorilla {
                 async (ex) => {
                     if (ex != null) {
                         Logger.LogVerbose ("[Coordinator] Exception '{0}' occurred while displaying page.", ex.Message);
-                        ProcessRuntimeException (String.Format (SR.PageRenderingError, page?.GetType ().FullName, ex.Message), ex).Forget ();
+                        ProcessRuntimeException (String.Format (SR.PageRenderingError, _currentPage?.GetType ().FullName, ex.Message), ex).Forget ();
                         if (TargetUpdateCancelled != null) {
                             Logger.LogVerbose ("[Coordinator] Notifing TargetUpdateCancelled.");
                             TargetUpdateCancelled (this, null);

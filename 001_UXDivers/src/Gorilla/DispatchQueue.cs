@@ -32,21 +32,18 @@ namespace UXDivers.Gorilla
 
         Task Dispatch(ServerMessage message)
         {
-            var done = new TaskCompletionSource<bool>();
-            Device.BeginInvokeOnMainThread(() =>
+            return Device.InvokeOnMainThreadAsync(() =>
             {
                 try
                 {
                     _dispatcher(message);
-                    done.SetResult(true);
                 }
                 catch (Exception ex)
                 {
                     Logger.LogError(ex, "[Dispatch] Error handling server message.");
-                    done.SetException(ex);
+                    throw;
                 }
             });
-            return done.Task;
         }
     }
 }

@@ -23,7 +23,7 @@ namespace UXDivers.Gorilla
             // Each message is appended to the payload's error list through Coordinator. It is
             // tagged with area Xaml, scope Player and the payload's targetId.
             Payload.errors = Coordinator.AddRuntimeError(Payload.errors,
-                Coordinator.CreateIssue(message, null, area: "Xaml", scope: "Player", targetId: Payload.targetId, absolutePath: null));
+                Coordinator.CreateIssue(message, null, Coordinator.AreaXaml, Coordinator.ScopePlayer, Payload.targetId));
         }
     }
 }

@@ -1,7 +1,6 @@
 /*
  * Base of the player's view models: property change notification, and what the app connector
- * gives every page (title, version, navigation bar colour, its images) plus the environment info
- * of the platform.
+ * gives every page (title, version) plus the environment info of the platform.
  */
 using System;
 using System.ComponentModel;
@@ -13,15 +12,12 @@ namespace UXDivers.Gorilla
 {
     internal abstract class ViewModelBase : INotifyPropertyChanged
     {
-        readonly Func<Images, ImageSource> _imageResolver;
         IEnvironmentInfo _environmentInfo;
 
         protected ViewModelBase(Func<Images, ImageSource> imageResolver, string applicationTitle, string version, Color? navigationBarColor)
         {
-            _imageResolver = imageResolver;
             ApplicationTitle = applicationTitle;
             Version = version;
-            NavigationBarColor = navigationBarColor;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -32,13 +28,6 @@ namespace UXDivers.Gorilla
         public string ApplicationTitle { get; private set; }
 
         public string Version { get; private set; }
-
-        public Color? NavigationBarColor { get; private set; }
-
-        public ImageSource Logo
-        {
-            get { return _imageResolver == null ? null : _imageResolver(Images.Logo); }
-        }
 
         /// <summary>
         /// The platform's IEnvironmentInfo; null when the platform registered none.
