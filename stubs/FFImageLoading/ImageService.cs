@@ -105,7 +105,7 @@ namespace FFImageLoading
                         response.EnsureSuccessStatusCode();
                         var bytes = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                         Directory.CreateDirectory(Path.GetDirectoryName(file));
-                        var temp = file + ".part";
+                        var temp = file + "." + Guid.NewGuid().ToString("N") + ".part";
                         File.WriteAllBytes(temp, bytes);
                         if (File.Exists(file))
                             File.Delete(file);

@@ -21,7 +21,7 @@ namespace FormsHost
     {
         static readonly BlockingCollection<(Action action, bool quiet)> queue = new BlockingCollection<(Action, bool)>();
         static Thread ui;
-        static long executed, pending, lastActivity;
+        static long pending, lastActivity;
 
         public static string AppData { get; private set; }
         public static bool QuitRequested { get; internal set; }
@@ -59,10 +59,7 @@ namespace FormsHost
                 finally
                 {
                     if (!quiet)
-                    {
-                        Interlocked.Increment(ref executed);
                         Interlocked.Exchange(ref lastActivity, Environment.TickCount64);
-                    }
                     Interlocked.Decrement(ref pending);
                 }
             }
@@ -104,8 +101,6 @@ namespace FormsHost
             error?.Throw();
             return result;
         }
-
-        internal static long Executed => Interlocked.Read(ref executed);
 
         // Waits until the UI thread has had nothing to do for idleMs (or the deadline passed).
         internal static void WaitIdle(int idleMs, long deadline)

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -19,8 +18,6 @@ namespace FormsHost
     {
         internal const int IdleMs = 300;
         const int CapMs = 15000;
-        static readonly PropertyInfo platformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-        static readonly MethodInfo sendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         static Screen current;
 
         sealed class Target
@@ -51,7 +48,7 @@ namespace FormsHost
         readonly List<Dialog> dialogs = new List<Dialog>();
         readonly List<Page> shown = new List<Page>();
         readonly HashSet<Cell> cellsShown = new HashSet<Cell>();
-        readonly Dictionary<ItemsView, Dictionary<object, View>> itemViews = new Dictionary<ItemsView, Dictionary<object, View>>();
+        Dictionary<ItemsView, Dictionary<object, View>> itemViews = new Dictionary<ItemsView, Dictionary<object, View>>();
         Dictionary<ItemsView, Dictionary<object, View>> usedItemViews;
         List<Page> chain = new List<Page>();
         StringBuilder text;
@@ -212,24 +209,16 @@ namespace FormsHost
                 dialog.Dismiss();
                 return;
             }
-            var flyout = chain.FirstOrDefault(p => p is FlyoutPage f && f.IsPresented || p is MasterDetailPage m && m.IsPresented);
+            var flyout = chain.OfType<FlyoutPage>().FirstOrDefault(f => f.IsPresented);
             if (flyout != null)
             {
-                SetPresented(flyout, false);
+                flyout.IsPresented = false;
                 return;
             }
             var modals = App.MainPage?.Navigation.ModalStack;
             var top = modals?.Count > 0 ? modals[modals.Count - 1] : App.MainPage;
             if (top != null && !top.SendBackButtonPressed() && modals.Count > 0)
                 App.MainPage.Navigation.PopModalAsync();
-        }
-
-        static void SetPresented(Page page, bool presented)
-        {
-            if (page is FlyoutPage f)
-                f.IsPresented = presented;
-            else
-                ((MasterDetailPage)page).IsPresented = presented;
         }
 
         // Waits until the UI thread is idle, prints the page on top, and again if printing made the app do something.
@@ -281,12 +270,9 @@ namespace FormsHost
                 changed = true;
             }
             foreach (var page in visible)
-                if (page is IFlyoutPageController f && f.DetailBounds != screen || page is IMasterDetailPageController m && m.DetailBounds != screen)
+                if (page is IFlyoutPageController f && f.DetailBounds != screen)
                 {
-                    if (page is IFlyoutPageController fc)
-                        fc.DetailBounds = fc.FlyoutBounds = screen;
-                    else
-                        ((IMasterDetailPageController)page).DetailBounds = ((IMasterDetailPageController)page).MasterBounds = screen;
+                    f.DetailBounds = f.FlyoutBounds = screen;
                     page.ForceLayout();
                     changed = true;
                 }
@@ -297,10 +283,10 @@ namespace FormsHost
             text.Append(string.IsNullOrEmpty(last.Title) ? "" : $" \"{last.Title}\"").Append(" ==\n");
             foreach (var page in chain)
             {
-                if (page is FlyoutPage || page is MasterDetailPage)
+                if (page is FlyoutPage f)
                 {
-                    bool presented = page is FlyoutPage f ? f.IsPresented : ((MasterDetailPage)page).IsPresented;
-                    Line(0, presented ? "Menu (open)" : "Menu", new Target { Name = "Menu", Tap = () => SetPresented(page, !presented) });
+                    bool presented = f.IsPresented;
+                    Line(0, presented ? "Menu (open)" : "Menu", new Target { Name = "Menu", Tap = () => f.IsPresented = !presented });
                 }
                 if (page is TabbedPage tabs)
                     foreach (var child in tabs.Children)
@@ -314,9 +300,7 @@ namespace FormsHost
             foreach (var (view, views) in itemViews)
                 foreach (var v in views.Values.Except(usedItemViews.TryGetValue(view, out var used) ? used.Values : Enumerable.Empty<View>()))
                     view.RemoveLogicalChild(v);
-            itemViews.Clear();
-            foreach (var pair in usedItemViews)
-                itemViews[pair.Key] = pair.Value;
+            itemViews = usedItemViews;
             if (dialogs.Count > 0)
                 text.Append(dialogs[0].Line).Append('\n');
             return text.ToString().TrimEnd();
@@ -338,7 +322,6 @@ namespace FormsHost
                 list.Add(page);
                 page = page is IPageContainer<Page> container ? container.CurrentPage
                     : page is FlyoutPage f ? (f.IsPresented ? f.Flyout : f.Detail)
-                    : page is MasterDetailPage m ? (m.IsPresented ? m.Master : m.Detail)
                     : null;
             }
             return list;
@@ -349,7 +332,6 @@ namespace FormsHost
         {
             var inner = page is IPageContainer<Page> container ? new[] { container.CurrentPage }
                 : page is FlyoutPage f ? new[] { f.Flyout, f.Detail }
-                : page is MasterDetailPage m ? new[] { m.Master, m.Detail }
                 : new Page[0];
             return new[] { page }.Concat(inner.Where(p => p != null).SelectMany(Visible));
         }
@@ -363,9 +345,9 @@ namespace FormsHost
 
         void Enable(VisualElement element)
         {
-            if (!((IVisualElementController)element).IsPlatformEnabled)
+            if (!element.IsPlatformEnabled)
             {
-                platformEnabled.SetValue(element, true);
+                element.IsPlatformEnabled = true;
                 changed |= element is Page;
             }
         }
@@ -415,7 +397,7 @@ namespace FormsHost
             }
             var view = element as View;
             var taps = view?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() ?? new List<TapGestureRecognizer>();
-            Action tap = taps.Count == 0 || !view.IsEnabled ? null : () => taps.ForEach(t => sendTapped.Invoke(t, new object[] { view }));
+            Action tap = taps.Count == 0 || !view.IsEnabled ? null : () => taps.ForEach(t => t.SendTapped(view));
             switch (element)
             {
                 case Button b:
@@ -453,7 +435,7 @@ namespace FormsHost
                     Line(depth, $"DatePicker = {dp.Date:yyyy-MM-dd}" + Disabled(dp.IsEnabled), new Target { Type = !dp.IsEnabled ? null : s => dp.Date = DateTime.Parse(s) });
                     return;
                 case Label l:
-                    string label = l.Text ?? (l.FormattedText == null ? null : string.Concat(l.FormattedText.Spans.Select(s => s.Text)));
+                    string label = l.Text ?? l.FormattedText?.ToString();
                     if (tap != null)
                         Line(depth, $"Label {Quote(label)}", new Target { Name = label, Tap = tap });
                     else if (!string.IsNullOrEmpty(label))
@@ -462,7 +444,7 @@ namespace FormsHost
                     {
                         var spanTaps = span.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
                         if (spanTaps.Count > 0 && l.IsEnabled)
-                            Line(depth + 1, $"Span {Quote(span.Text)}", new Target { Name = span.Text, Tap = () => spanTaps.ForEach(t => sendTapped.Invoke(t, new object[] { l })) });
+                            Line(depth + 1, $"Span {Quote(span.Text)}", new Target { Name = span.Text, Tap = () => spanTaps.ForEach(t => t.SendTapped(l)) });
                     }
                     return;
                 case Image img when tap != null:

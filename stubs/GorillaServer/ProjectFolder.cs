@@ -120,9 +120,10 @@ namespace GorillaServer
         }
 
         /// <summary>
-        /// Everything the player needs to show the target, every part marked as affected.
+        /// Everything the player needs to show the target, every part marked as affected, with the
+        /// errors that <see cref="Check"/> found.
         /// </summary>
-        public JObject Update()
+        public JObject Update(JArray errors)
         {
             var data = Read(_target == null ? null : Path.ChangeExtension(_target, ".json"));
             if (data != _data)
@@ -130,12 +131,11 @@ namespace GorillaServer
                 _data = data;
                 _sampleDataId++;
             }
-            var errors = Check();
             var payload = Base(new[] { _target, AppXamlPath, Path.ChangeExtension(_target ?? "", ".json") }
                 .Concat(Directory.GetFiles(Folder, "*.resx")));
             payload["errors"] = errors;
             payload["warnings"] = new JArray();
-            payload["xaml"] = WithImageDownloads(Read(_target));
+            payload["xaml"] = errors.Count > 0 ? Read(_target) : WithImageDownloads(Read(_target));
             payload["xamlAffected"] = true;
             payload["appXaml"] = Read(AppXamlPath);
             payload["data"] = data;
@@ -152,7 +152,7 @@ namespace GorillaServer
 
         public JObject Combined()
         {
-            var payload = Update();
+            var payload = Update(Check());
             payload.Merge(Change());
             return payload;
         }
@@ -216,7 +216,7 @@ namespace GorillaServer
         /// </summary>
         string WithImageDownloads(string xaml)
         {
-            if (xaml == null || Check().Count > 0)
+            if (xaml == null)
                 return xaml;
             var document = XDocument.Parse(xaml, LoadOptions.PreserveWhitespace);
             XNamespace g = PlayerNamespace;

@@ -133,7 +133,7 @@ namespace GorillaServer
                     else
                     {
                         _out.WriteLine("Target updated: {0}", _project.Target);
-                        Push("targetUpdated", _project.Update());
+                        Push("targetUpdated", _project.Update(errors));
                     }
                 }
                 catch (Exception ex)
@@ -219,9 +219,17 @@ namespace GorillaServer
                     _out.WriteLine("Target output sent: {0}", _project.Target ?? "(none)");
                     await Reply(response, 200, payload?.ToString(Formatting.None) ?? "null");
                     // The player applies only an output without errors; the errors follow as
-                    // issues once it has taken the target.
+                    // issues once it has taken the target, unless the folder was fixed meanwhile.
                     if (payload != null && ((JArray)payload["errors"]).Count > 0)
-                        _ = Task.Delay(500).ContinueWith(t => Push("issuesOccurred", _project.Issues((JArray)payload["errors"])));
+                        _ = Task.Delay(500).ContinueWith(t =>
+                        {
+                            lock (_pushLock)
+                            {
+                                var errors = _project.Check();
+                                if (errors.Count > 0)
+                                    Push("issuesOccurred", _project.Issues(errors));
+                            }
+                        });
                     return;
                 }
                 if (path.StartsWith("/image/") && request.HttpMethod == "GET")

@@ -63,7 +63,7 @@ namespace Parse
 
         public Task<IEnumerable<T>> FindAsync()
         {
-            IEnumerable<Dictionary<string, object>> rows = ParseStore.Rows(className).Where(row => constraints.All(c => c(row)));
+            var rows = Matching();
 
             if (orderBy != null)
                 rows = rows.OrderBy(row => row.TryGetValue(orderBy, out var v) ? v : null, ValueOrder.Instance);
@@ -79,12 +79,12 @@ namespace Parse
         }
 
         // The number of objects that meet the constraints, whatever the skip and limit.
-        public Task<int> CountAsync() => Task.FromResult(ParseStore.Rows(className).Count(row => constraints.All(c => c(row))));
+        public Task<int> CountAsync() => Task.FromResult(Matching().Count());
+
+        IEnumerable<Dictionary<string, object>> Matching() => ParseStore.Rows(className).Where(row => constraints.All(c => c(row)));
 
         static bool Same(object field, object value)
         {
-            if (value is ParseObject po)
-                return field is ParseObject other && other.ClassName == po.ClassName && other.ObjectId == po.ObjectId;
             if (IsNumber(field) && IsNumber(value))
                 return Convert.ToDouble(field) == Convert.ToDouble(value);
             return Equals(field, value);

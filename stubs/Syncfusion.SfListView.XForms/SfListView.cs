@@ -160,8 +160,8 @@ namespace Syncfusion.ListView.XForms
                 oldNotify.CollectionChanged -= Items_CollectionChanged;
             if (newItems is INotifyCollectionChanged newNotify)
                 newNotify.CollectionChanged += Items_CollectionChanged;
+            // The data source regroups the new items, and its GroupingChanged shows them.
             DataSource.Source = newItems;
-            ShowItems();
         }
 
         void Items_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

@@ -27,19 +27,15 @@ namespace Xamarin.Essentials
             }
         }
 
-        string FilePath
-        {
-            get
-            {
-                Directory.CreateDirectory(Folder);
-                return Path.Combine(Folder, name);
-            }
-        }
+        string FilePath => Path.Combine(Folder, name);
 
         public Dictionary<string, string> Load()
         {
             lock (this)
-                return File.Exists(FilePath) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(FilePath)) : new Dictionary<string, string>();
+            {
+                var path = FilePath;
+                return File.Exists(path) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path)) : new Dictionary<string, string>();
+            }
         }
 
         public void Change(Action<Dictionary<string, string>> change)
@@ -48,6 +44,7 @@ namespace Xamarin.Essentials
             {
                 var values = Load();
                 change(values);
+                Directory.CreateDirectory(Folder);
                 File.WriteAllText(FilePath, JsonConvert.SerializeObject(values, Formatting.Indented));
             }
         }
