@@ -48,7 +48,7 @@ namespace elvotor.Helpers
             if (!Preferences.ContainsKey("StrainPreferences"))
             {
                 var savedStraisn = await _firebaseService.GetSavedStrainsAsync();
-                if(savedStraisn != null && savedStraisn.Any())
+                if(savedStraisn.Any())
                 {
                     await CalculatePreferences(savedStraisn);
                     var savedPreferences = JsonConvert.DeserializeObject<List<WACounterModel>>(Preferences.Get("StrainPreferences", "[]"));

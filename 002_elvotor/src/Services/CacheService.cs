@@ -5,7 +5,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -23,11 +22,7 @@ namespace elvotor.Services
 
         public CacheService()
         {
-            var fileHelper = DependencyService.Get<IFileHelper>();
-            var path = fileHelper != null
-                ? fileHelper.GetLocalFilePath(CacheConstants.CacheName)
-                : Path.Combine(Environment.GetEnvironmentVariable("APP_DATA") ?? "appdata", CacheConstants.CacheName);
-            _database = new SQLiteAsyncConnection(path);
+            _database = new SQLiteAsyncConnection(DependencyService.Get<IFileHelper>().GetLocalFilePath(CacheConstants.CacheName));
             _database.CreateTableAsync<CacheEntry>().Wait();
         }
 
