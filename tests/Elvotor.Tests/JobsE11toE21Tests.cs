@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Threading.Tasks;
 using elvotor;
 using elvotor.AppConstants;
@@ -17,6 +16,7 @@ using Plugin.InAppBilling;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xunit;
+using static Elvotor.Tests.Launch;
 
 namespace Elvotor.Tests
 {
@@ -90,7 +90,7 @@ namespace Elvotor.Tests
 
             Assert.Contains("QuickStrainAddPage", screen.Do("tap 7"));
             Do(screen, "type Search strains blue", "Blue Dream");
-            var toast = Console(printed => { screen.Do("tap Blue Dream"); Until(screen, () => printed.ToString().Contains("[toast]")); });
+            var toast = Printed(printed => { screen.Do("tap Blue Dream"); Until(screen, () => printed.ToString().Contains("[toast]")); });
             Assert.Contains("[toast] Strain saved!", toast);
             Assert.Contains("Blue Dream", Do(screen, "wait 100", "Blue Dream"));
 
@@ -119,7 +119,7 @@ namespace Elvotor.Tests
             Do(screen, "type Search strain, condition, or symptom anx", "Anxiety");
             Do(screen, "tap Anxiety", "MyNoteEdit");
             screen.Do("type 8 Breathe first");
-            var toast = Console(printed => { Do(screen, "tap Save", "Label \"Breathe first\""); Until(screen, () => printed.ToString().Contains("[toast]")); });
+            var toast = Printed(printed => { Do(screen, "tap Save", "Label \"Breathe first\""); Until(screen, () => printed.ToString().Contains("[toast]")); });
             Assert.Contains("[toast] Note Saved!", toast);
             Assert.Equal(2, Notes().Count);
 
@@ -277,15 +277,15 @@ namespace Elvotor.Tests
             Assert.DoesNotContain("[alert]", screen.Text);
             Program.Quit(screen);
 
-            screen = Later(screen, "prompt");
+            screen = LaterSignedOut();
             Open(screen, "OG Kush");
             Do(screen, "tap saveicon.png", "[alert] Loving ElvoTor?");
-            var launched = Console(printed => { screen.Do("answer Ok"); Until(screen, () => printed.ToString().Contains("[launcher]")); });
+            var launched = Printed(printed => { screen.Do("answer Ok"); Until(screen, () => printed.ToString().Contains("[launcher]")); });
             Assert.Contains("[launcher] " + Constants.AppStoreLink, launched);
             Until(screen, () => Saved().Count == 2);
             Program.Quit(screen);
 
-            screen = Later(screen, "prompt");
+            screen = LaterSignedOut();
             Open(screen, "Jack Herer");
             screen.Do("tap saveicon.png");
             Until(screen, () => Saved().Count == 3);
@@ -341,7 +341,7 @@ namespace Elvotor.Tests
                 old.CreateTable<OilsItem>();
                 old.Insert(new OilsItem { Shortname = "Sour Diesel", name2 = "sour diesel" });
             }
-            screen = Later(screen, "migrate");
+            screen = LaterSignedOut();
             Assert.Contains("Sour Diesel", Do(screen, "tap My Strains", "Sour Diesel"));
             using (var migrated = new SQLite.SQLiteConnection(Path.Combine(Host.AppData, "savedstrainDB.db3")))
             {
@@ -399,16 +399,6 @@ namespace Elvotor.Tests
             Assert.Contains($"StrainsTemplate \"{strain}\"", Do(screen, "tap " + strain, "StrainsTemplate"));
         }
 
-        // The screen settles when the UI thread is idle; work waiting on the databases or the network may take longer.
-        static string Until(Screen screen, Func<bool> done)
-        {
-            for (int i = 0; i < 40 && !done(); i++)
-            {
-                screen.Do("wait 100");
-            }
-            return screen.Text;
-        }
-
         static string Do(Screen screen, string command, string expected)
         {
             screen.Do(command);
@@ -419,22 +409,6 @@ namespace Elvotor.Tests
         {
             Host.OnUi(() => ((TabbedPage)((Xamarin.Forms.MasterDetailPage)screen.App.MainPage).Detail).CurrentPage.Navigation.PushAsync(create()));
             return screen.Do("wait 300");
-        }
-
-        static string Console(Action<StringWriter> act)
-        {
-            var output = System.Console.Out;
-            var captured = new StringWriter();
-            System.Console.SetOut(captured);
-            try
-            {
-                act(captured);
-            }
-            finally
-            {
-                System.Console.SetOut(output);
-            }
-            return captured.ToString();
         }
 
         static int FreePort()
@@ -450,48 +424,21 @@ namespace Elvotor.Tests
         static Screen SignedOut(string name)
         {
             NewProcess();
-            var screen = Program.Start(Path.Combine(Path.GetTempPath(), $"elvotor-{name}-{Guid.NewGuid():N}"));
-            for (int slide = 0; slide < 4 && screen.Text.Contains("OnboardingPage"); slide++)
-            {
-                screen.Do(screen.Text.Contains("Get Started") ? "tap Get Started" : "tap Next");
-            }
-            screen.Do("tap Skip for now");
-            screen.Do("answer Yes");
-            Assert.Contains("DashboardPage", Do(screen, "answer Ok", "DashboardPage"));
+            var screen = AtSignIn(NewAppData(name));
+            SkipSignIn(screen);
+            Assert.Contains("DashboardPage", Until(screen, "DashboardPage"));
             return screen;
         }
 
-        // A later launch on the data the last one left (a folder of its own, as the platform tracks versions once per folder).
-        static Screen Later(Screen last, string name)
+        // A later launch on the data the last one left, signed out again if it asks.
+        static Screen LaterSignedOut()
         {
-            var later = Path.Combine(Path.GetTempPath(), $"elvotor-{name}-{Guid.NewGuid():N}");
-            Directory.CreateDirectory(later);
-            foreach (var file in Directory.GetFiles(Host.AppData))
-            {
-                File.Copy(file, Path.Combine(later, Path.GetFileName(file)));
-            }
-            NewProcess();
-            var screen = Program.Start(later);
+            var screen = Program.Start(Later(Host.AppData));
             if (screen.Text.Contains("SignInPage"))
             {
-                screen.Do("tap Skip for now");
-                screen.Do("answer Yes");
-                screen.Do("answer Ok");
+                SkipSignIn(screen);
             }
             return screen;
-        }
-
-        // What a new process starts with: the app's databases not yet opened, its keys not yet suffixed with the version, no prompt shown.
-        internal static void NewProcess()
-        {
-            foreach (var field in new[] { "database", "notesdatabase", "strainratingdatabase" })
-            {
-                typeof(App).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            }
-            typeof(RatingManager).GetField("ShowedPrompt", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            Constants.popupversion = "Popup";
-            Constants.AppOpenedCount = "AppOpenedCount";
-            Constants.CurrentVersionStrainSaves = "Saves";
         }
     }
 }

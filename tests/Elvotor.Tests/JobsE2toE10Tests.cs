@@ -16,6 +16,7 @@ using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
+using static Elvotor.Tests.Launch;
 
 namespace Elvotor.Tests
 {
@@ -24,7 +25,7 @@ namespace Elvotor.Tests
     public class JobsE2toE10Tests
     {
         // Each test starts as a new process would: the app's statics of an earlier test are dropped.
-        public JobsE2toE10Tests() => JobsE11toE21Tests.NewProcess();
+        public JobsE2toE10Tests() => NewProcess();
 
         [Fact]
         public void OnboardingSlidesLeadToSignInOnceAndOnlyTheChatSlideAfterAnUpdate()
@@ -73,8 +74,8 @@ namespace Elvotor.Tests
             screen.Do("tap Sign Up");
             Assert.Contains("You must agree to the Terms of Use", screen.Do("answer Yes"));
             screen.Do("answer Ok");
-            Assert.Contains("[browser] " + Constants.TermsURL, Printed(() => screen.Do("tap Terms of Use")));
-            Assert.Contains("[browser] " + Constants.PrivacyPolicyURL, Printed(() => screen.Do("tap Privacy Policy")));
+            Assert.Contains("[browser] " + Constants.TermsURL, Printed(_ => screen.Do("tap Terms of Use")));
+            Assert.Contains("[browser] " + Constants.PrivacyPolicyURL, Printed(_ => screen.Do("tap Privacy Policy")));
             screen.Do("tap " + Number(screen.Text, @"CheckBox \[ \]"));
             screen.Do("tap Sign Up");
             Assert.Contains("Tab \"Home\"", screen.Do("answer Yes"));
@@ -268,55 +269,18 @@ namespace Elvotor.Tests
 
             Assert.Contains("ImagePreviewPopupPage", screen.Do("tap " + Number(details, "StackLayout:")));
             Assert.Contains("StrainsTemplate", screen.Do("tap " + Number(screen.Text, "StackLayout:")));
-            Assert.Contains("[share] Check out the strain Afghan Kush on ElvoTor! " + Constants.AppStoreLink, Printed(() => screen.Do("tap shareicon2.png")));
+            Assert.Contains("[share] Check out the strain Afghan Kush on ElvoTor! " + Constants.AppStoreLink, Printed(_ => screen.Do("tap shareicon2.png")));
             Program.Quit(screen);
-        }
-
-        static string NewAppData(string job) => Path.Combine(Path.GetTempPath(), $"elvotor-{job}-" + Guid.NewGuid().ToString("N"));
-
-        // A later launch: the app data of the earlier one in a folder of its own (versions are tracked once per launch and folder).
-        static string Later(string appData)
-        {
-            var later = appData + "-later";
-            Directory.CreateDirectory(later);
-            foreach (var file in Directory.GetFiles(appData))
-            {
-                File.Copy(file, Path.Combine(later, Path.GetFileName(file)), true);
-            }
-            return later;
-        }
-
-        // A first start with the onboarding gone through: the sign-in page.
-        static Screen AtSignIn(string appData)
-        {
-            var screen = Program.Start(appData);
-            while (screen.Text.Contains("OnboardingPage"))
-            {
-                screen.Do(screen.Text.Contains("Get Started") ? "tap Get Started" : "tap Next");
-            }
-            return screen;
         }
 
         // The tabs, reached with "Skip for now" on the sign-in page.
         static Screen Skipped(string appData)
         {
             var screen = AtSignIn(appData);
-            screen.Do("tap Skip for now");
-            screen.Do("answer Yes");
-            screen.Do("answer Ok");
+            SkipSignIn(screen);
             // until the dashboard has loaded its carousels
             Assert.True(Until(screen, "] Frame:").Contains("] Frame:"), screen.Text);
             return screen;
-        }
-
-        // The dashboard and the lists load after the screen settles: the screen once it shows expected, or after a while.
-        static string Until(Screen screen, string expected)
-        {
-            for (int i = 0; i < 50 && !screen.Text.Contains(expected); i++)
-            {
-                screen.Do("wait 100");
-            }
-            return screen.Text;
         }
 
         // The tabs on the sample data of the Parse stand-in changed by change, as a data file named by PARSE_DATA.
@@ -344,22 +308,6 @@ namespace Elvotor.Tests
 
         // The number of the check box of a filter.
         static string Box(string text, string label) => Regex.Match(text, @"\[(\d+)\] CheckBox \[.\]\n\s+Label """ + Regex.Escape(label) + @"""").Groups[1].Value;
-
-        static string Printed(Action act)
-        {
-            var console = Console.Out;
-            var printed = new StringWriter();
-            Console.SetOut(printed);
-            try
-            {
-                act();
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
-            return printed.ToString();
-        }
 
         static IEnumerable<Element> All(Element element) =>
             new[] { element }.Concat(((IElementController)element).LogicalChildren.SelectMany(All));

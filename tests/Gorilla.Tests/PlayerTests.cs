@@ -1,10 +1,10 @@
 using System;
-using System.IO;
 using System.Text.RegularExpressions;
 using FormsHost;
 using UXDivers.Gorilla;
 using Xamarin.Forms;
 using Xunit;
+using static Gorilla.Tests.PlayerStart;
 
 namespace Gorilla.Tests
 {
@@ -20,12 +20,6 @@ namespace Gorilla.Tests
             LogToMemory.Clear();
             LogToConsole.Stop();
             Logger.LogLevel = LogLevel.Error;
-        }
-
-        static Screen StartPlayer(params string[] args)
-        {
-            var appData = Path.Combine(Path.GetTempPath(), "gorilla-player-" + Guid.NewGuid().ToString("N"));
-            return Player.Program.Start(args, appData);
         }
 
         [Fact]
@@ -80,7 +74,8 @@ namespace Gorilla.Tests
         [Fact]
         public void G10_SettingsTogglesAreStoredAndApplied()
         {
-            var screen = StartPlayer();
+            var appData = NewFolder("gorilla-appdata-");
+            var screen = StartPlayerIn(appData);
             var settings = screen.Do("tap Settings");
             Assert.StartsWith("== NavigationPage > SettingsPage", settings);
 
@@ -107,22 +102,13 @@ namespace Gorilla.Tests
 
             // The stored log level is applied again at the next start.
             Logger.LogLevel = LogLevel.Error;
-            StartPlayer();
+            StartPlayerIn(appData);
             Assert.Equal(LogLevel.Info, Logger.LogLevel);
-
-            Preferences.LogToMemory = memory;
-            Preferences.LogToConsole = console;
-            Preferences.PreventAutoSleep = sleep;
-            Preferences.WarnSdkNeeded = sdk;
-            Preferences.WarnMissingSampleData = sample;
-            Preferences.ShowGeneralIssues = general;
-            Preferences.LogLevel = LogLevel.Error;
         }
 
         [Fact]
         public void G11_LogViewerShowsTheLogAndClearsIt()
         {
-            var stored = Preferences.LogToMemory;
             var screen = StartPlayer();
             screen.Do("tap Settings");
             if (!LogToMemory.Active)
@@ -134,7 +120,6 @@ namespace Gorilla.Tests
             var cleared = screen.Do("tap Clear");
             Assert.DoesNotContain("marker for the log viewer", cleared);
             Assert.Contains("\"Log is Empty\"", cleared);
-            Preferences.LogToMemory = stored;
         }
 
         [Fact]

@@ -1,11 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using FormsHost;
 using GorillaServer;
 using UXDivers.Gorilla;
 using Xunit;
+using static Gorilla.Tests.PlayerStart;
 
 namespace Gorilla.Tests
 {
@@ -23,20 +25,25 @@ namespace Gorilla.Tests
 </ContentPage>";
 
         readonly string _folder = NewFolder("gorilla-project-");
-        readonly StringWriter _serverOutput = new StringWriter();
+        // The server writes from its threads; reads take the same lock as its writes.
+        readonly StringWriter _serverLog = new StringWriter();
+        readonly TextWriter _serverOutput;
         Server _server;
+
+        public ServerJobsTests()
+        {
+            _serverOutput = TextWriter.Synchronized(_serverLog);
+        }
+
+        string ServerOutput
+        {
+            get { lock (_serverOutput) return _serverLog.ToString(); }
+        }
 
         public void Dispose()
         {
             Coordinator.Instance?.Disconnect(true);
             _server?.Dispose();
-        }
-
-        static string NewFolder(string prefix)
-        {
-            var folder = Path.Combine(Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
         }
 
         static int FreeUdpPort()
@@ -47,29 +54,14 @@ namespace Gorilla.Tests
 
         Server StartServer(params string[] args)
         {
-            var all = new string[args.Length + 1];
-            all[0] = _folder;
-            args.CopyTo(all, 1);
-            var options = ServerOptions.Parse(all);
-            options.Port = 0;
-            if (Array.IndexOf(args, "--discovery-port") < 0)
-                options.DiscoveryPort = 0;
+            // Arguments given here come later, so they win over these.
+            var options = ServerOptions.Parse(new[] { _folder, "--port", "0", "--discovery-port", "0" }.Concat(args).ToArray());
             _server = new Server(options, _serverOutput);
             _server.Start();
             return _server;
         }
 
         string Address => _server.Address.Authority;
-
-        static Screen StartPlayer(params string[] args)
-        {
-            return Player.Program.Start(args, NewFolder("gorilla-appdata-"));
-        }
-
-        static Screen StartPlayerIn(string appData, params string[] args)
-        {
-            return Player.Program.Start(args, appData);
-        }
 
         static string WaitFor(Screen screen, Func<string, bool> done, int timeoutMs = 20000)
         {
@@ -88,9 +80,9 @@ namespace Gorilla.Tests
         string WaitForServer(string expected, int timeoutMs = 20000)
         {
             var watch = Stopwatch.StartNew();
-            while (!_serverOutput.ToString().Contains(expected) && watch.ElapsedMilliseconds < timeoutMs)
+            while (!ServerOutput.Contains(expected) && watch.ElapsedMilliseconds < timeoutMs)
                 Thread.Sleep(100);
-            return _serverOutput.ToString();
+            return ServerOutput;
         }
 
         // G3: an address typed on the connection page connects and shows the target; the next
@@ -328,7 +320,7 @@ namespace Gorilla.Tests
             var files = System.Text.RegularExpressions.Regex.Matches(text, @"ImageButton ""([^""]+)""");
             Assert.Equal(logo, File.ReadAllBytes(files[0].Groups[1].Value));
             Assert.EndsWith("error_image.png", files[1].Groups[1].Value);
-            Assert.Contains("missing.png: not found", _serverOutput.ToString());
+            Assert.Contains("missing.png: not found", ServerOutput);
         }
 
         // G13: a {Localize} text shows the resx value of the language picked in the settings.
