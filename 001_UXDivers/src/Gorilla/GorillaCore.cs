@@ -22,7 +22,6 @@ namespace UXDivers.Gorilla
             DependencyService.Register<IBackend, Backend>();
             DependencyService.Register<IBackendDiscovery, BackendDiscovery>();
             DependencyService.Register<UXDivers.Xaml.ITransformationManager, UXDivers.Xaml.TransformationManager>();
-            DependencyService.Register<UXDivers.Xaml.IXamlManager, UXDivers.Xaml.XamlManager>();
         }
 
         class JsonLoader : IJsonLoader
