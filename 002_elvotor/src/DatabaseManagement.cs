@@ -25,7 +25,7 @@ namespace elvotor
                         if (!newData.Exists(x => x.Shortname == strain.Shortname))
                         {
                             //add to new table
-                            sqlDatabase.InsertAsync(OldDataConverter(strain));
+                            sqlDatabase.InsertAsync(OldDataConverter(strain)).Wait();
                         }
                     }
                     //delete old table
