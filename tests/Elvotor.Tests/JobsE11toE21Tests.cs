@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using elvotor;
 using elvotor.AppConstants;
@@ -326,6 +327,35 @@ namespace Elvotor.Tests
             Assert.Contains(cloud.Child("SavedStrains").Child(uid).OnceAsync<StrainsModel>().Result, s => s.Object.name2 == "jack herer");
             Assert.Contains(cloud.Child("StrainRatings").Child(uid).OnceAsync<StrainsModel>().Result, s => s.Object.ratingscore == 4.5);
             Assert.Contains(cloud.Child("StrainNotes").Child(uid).OnceAsync<StrainsModel>().Result, s => s.Object.Notes == "Clear head");
+            Program.Quit(screen);
+        }
+
+        // E20: what a signed-in user saved, rated and noted is in the cloud again at a later start.
+        [Fact]
+        public void SignedInDataThereAgainAtALaterStart()
+        {
+            NewProcess();
+            var screen = AtSignIn(NewAppData("cloud"));
+            screen.Do("tap Sign Up");
+            screen.Do("type Email Address cloud@example.org");
+            screen.Do("type Password secret1");
+            screen.Do("type Re-enter Password secret1");
+            screen.Do("tap " + Regex.Match(screen.Text, @"\[(\d+)\] CheckBox \[ \]").Groups[1].Value);
+            screen.Do("tap Sign Up");
+            Do(screen, "answer Yes", "DashboardPage");
+            Open(screen, "Jack Herer");
+            screen.Do("tap saveicon.png");
+            Until(screen, () => Saved().Count == 1);
+            screen.Do("type Rating 4.5");
+            Do(screen, "tap 7", "MyNoteEdit");
+            screen.Do("type 8 Clear head");
+            screen.Do("tap Save");
+            Until(screen, () => Notes().Count == 1);
+            Program.Quit(screen);
+
+            screen = Program.Start(Later(Host.AppData));
+            Assert.Contains("Image \"star45.png\"", Do(screen, "tap My Strains", "star45.png"));
+            Assert.Contains("Clear head", Do(screen, "tap My Notes", "Clear head"));
             Program.Quit(screen);
         }
 

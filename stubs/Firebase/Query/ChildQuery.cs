@@ -1,4 +1,4 @@
-// Stand-in of FirebaseDatabase.net's ChildQuery: reads and writes one path of the in-memory tree, as the REST client would.
+// Stand-in of FirebaseDatabase.net's ChildQuery: reads and writes one path of the client's tree, as the REST client would.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,6 +62,7 @@ namespace Firebase.Database.Query
             {
                 var key = PushKey.Next();
                 Write(path.Concat(new[] { key }).ToArray(), JToken.Parse(data));
+                client.Save();
                 return new FirebaseObject<T>(key, obj);
             }
         }
@@ -73,6 +74,7 @@ namespace Firebase.Database.Query
             lock (client.Root)
             {
                 Write(path, JToken.Parse(data));
+                client.Save();
             }
         }
 
@@ -82,6 +84,7 @@ namespace Firebase.Database.Query
             lock (client.Root)
             {
                 Write(path, null);
+                client.Save();
             }
         }
 
