@@ -1,5 +1,5 @@
 /*
- * The platform services of the player's console head, registered with the DependencyService by
+ * Stand-in of the player's device services: the platform services of the player's console head, registered with the DependencyService by
  * Program.Start: UI-thread check, preferences kept in a JSON file in the app-data folder, device
  * sleep, environment info, the error image, the image service and the console.
  */
@@ -75,17 +75,13 @@ namespace Player
     /// </summary>
     public class DeviceSleep : IDeviceSleep
     {
-        public bool IsPreventingAutoSleep { get; private set; }
-
         public void PreventAutoSleep()
         {
-            IsPreventingAutoSleep = true;
             Logger.LogInfo("[Device] Auto sleep prevented.");
         }
 
         public void StopPreventingAutoSleep()
         {
-            IsPreventingAutoSleep = false;
             Logger.LogInfo("[Device] Auto sleep allowed.");
         }
     }

@@ -24,6 +24,6 @@ namespace FFImageLoading.Config
         /// <summary>
         /// Folder of the disk cache: image_cache under the app-data folder (env APP_DATA), else under the temp folder.
         /// </summary>
-        public string DiskCachePath { get; set; }
+        public string DiskCachePath { get; }
     }
 }

@@ -140,8 +140,6 @@ namespace FFImageLoading
 
         public TaskParameter Parameters { get; }
 
-        public bool IsCancelled => _cancel.IsCancellationRequested;
-
         public bool Completed { get; private set; }
 
         public void Cancel()
@@ -172,7 +170,7 @@ namespace FFImageLoading
             }
 
             Completed = true;
-            if (IsCancelled)
+            if (_cancel.IsCancellationRequested)
                 return;
 
             if (error != null)

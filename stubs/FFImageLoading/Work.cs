@@ -17,8 +17,6 @@ namespace FFImageLoading.Work
 
     public interface IScheduledWork
     {
-        bool IsCancelled { get; }
-
         bool Completed { get; }
 
         void Cancel();

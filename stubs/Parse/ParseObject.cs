@@ -8,15 +8,12 @@ namespace Parse
     {
         readonly Dictionary<string, object> fields;
 
-        internal ParseObject(string className, Dictionary<string, object> fields)
+        internal ParseObject(Dictionary<string, object> fields)
         {
-            ClassName = className;
             ObjectId = fields.TryGetValue("objectId", out var id) ? (string)id : null;
             this.fields = new Dictionary<string, object>(fields);
             this.fields.Remove("objectId");
         }
-
-        public string ClassName { get; }
 
         public string ObjectId { get; }
 

@@ -71,7 +71,7 @@ namespace Parse
             // A server answers at most 100 objects when no limit is given.
             rows = rows.Skip(skip ?? 0).Take(limit ?? 100);
 
-            var results = rows.Select(row => (T)new ParseObject(className, selectedKeys == null
+            var results = rows.Select(row => (T)new ParseObject(selectedKeys == null
                 ? row
                 : row.Where(p => p.Key == "objectId" || selectedKeys.Contains(p.Key)).ToDictionary(p => p.Key, p => p.Value))).ToList();
 

@@ -1,4 +1,4 @@
-// Stand-in of MarcTron AdMob's rewarded video: a reward is paid only when a loaded video is shown.
+// Stand-in of MarcTron AdMob's rewarded video: videos load, none is shown, so no reward is paid.
 using System;
 using MarcTron.Plugin.CustomEventArgs;
 
@@ -11,8 +11,6 @@ namespace MarcTron.Plugin
         event EventHandler OnRewardedVideoAdClosed;
 
         void LoadRewardedVideo(string adUnit);
-
-        void ShowRewardedVideo();
     }
 
     public static class CrossMTAdmob
@@ -21,29 +19,16 @@ namespace MarcTron.Plugin
     }
 
     /// <summary>
-    /// Loading a video remembers its ad unit; showing it pays one reward for that unit and closes the video.
-    /// Showing with nothing loaded does nothing.
+    /// No video is ever shown, so none pays a reward or closes.
     /// </summary>
     class MTAdmobImplementation : IMTAdmob
     {
-        string _loadedAdUnit;
-
         public event EventHandler<MTEventArgs> OnRewarded;
 
         public event EventHandler OnRewardedVideoAdClosed;
 
         public void LoadRewardedVideo(string adUnit)
         {
-            _loadedAdUnit = adUnit;
-        }
-
-        public void ShowRewardedVideo()
-        {
-            if (_loadedAdUnit == null)
-                return;
-            _loadedAdUnit = null;
-            OnRewarded?.Invoke(this, new MTEventArgs { RewardType = "reward", RewardAmount = 1 });
-            OnRewardedVideoAdClosed?.Invoke(this, EventArgs.Empty);
         }
     }
 }
@@ -52,8 +37,5 @@ namespace MarcTron.Plugin.CustomEventArgs
 {
     public class MTEventArgs : EventArgs
     {
-        public string RewardType { get; set; }
-
-        public int RewardAmount { get; set; }
     }
 }

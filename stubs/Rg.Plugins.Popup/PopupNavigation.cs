@@ -9,8 +9,6 @@ namespace Rg.Plugins.Popup.Contracts
 {
     public interface IPopupNavigation
     {
-        IReadOnlyList<PopupPage> PopupStack { get; }
-
         Task PushAsync(PopupPage page, bool animate = true);
 
         Task PopAsync(bool animate = true);
@@ -62,8 +60,6 @@ namespace Rg.Plugins.Popup
     {
         readonly List<PopupPage> _stack = new List<PopupPage>();
         Application _watched;
-
-        public IReadOnlyList<PopupPage> PopupStack => _stack.AsReadOnly();
 
         public async Task PushAsync(PopupPage page, bool animate = true)
         {

@@ -9,22 +9,17 @@ namespace Xamarin.Auth
 
     public class OAuth2Authenticator : Authenticator
     {
-        readonly GetUsernameAsyncFunc getUsernameAsync;
-
         public OAuth2Authenticator(string clientId, string clientSecret, string scope, Uri authorizeUrl, Uri redirectUrl,
             Uri accessTokenUrl, GetUsernameAsyncFunc getUsernameAsync = null, bool isUsingNativeUI = false)
         {
             ClientId = clientId;
-            this.getUsernameAsync = getUsernameAsync;
         }
 
         internal string ClientId { get; }
 
-        // The account is named by getUsernameAsync, else by the signed-in user.
-        internal async void OnRetrievedAccountProperties(IDictionary<string, string> properties, string signedInUser)
+        internal void OnRetrievedAccountProperties(IDictionary<string, string> properties)
         {
-            var username = getUsernameAsync != null ? await getUsernameAsync(properties) : signedInUser;
-            OnSucceeded(new Account(username, properties));
+            OnSucceeded(new Account(properties));
         }
     }
 }

@@ -52,8 +52,6 @@ namespace Xamarin.Essentials
     {
         public static Task OpenAsync(Uri uri) => OpenAsync(uri, BrowserLaunchMode.SystemPreferred);
 
-        public static Task OpenAsync(string uri, BrowserLaunchMode launchMode) => OpenAsync(new Uri(uri), launchMode);
-
         public static Task OpenAsync(Uri uri, BrowserLaunchMode launchMode)
         {
             Console.Out.WriteLine($"[browser] {uri}");

@@ -56,8 +56,6 @@ namespace Xamarin.Essentials
 
         public static bool ContainsKey(string key) => file.Load().ContainsKey(key);
 
-        public static void Remove(string key) => file.Change(values => values.Remove(key));
-
         public static string Get(string key, string defaultValue) => file.Load().TryGetValue(key, out var value) ? value : defaultValue;
 
         public static int Get(string key, int defaultValue) => file.Load().TryGetValue(key, out var value) ? int.Parse(value, CultureInfo.InvariantCulture) : defaultValue;

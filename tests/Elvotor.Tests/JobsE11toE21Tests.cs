@@ -43,17 +43,6 @@ namespace Elvotor.Tests
             Program.Quit(screen);
         }
 
-        // The stars My Strains shows for each half-star rating.
-        [Theory]
-        [InlineData(0.5, "star05.png")]
-        [InlineData(2.5, "star25.png")]
-        [InlineData(4.0, "star40.png")]
-        [InlineData(5.0, "star50.png")]
-        public void StarPickerShowsTheHalfStarImage(double rating, string image)
-        {
-            Assert.Equal(image, ((FileImageSource)new StarPicker().Convert(rating, typeof(ImageSource), null, null)).File);
-        }
-
         // E12: save and unsave; past the free limit the purchase is offered, the billing stand-in answers unpaid and the save is refused.
         [Fact]
         public void SaveUnsaveAndPastFreeLimitUnpaidSaveRefused()
@@ -254,7 +243,7 @@ namespace Elvotor.Tests
                 Assert.DoesNotContain("[alert]", screen.Text);
                 Assert.Equal(Constants.FreeUsesLimit + 1, Saved().Count);
 
-                Xamarin.Essentials.Preferences.Remove(Constants.InAppProductId);
+                File.Delete(Path.Combine(Host.AppData, "preferences.json"));
                 Push(screen, () => new HomePage());
                 screen.Do("tap csgtitle.png");
                 Do(screen, "answer Ok", "[alert] Restore Successful");

@@ -81,18 +81,21 @@ namespace Gorilla.Tests
 
             bool memory = Preferences.LogToMemory, console = Preferences.LogToConsole, sleep = Preferences.PreventAutoSleep,
                 sdk = Preferences.WarnSdkNeeded, sample = Preferences.WarnMissingSampleData, general = Preferences.ShowGeneralIssues;
-            var deviceSleep = (Player.DeviceSleep)DependencyService.Get<IDeviceSleep>();
+            var logged = new System.Collections.Generic.List<string>();
+            EventHandler<LogEventArgs> log = (sender, e) => logged.Add(e.Message);
+            screen.Do("type Log level Info");
+            Logger.NewMessage += log;
             // Switches in page order: memory, console, prevent sleep, SDK warning, sample data warning, general issues.
             foreach (Match m in Regex.Matches(settings, @"\[(\d+)\] Switch"))
                 screen.Do("tap " + m.Groups[1].Value);
-            screen.Do("type Log level Info");
+            Logger.NewMessage -= log;
 
             Assert.Equal(!memory, Preferences.LogToMemory);
             Assert.Equal(!memory, LogToMemory.Active);
             Assert.Equal(!console, Preferences.LogToConsole);
             Assert.Equal(!console, LogToConsole.Active);
             Assert.Equal(!sleep, Preferences.PreventAutoSleep);
-            Assert.Equal(!sleep, deviceSleep.IsPreventingAutoSleep);
+            Assert.Contains(sleep ? "[Device] Auto sleep allowed." : "[Device] Auto sleep prevented.", logged);
             Assert.Equal(!sdk, Preferences.WarnSdkNeeded);
             Assert.Equal(!sample, Preferences.WarnMissingSampleData);
             Assert.Equal(!general, Preferences.ShowGeneralIssues);

@@ -1,5 +1,6 @@
 /*
- * Makes a view answer a tap like a button: it plays the chosen AnimationType on the view.
+ * Makes a view answer a tap like a button: with AnimationType Scale, the one the pages choose, it
+ * scales the view down and back.
  */
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -44,29 +45,9 @@ namespace elvotor.Behaviors
         {
             switch (AnimationType)
             {
-                case AnimationType.Fade:
-                    await target.FadeTo(0.3, 100);
-                    await target.FadeTo(1, 100);
-                    break;
-                case AnimationType.FlipHorizontal:
-                    await target.RotateYTo(180, 150);
-                    await target.RotateYTo(0, 150);
-                    break;
-                case AnimationType.FlipVertical:
-                    await target.RotateXTo(180, 150);
-                    await target.RotateXTo(0, 150);
-                    break;
-                case AnimationType.Rotate:
-                    await target.RelRotateTo(360, 300);
-                    break;
                 case AnimationType.Scale:
                     await target.ScaleTo(0.8, 100);
                     await target.ScaleTo(1, 100);
-                    break;
-                case AnimationType.Shake:
-                    await target.TranslateTo(-10, 0, 50);
-                    await target.TranslateTo(10, 0, 50);
-                    await target.TranslateTo(0, 0, 50);
                     break;
             }
         }

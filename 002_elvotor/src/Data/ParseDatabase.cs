@@ -943,7 +943,7 @@ namespace elvotor.Data
 
             var query = ParseObject.GetQuery("straindatabaseV3")
                 .OrderBy("name")
-                .Skip(randomObjectId).Limit(1);
+                .Skip(randomObjectId);
 
             var results = await query.FindAsync();
 

@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Threading.Tasks;
 using Firebase.Database;
 using Newtonsoft.Json;
@@ -94,7 +93,7 @@ namespace Firebase.Database.Query
             var factory = client.Options.AuthTokenAsyncFactory;
             var token = factory == null ? null : await factory().ConfigureAwait(false);
             if (string.IsNullOrEmpty(token))
-                throw new FirebaseException(Url, requestData, "{\n  \"error\" : \"Permission denied\"\n}", HttpStatusCode.Unauthorized);
+                throw new FirebaseException(Url, requestData, "{\n  \"error\" : \"Permission denied\"\n}");
         }
 
         JToken Find()
