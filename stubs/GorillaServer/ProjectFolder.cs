@@ -144,7 +144,7 @@ namespace GorillaServer
             payload["optionsAffected"] = true;
             payload["resxData"] = Languages();
             payload["resxAffected"] = true;
-            payload["isEmptyPage"] = _target == null;
+            payload["isEmptyPage"] = !File.Exists(_target);
             payload["statusOk"] = errors.Count == 0;
             payload["issuesCount"] = errors.Count;
             return payload;

@@ -228,6 +228,16 @@ namespace Gorilla.Tests
             Assert.Contains("Label \"Changed page\"", WaitFor(screen, "Changed page"));
         }
 
+        // G6: a target file that is not there is shown as the player's empty page.
+        [Fact]
+        public void MissingTargetIsShownAsTheEmptyPage()
+        {
+            StartServer("--target", "Missing.xaml");
+            var screen = StartPlayer(Address);
+
+            Assert.StartsWith("== ContentPage ==", WaitFor(screen, t => t.StartsWith("== ContentPage ==") || t.Contains("ErrorPage")));
+        }
+
         // G7: with the client mappings in the server's options, an object of a mapped type is
         // shown as the type it maps to, keeping its properties.
         [Fact]
