@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
 using Formatting = Newtonsoft.Json.Formatting;
@@ -113,10 +114,45 @@ namespace GorillaServer
 
         public JObject Issues(JArray errors)
         {
-            var payload = Base(new[] { _target, AppXamlPath });
+            var payload = Base(new[] { _target, AppXamlPath }.Concat(Directory.GetFiles(Folder, "*.resx")));
             payload["errors"] = errors;
-            payload["warnings"] = new JArray();
+            payload["warnings"] = Warnings();
             return payload;
+        }
+
+        static readonly Regex ResourceReference = new Regex(@"\{(?:Static|Dynamic)Resource\s+([^\s}]+)\s*\}");
+        static readonly Regex ResourceKey = new Regex(@"x:Key\s*=\s*[""']([^""']*)[""']");
+
+        /// <summary>
+        /// What a desktop server warns of: a resource the target refers to whose key neither the
+        /// target nor App.xaml defines, and a key of a default .resx that its language .resx lacks.
+        /// </summary>
+        JArray Warnings()
+        {
+            var warnings = new JArray();
+            var target = Read(_target) ?? "";
+            var keys = ResourceKey.Matches(target + Read(AppXamlPath)).Select(m => m.Groups[1].Value).ToList();
+            foreach (var key in ResourceReference.Matches(target).Select(m => m.Groups[1].Value).Distinct().Except(keys))
+                warnings.Add(Warning(string.Format("XAML: no resource of key '{0}' in the page or App.xaml ({1})", key, Path.GetFileName(_target)), "Xaml", "Req", _target));
+            foreach (var file in Directory.GetFiles(Folder, "*.resx").OrderBy(f => f))
+            {
+                var parts = Path.GetFileNameWithoutExtension(file).Split('.');
+                var main = Path.Combine(Folder, string.Join(".", parts.Take(parts.Length - 1)) + ".resx");
+                if (parts.Length > 1 && File.Exists(main))
+                    foreach (var key in ResxKeys(main).Except(ResxKeys(file)))
+                        warnings.Add(Warning(string.Format("Resx: {0} lacks the key '{1}' of {2}", Path.GetFileName(file), key, Path.GetFileName(main)), "Data", "Sol", file));
+            }
+            return warnings;
+        }
+
+        static JObject Warning(string summary, string area, string scope, string file)
+        {
+            return new JObject { ["summary"] = summary, ["area"] = area, ["scope"] = scope, ["position"] = new JObject { ["file"] = file } };
+        }
+
+        static IEnumerable<string> ResxKeys(string file)
+        {
+            return XDocument.Load(file).Root.Elements("data").Select(item => (string)item.Attribute("name"));
         }
 
         /// <summary>
@@ -134,7 +170,7 @@ namespace GorillaServer
             var payload = Base(new[] { _target, AppXamlPath, Path.ChangeExtension(_target ?? "", ".json") }
                 .Concat(Directory.GetFiles(Folder, "*.resx")));
             payload["errors"] = errors;
-            payload["warnings"] = new JArray();
+            payload["warnings"] = Warnings();
             payload["xaml"] = errors.Count > 0 ? Read(_target) : WithImageDownloads(Read(_target));
             payload["xamlAffected"] = true;
             payload["appXaml"] = Read(AppXamlPath);

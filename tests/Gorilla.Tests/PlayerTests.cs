@@ -48,30 +48,6 @@ namespace Gorilla.Tests
         }
 
         [Fact]
-        public void StatusPageListsGeneralIssuesOnlyWhenTheSettingIsOn()
-        {
-            var screen = StartPlayer();
-            Preferences.ShowGeneralIssues = false;
-            Coordinator.Instance.Errors.Add(new Issue { summary = "Page error", scope = "Req" });
-            Coordinator.Instance.Warnings.Add(new Issue { summary = "Solution warning", scope = "Sol" });
-            try
-            {
-                screen.Do("tap Menu");
-                var text = screen.Do("answer Status");
-                Assert.Contains("TextCell \"Page error\" \"Error\"", text);
-                Assert.DoesNotContain("Solution warning", text);
-
-                Preferences.ShowGeneralIssues = true;
-                Assert.Contains("TextCell \"Solution warning\" \"Validation\"", screen.Do("wait 100"));
-            }
-            finally
-            {
-                Coordinator.Instance.Errors.Clear();
-                Coordinator.Instance.Warnings.Clear();
-            }
-        }
-
-        [Fact]
         public void G10_SettingsTogglesAreStoredAndApplied()
         {
             var appData = NewFolder("gorilla-appdata-");

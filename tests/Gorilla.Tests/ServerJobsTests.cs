@@ -271,6 +271,33 @@ namespace Gorilla.Tests
             Assert.Contains("Label \"Mended page\"", WaitFor(screen, "Mended page"));
         }
 
+        // G8: the server's warnings show on the status page: a resource key the page does not
+        // define always, a key that a language .resx lacks (a general issue) once the settings
+        // switch "Show general issues" is on.
+        [Fact]
+        public void WarningsShowOnTheStatusPageAndGeneralOnesWithTheSwitch()
+        {
+            const string resx = @"<root><data name=""Welcome""><value>Welcome</value></data>{0}</root>";
+            File.WriteAllText(Path.Combine(_folder, "Strings.resx"), string.Format(resx, @"<data name=""Bye""><value>Bye</value></data>"));
+            File.WriteAllText(Path.Combine(_folder, "Strings.es.resx"), string.Format(resx, ""));
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page.Replace(@"<Label Text=""Hello preview"" />", @"<Label Text=""Hello preview"" TextColor=""{DynamicResource Accent}"" />"));
+            StartServer();
+            var screen = StartPlayer(Address);
+            WaitFor(screen, "Hello preview");
+
+            screen.Do("tap Menu");
+            var text = screen.Do("answer Status");
+            Assert.Contains("Label \"Error: 0  Validation: 1\"", text);
+            Assert.Contains("TextCell \"XAML: no resource of key 'Accent' in the page or App.xaml (Main.xaml)\" \"Validation\"", text);
+            screen.Do("tap Back");
+            screen.Do("tap Menu");
+            var settings = screen.Do("answer Settings");
+            screen.Do("tap " + System.Text.RegularExpressions.Regex.Matches(settings, @"\[(\d+)\] Switch").Last().Groups[1].Value);
+            screen.Do("tap Back");
+            screen.Do("tap Menu");
+            Assert.Contains("TextCell \"Resx: Strings.es.resx lacks the key 'Bye' of Strings.resx\" \"Validation\"", screen.Do("answer Status"));
+        }
+
         // G9: an exception while showing the built page brings the error page, and the error is
         // reported to the server.
         [Fact]
