@@ -34,6 +34,11 @@ namespace GorillaServer
 
         public string Target => _target;
 
+        /// <summary>
+        /// The assemblies the player listed in its last handshake.
+        /// </summary>
+        public string[] PlayerAssemblies { get; set; } = new string[0];
+
         string AppXamlPath => Path.Combine(Folder, "App.xaml");
 
         /// <summary>
@@ -121,6 +126,7 @@ namespace GorillaServer
         }
 
         static readonly Regex ResourceReference = new Regex(@"\{(?:Static|Dynamic)Resource\s+([^\s}]+)\s*\}");
+        static readonly Regex NamespaceAssembly = new Regex(@"xmlns:[\w.\-]+\s*=\s*[""'][^""']*assembly=([\w.\-]+)");
         static readonly Regex ResourceKey = new Regex(@"x:Key\s*=\s*[""']([^""']*)[""']");
 
         /// <summary>
@@ -183,6 +189,9 @@ namespace GorillaServer
             payload["isEmptyPage"] = !File.Exists(_target);
             payload["statusOk"] = errors.Count == 0;
             payload["issuesCount"] = errors.Count;
+            // The assemblies the target's namespaces name that the player (itself aside) did not list.
+            payload["bannedAssemblies"] = new JArray(NamespaceAssembly.Matches(Read(_target) ?? "").Select(m => m.Groups[1].Value)
+                .Where(a => a != "UXDivers.Gorilla").Except(PlayerAssemblies).ToArray());
             return payload;
         }
 

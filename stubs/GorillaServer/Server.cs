@@ -336,6 +336,7 @@ namespace GorillaServer
                         var typeData = types != null && i < types.Count ? (string)types[i] : null;
                         _out.WriteLine("  {0} {1} ({2} chars of type data)", assemblies[i]["name"], assemblies[i]["version"]?["version"], typeData?.Length ?? 0);
                     }
+                    _project.PlayerAssemblies = assemblies.Select(a => (string)a["name"]).ToArray();
                     session.Welcomed = true;
                     session.Send(new JObject { ["type"] = "welcome" });
                     break;

@@ -239,9 +239,10 @@ namespace Gorilla.Tests
         }
 
         // G7: with the client mappings in the server's options, an object of a mapped type is
-        // shown as the type it maps to, keeping its properties.
+        // shown as the type it maps to, keeping its properties. G15: the SDK is recommended after
+        // the page, for the assembly of its namespace that the player does not have.
         [Fact]
-        public void MappedTypeIsShownAsTheTypeItMapsTo()
+        public void MappedTypeIsShownAsTheTypeItMapsToAndTheSdkIsRecommended()
         {
             var mappings = Path.Combine(NewFolder("gorilla-mappings-"), "mappings.json");
             File.WriteAllText(mappings, @"{ ""Demo.Badge, Demo"": ""Xamarin.Forms.Button, Xamarin.Forms.Core"" }");
@@ -249,7 +250,9 @@ namespace Gorilla.Tests
             StartServer("--mappings", mappings);
             var screen = StartPlayer(Address);
 
-            Assert.Contains("Button \"Mapped badge\"", WaitFor(screen, "Mapped badge"));
+            var text = WaitFor(screen, "[alert]");
+            Assert.Contains("Button \"Mapped badge\"", text);
+            Assert.Contains("[alert] Gorilla SDK: The page uses assemblies the player cannot load (Demo)", text);
         }
 
         // G8: the server's issues for a broken XAML file show on the status page with the file
