@@ -228,10 +228,21 @@ namespace Gorilla.Tests
             Assert.Contains("Label \"Changed page\"", WaitFor(screen, "Changed page"));
         }
 
-        // G7: with the client mappings in the server's options, an object of a mapped type is
-        // shown as the type it maps to, keeping its properties.
+        // G6: a target file that is not there is shown as the player's empty page.
         [Fact]
-        public void MappedTypeIsShownAsTheTypeItMapsTo()
+        public void MissingTargetIsShownAsTheEmptyPage()
+        {
+            StartServer("--target", "Missing.xaml");
+            var screen = StartPlayer(Address);
+
+            Assert.StartsWith("== ContentPage ==", WaitFor(screen, t => t.StartsWith("== ContentPage ==") || t.Contains("ErrorPage")));
+        }
+
+        // G7: with the client mappings in the server's options, an object of a mapped type is
+        // shown as the type it maps to, keeping its properties. G15: the SDK is recommended after
+        // the page, for the assembly of its namespace that the player does not have.
+        [Fact]
+        public void MappedTypeIsShownAsTheTypeItMapsToAndTheSdkIsRecommended()
         {
             var mappings = Path.Combine(NewFolder("gorilla-mappings-"), "mappings.json");
             File.WriteAllText(mappings, @"{ ""Demo.Badge, Demo"": ""Xamarin.Forms.Button, Xamarin.Forms.Core"" }");
@@ -239,7 +250,9 @@ namespace Gorilla.Tests
             StartServer("--mappings", mappings);
             var screen = StartPlayer(Address);
 
-            Assert.Contains("Button \"Mapped badge\"", WaitFor(screen, "Mapped badge"));
+            var text = WaitFor(screen, "[alert]");
+            Assert.Contains("Button \"Mapped badge\"", text);
+            Assert.Contains("[alert] Gorilla SDK: The page uses assemblies the player cannot load (Demo)", text);
         }
 
         // G8: the server's issues for a broken XAML file show on the status page with the file
@@ -259,6 +272,33 @@ namespace Gorilla.Tests
 
             File.WriteAllText(file, Page.Replace("Hello preview", "Mended page"));
             Assert.Contains("Label \"Mended page\"", WaitFor(screen, "Mended page"));
+        }
+
+        // G8: the server's warnings show on the status page: a resource key the page does not
+        // define always, a key that a language .resx lacks (a general issue) once the settings
+        // switch "Show general issues" is on.
+        [Fact]
+        public void WarningsShowOnTheStatusPageAndGeneralOnesWithTheSwitch()
+        {
+            const string resx = @"<root><data name=""Welcome""><value>Welcome</value></data>{0}</root>";
+            File.WriteAllText(Path.Combine(_folder, "Strings.resx"), string.Format(resx, @"<data name=""Bye""><value>Bye</value></data>"));
+            File.WriteAllText(Path.Combine(_folder, "Strings.es.resx"), string.Format(resx, ""));
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page.Replace(@"<Label Text=""Hello preview"" />", @"<Label Text=""Hello preview"" TextColor=""{DynamicResource Accent}"" />"));
+            StartServer();
+            var screen = StartPlayer(Address);
+            WaitFor(screen, "Hello preview");
+
+            screen.Do("tap Menu");
+            var text = screen.Do("answer Status");
+            Assert.Contains("Label \"Error: 0  Validation: 1\"", text);
+            Assert.Contains("TextCell \"XAML: no resource of key 'Accent' in the page or App.xaml (Main.xaml)\" \"Validation\"", text);
+            screen.Do("tap Back");
+            screen.Do("tap Menu");
+            var settings = screen.Do("answer Settings");
+            screen.Do("tap " + System.Text.RegularExpressions.Regex.Matches(settings, @"\[(\d+)\] Switch").Last().Groups[1].Value);
+            screen.Do("tap Back");
+            screen.Do("tap Menu");
+            Assert.Contains("TextCell \"Resx: Strings.es.resx lacks the key 'Bye' of Strings.resx\" \"Validation\"", screen.Do("answer Status"));
         }
 
         // G9: an exception while showing the built page brings the error page, and the error is
