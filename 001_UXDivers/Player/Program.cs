@@ -116,7 +116,7 @@ namespace Player
                 var config = name != null ? (port > 0 ? new Config(port, name) : new Config(name)) : (port > 0 ? new Config(port) : new Config() { AutoDiscovery = true });
                 return config;
             }
-            return new Config() { AutoConnect = autoConnect };
+            return port > 0 ? new Config(port) { AutoDiscovery = false, AutoConnect = autoConnect } : new Config() { AutoConnect = autoConnect };
         }
     }
 }

@@ -105,16 +105,17 @@ namespace Gorilla.Tests
             Assert.Contains("Hello preview", WaitFor(again, "Hello preview"));
         }
 
-        // G2: servers answering the discovery probe are listed; a listed one connects when
-        // picked (G3).
+        // G2: servers answering the probe on the --port of the start are listed when the user
+        // searches; a listed one connects when picked (G3).
         [Fact]
         public void DiscoveredServerIsListedAndConnectsWhenPicked()
         {
             File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page);
             var port = FreeUdpPort().ToString();
             StartServer("--name", "Desk", "--discovery-port", port);
-            var screen = StartPlayer("--discover", "--port", port);
+            var screen = StartPlayer("--port", port);
 
+            screen.Do("tap Search for servers");
             Assert.Contains("\"Desk\" \"" + Address + "\"", WaitFor(screen, "Desk"));
             screen.Do("tap Desk");
             Assert.Contains("Hello preview", WaitFor(screen, "Hello preview"));
