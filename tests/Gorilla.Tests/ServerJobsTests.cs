@@ -262,6 +262,21 @@ namespace Gorilla.Tests
             Assert.Contains("Label \"Mended page\"", WaitFor(screen, "Mended page"));
         }
 
+        // G8: the player's own issues show their details: sample data that is not JSON, and a
+        // root element of a namespace that names no assembly.
+        [Fact]
+        public void PlayerIssuesShowTheirDetails()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Main.json"), @"{ ""bindingContext"": ");
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), @"<foo:Page xmlns:foo=""http://example.com/ns"" />");
+            StartServer();
+            var screen = StartPlayer(Address);
+
+            var text = WaitFor(screen, "Error: 2");
+            Assert.Contains("Error deserializing sample data exported from Visual Studio (Unexpected end", text);
+            Assert.Contains("Root element 'foo:Page' does not have assembly", text);
+        }
+
         // G9: an exception while showing the built page brings the error page, and the error is
         // reported to the server.
         [Fact]

@@ -917,7 +917,7 @@ namespace UXDivers.Gorilla {
                     await _dispatchQueue.Queue (new ServerMessage (payload));
                 } catch (Exception ex) {
                     Logger.LogError (ex, "Target update deserialization");
-                    ProcessRuntimeException (SR.ParseTargetChangedPayloadError, ex).Forget ();
+                    ProcessRuntimeException (String.Format (SR.ParseTargetChangedPayloadError, ex.Message), ex).Forget ();
                 }
             }
             Logger.LogVerbose ("[Coordinator] Target Changed Message completed.");
@@ -942,7 +942,7 @@ namespace UXDivers.Gorilla {
                 }
             } catch (Exception ex) {
                 Logger.LogError (ex, "Target update / Process Target");
-                ProcessRuntimeException (SR.ParseTargetChangedPayloadError, ex).Forget ();
+                ProcessRuntimeException (String.Format (SR.ParseTargetChangedPayloadError, ex.Message), ex).Forget ();
                 GorillaCriticalException.ElevateIfCritical (ex);
             }
             Logger.LogVerbose ("[Coordinator] Processing Target Changed completed.");
@@ -959,7 +959,7 @@ namespace UXDivers.Gorilla {
                     }
                 } catch (Exception ex) {
                     Logger.LogError (ex, "Issues occurred deserialization");
-                    ProcessRuntimeException (SR.ParseIssuesMessagePayloadError, ex).Forget ();
+                    ProcessRuntimeException (String.Format (SR.ParseIssuesMessagePayloadError, ex.Message), ex).Forget ();
                 }
             }
             Logger.LogVerbose ("[Coordinator] Issues occurred message handler completed.");
@@ -990,7 +990,7 @@ namespace UXDivers.Gorilla {
                 }
             } catch (Exception ex) {
                 Logger.LogError (ex, "Issues occurred / Processing issues");
-                ProcessRuntimeException (SR.ParseTargetChangedPayloadError, ex).Forget ();
+                ProcessRuntimeException (String.Format (SR.ParseTargetChangedPayloadError, ex.Message), ex).Forget ();
 
                 GorillaCriticalException.ElevateIfCritical (ex);
             }
@@ -1007,7 +1007,7 @@ namespace UXDivers.Gorilla {
                     await _dispatchQueue.Queue (new ServerMessage (payload));
                 } catch (Exception ex) {
                     Logger.LogError (ex, "Target update deserialization");
-                    ProcessRuntimeException (SR.ParseIssuesMessagePayloadError, ex).Forget ();
+                    ProcessRuntimeException (String.Format (SR.ParseIssuesMessagePayloadError, ex.Message), ex).Forget ();
                     GorillaCriticalException.ElevateIfCritical (ex);
                 }
             }
@@ -1100,8 +1100,8 @@ namespace UXDivers.Gorilla {
                     } catch (Exception ex) {
                         Logger.LogError (ex, "Target Update / Parsing Options");
                         payload.errors = AddRuntimeError (payload.errors,
-                            CreateIssue (SR.PreviewOptionsDeserializationError, null, AreaData, ScopePlayer, payload.targetId));
-                        UnhandledExceptionReporter.ReportException (SR.PreviewOptionsDeserializationError, ex).Forget ();
+                            CreateIssue (String.Format (SR.PreviewOptionsDeserializationError, ex.Message), null, AreaData, ScopePlayer, payload.targetId));
+                        UnhandledExceptionReporter.ReportException (String.Format (SR.PreviewOptionsDeserializationError, ex.Message), ex).Forget ();
                         GorillaCriticalException.ElevateIfCritical (ex);
                     }
                 } else {
@@ -1180,8 +1180,8 @@ namespace UXDivers.Gorilla {
                         }
                     } catch (Exception ex) {
                         Logger.LogError (ex, "Target Update / Parsing Design time Data");
-                        payload.errors = AddRuntimeError (payload.errors, CreateIssue (SR.SampleDataDeserializationError, null, AreaData, ScopePlayer, payload.targetId));
-                        UnhandledExceptionReporter.ReportException (SR.SampleDataDeserializationError, ex).Forget ();
+                        payload.errors = AddRuntimeError (payload.errors, CreateIssue (String.Format (SR.SampleDataDeserializationError, ex.Message), null, AreaData, ScopePlayer, payload.targetId));
+                        UnhandledExceptionReporter.ReportException (String.Format (SR.SampleDataDeserializationError, ex.Message), ex).Forget ();
                         GorillaCriticalException.ElevateIfCritical (ex);
                     }
                 } else {
@@ -1198,8 +1198,8 @@ namespace UXDivers.Gorilla {
                         }
                     } catch (Exception ex) {
                         Logger.LogError (ex, "Target Update / Parsing Resx");
-                        payload.errors = AddRuntimeError (payload.errors, CreateIssue (SR.PreviewResxDataDeserializationError, null, AreaData, ScopePlayer, payload.targetId));
-                        UnhandledExceptionReporter.ReportException (SR.PreviewResxDataDeserializationError, ex).Forget ();
+                        payload.errors = AddRuntimeError (payload.errors, CreateIssue (String.Format (SR.PreviewResxDataDeserializationError, ex.Message), null, AreaData, ScopePlayer, payload.targetId));
+                        UnhandledExceptionReporter.ReportException (String.Format (SR.PreviewResxDataDeserializationError, ex.Message), ex).Forget ();
                         GorillaCriticalException.ElevateIfCritical (ex);
                     }
                 } else {

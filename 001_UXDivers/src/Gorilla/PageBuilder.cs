@@ -113,7 +113,7 @@ namespace UXDivers.Gorilla
                     // or the XAML does not have a defined x:Class for the associated element.
                     // In this case, we should throw an exception back to user
 
-                    var message = String.Format(SR.XamlRootElementWithoutAssembly, rootXMLNamespace);
+                    var message = String.Format(SR.XamlRootElementWithoutAssembly, reader.Name, rootXMLNamespace);
 
                     // Notify about this issue
                     issueTracker.AddError(message);
@@ -188,7 +188,7 @@ namespace UXDivers.Gorilla
                     // does a namespace that GetNamespaceAndAssembly cannot map.
                     if (!allNamespaces.TryGetValue(prefix, out xmlNamespace))
                     {
-                        var message = String.Format(SR.UndefinedXmlNamespace, prefix);
+                        var message = String.Format(SR.UndefinedXmlNamespace, prefix, rootType.TypeFullName);
 
                         // Notify about this issue
                         issueTracker.AddError(message);
@@ -210,7 +210,7 @@ namespace UXDivers.Gorilla
                     else
                     {
                         // Notify about this issue
-                        var errorMessage = String.Format(SR.UnknownXmlNamespace, prefix);
+                        var errorMessage = String.Format(SR.UnknownXmlNamespace, prefix, rootType.TypeFullName, xmlNamespace);
 
                         issueTracker.AddError(errorMessage);
 
