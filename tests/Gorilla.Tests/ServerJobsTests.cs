@@ -159,7 +159,7 @@ namespace Gorilla.Tests
             Assert.Equal(BackendStatus.Disconnected, Coordinator.Instance.CommunicationStatus);
         }
 
-        // G4: a connection that does not get through can be cancelled.
+        // G4: a connection that does not get through can be cancelled, and the cancel is no error.
         [Fact]
         public void ConnectionInProgressIsCancelled()
         {
@@ -169,18 +169,24 @@ namespace Gorilla.Tests
             {
                 var screen = StartPlayer("127.0.0.1:" + ((System.Net.IPEndPoint)silent.LocalEndpoint).Port);
                 Assert.Contains("Connecting to server", WaitFor(screen, "Cancel"));
+                LogToMemory.Start();
 
                 var text = screen.Do("tap Cancel");
                 Assert.DoesNotContain("Connecting to server", text);
                 Assert.Equal(BackendStatus.Disconnected, Coordinator.Instance.CommunicationStatus);
+                screen.Do("wait 500");
+                Assert.DoesNotContain(LogToMemory.Entries, e => e.Contains("[Error]"));
             }
             finally
             {
+                LogToMemory.Stop();
+                LogToMemory.Clear();
                 silent.Stop();
             }
         }
 
-        // G4: connected to a server that has no target yet, the connection page offers Disconnect.
+        // G4: connected to a server that has no target yet, the connection page offers Disconnect,
+        // which closes the link with the close handshake.
         [Fact]
         public void ConnectedPageDisconnects()
         {
@@ -192,6 +198,23 @@ namespace Gorilla.Tests
             Assert.DoesNotContain("Disconnect", text);
             Assert.Contains("Connect", text);
             Assert.Equal(BackendStatus.Disconnected, Coordinator.Instance.CommunicationStatus);
+            Assert.DoesNotContain("close handshake", WaitForServer("disconnected"));
+        }
+
+        // G4: a server that goes away while a page is shown brings back the connection page with
+        // the communication error.
+        [Fact]
+        public void ServerGoneAwayShowsTheErrorOnTheConnectionPage()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page);
+            StartServer();
+            var screen = StartPlayer(Address);
+            WaitFor(screen, "Hello preview");
+
+            _server.Dispose();
+            var text = WaitFor(screen, "communicating with server");
+            Assert.StartsWith("== NavigationPage > ConnectPage", text);
+            Assert.Contains("An error occurred communicating with server", text);
         }
 
         // G5: the handshake answers the server's known-assemblies request with the player's

@@ -147,12 +147,12 @@ namespace UXDivers.Gorilla
 				}
 				catch (Exception ex)
 				{
-					Logger.LogError(ex, "[Backend] Connecting over " + transport);
 					channel?.Close();
 					channel = null;
 					error = ex;
 					if (token.IsCancellationRequested)
 						return;
+					Logger.LogError(ex, "[Backend] Connecting over " + transport);
 				}
 			}
 			if (channel == null)
@@ -239,7 +239,9 @@ namespace UXDivers.Gorilla
 		}
 
 		/// <summary>
-		/// Ends a session once: the error (if any) is raised before the Disconnected status.
+		/// Ends a session once: the close is sent before the token aborts the socket, and the error
+		/// (if any) is raised after the Disconnected status, to the handlers of the session, so the
+		/// connection page that status brings up hears of it.
 		/// </summary>
 		void Close(int session, bool userRequested, Exception error)
 		{
@@ -256,15 +258,16 @@ namespace UXDivers.Gorilla
 				old = _status;
 				_status = BackendStatus.Disconnected;
 			}
-			cts.Cancel();
 			channel?.Close();
+			cts.Cancel();
+			var errorOccurred = ErrorOccurred;
+			Raise(old, BackendStatus.Disconnected, userRequested);
 			if (error != null)
 			{
 				var socket = FindSocketError(error);
 				var resolution = socket == SocketError.HostNotFound || socket == SocketError.NoData || socket == SocketError.TryAgain;
-				ErrorOccurred?.Invoke(this, new BackendErrorEventArgs(error, socket == SocketError.ConnectionRefused, resolution));
+				errorOccurred?.Invoke(this, new BackendErrorEventArgs(error, socket == SocketError.ConnectionRefused, resolution));
 			}
-			Raise(old, BackendStatus.Disconnected, userRequested);
 		}
 
 		static SocketError? FindSocketError(Exception error)
