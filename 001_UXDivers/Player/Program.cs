@@ -22,6 +22,8 @@ namespace Player
         {
             var screen = Start(args);
             screen.Run(new LifecycleInput(Console.In, screen.App), Console.Out);
+            // The app goes to sleep when the program quits, which closes the link to the server.
+            Host.OnUi(screen.App.SendSleep);
             return 0;
         }
 
