@@ -429,7 +429,7 @@ namespace FormsHost
                     return;
                 case Picker p:
                     Line(depth, $"Picker {Quote(p.Title)} = {Quote(p.SelectedIndex >= 0 && p.SelectedIndex < p.Items.Count ? p.Items[p.SelectedIndex] : "")} ({string.Join("|", p.Items)})" + Disabled(p.IsEnabled),
-                        new Target { Name = p.Title, Type = !p.IsEnabled ? null : s => p.SelectedIndex = p.Items.IndexOf(p.Items.FirstOrDefault(i => string.Equals(i, s, StringComparison.OrdinalIgnoreCase))) });
+                        new Target { Name = p.Title, Type = !p.IsEnabled ? null : s => p.SelectedIndex = p.Items.IndexOf(p.Items.FirstOrDefault(i => string.Equals(i, s, StringComparison.OrdinalIgnoreCase)) ?? throw new CommandException($"\"{s}\" is not in the list")) });
                     return;
                 case DatePicker dp:
                     Line(depth, $"DatePicker = {dp.Date:yyyy-MM-dd}" + Disabled(dp.IsEnabled), new Target { Type = !dp.IsEnabled ? null : s => dp.Date = DateTime.Parse(s) });
