@@ -22,6 +22,8 @@ namespace Player
         {
             var screen = Start(args);
             screen.Run(new LifecycleInput(Console.In, screen.App), Console.Out);
+            // The app goes to sleep when the program quits, which closes the link to the server.
+            Host.OnUi(screen.App.SendSleep);
             return 0;
         }
 
@@ -116,7 +118,7 @@ namespace Player
                 var config = name != null ? (port > 0 ? new Config(port, name) : new Config(name)) : (port > 0 ? new Config(port) : new Config() { AutoDiscovery = true });
                 return config;
             }
-            return new Config() { AutoConnect = autoConnect };
+            return port > 0 ? new Config(port) { AutoDiscovery = false, AutoConnect = autoConnect } : new Config() { AutoConnect = autoConnect };
         }
     }
 }

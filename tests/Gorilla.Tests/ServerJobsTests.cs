@@ -105,16 +105,17 @@ namespace Gorilla.Tests
             Assert.Contains("Hello preview", WaitFor(again, "Hello preview"));
         }
 
-        // G2: servers answering the discovery probe are listed; a listed one connects when
-        // picked (G3).
+        // G2: servers answering the probe on the --port of the start are listed when the user
+        // searches; a listed one connects when picked (G3).
         [Fact]
         public void DiscoveredServerIsListedAndConnectsWhenPicked()
         {
             File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page);
             var port = FreeUdpPort().ToString();
             StartServer("--name", "Desk", "--discovery-port", port);
-            var screen = StartPlayer("--discover", "--port", port);
+            var screen = StartPlayer("--port", port);
 
+            screen.Do("tap Search for servers");
             Assert.Contains("\"Desk\" \"" + Address + "\"", WaitFor(screen, "Desk"));
             screen.Do("tap Desk");
             Assert.Contains("Hello preview", WaitFor(screen, "Hello preview"));
@@ -142,7 +143,7 @@ namespace Gorilla.Tests
             closed.Stop();
             var screen = StartPlayer("127.0.0.1:" + port);
 
-            Assert.Contains("Could not connect to server", WaitFor(screen, "[alert]"));
+            Assert.Contains("Could not connect to server", WaitFor(screen, "Could not connect to server"));
             Assert.DoesNotContain("Could not connect", screen.Do("tap OK"));
         }
 
@@ -158,7 +159,7 @@ namespace Gorilla.Tests
             Assert.Equal(BackendStatus.Disconnected, Coordinator.Instance.CommunicationStatus);
         }
 
-        // G4: a connection that does not get through can be cancelled.
+        // G4: a connection that does not get through can be cancelled, and the cancel is no error.
         [Fact]
         public void ConnectionInProgressIsCancelled()
         {
@@ -168,18 +169,24 @@ namespace Gorilla.Tests
             {
                 var screen = StartPlayer("127.0.0.1:" + ((System.Net.IPEndPoint)silent.LocalEndpoint).Port);
                 Assert.Contains("Connecting to server", WaitFor(screen, "Cancel"));
+                LogToMemory.Start();
 
                 var text = screen.Do("tap Cancel");
                 Assert.DoesNotContain("Connecting to server", text);
                 Assert.Equal(BackendStatus.Disconnected, Coordinator.Instance.CommunicationStatus);
+                screen.Do("wait 500");
+                Assert.DoesNotContain(LogToMemory.Entries, e => e.Contains("[Error]"));
             }
             finally
             {
+                LogToMemory.Stop();
+                LogToMemory.Clear();
                 silent.Stop();
             }
         }
 
-        // G4: connected to a server that has no target yet, the connection page offers Disconnect.
+        // G4: connected to a server that has no target yet, the connection page offers Disconnect,
+        // which closes the link with the close handshake.
         [Fact]
         public void ConnectedPageDisconnects()
         {
@@ -191,6 +198,23 @@ namespace Gorilla.Tests
             Assert.DoesNotContain("Disconnect", text);
             Assert.Contains("Connect", text);
             Assert.Equal(BackendStatus.Disconnected, Coordinator.Instance.CommunicationStatus);
+            Assert.DoesNotContain("close handshake", WaitForServer("disconnected"));
+        }
+
+        // G4: a server that goes away while a page is shown brings back the connection page with
+        // the communication error.
+        [Fact]
+        public void ServerGoneAwayShowsTheErrorOnTheConnectionPage()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), Page);
+            StartServer();
+            var screen = StartPlayer(Address);
+            WaitFor(screen, "Hello preview");
+
+            _server.Dispose();
+            var text = WaitFor(screen, "communicating with server");
+            Assert.StartsWith("== NavigationPage > ConnectPage", text);
+            Assert.Contains("An error occurred communicating with server", text);
         }
 
         // G5: the handshake answers the server's known-assemblies request with the player's
@@ -299,6 +323,21 @@ namespace Gorilla.Tests
             screen.Do("tap Back");
             screen.Do("tap Menu");
             Assert.Contains("TextCell \"Resx: Strings.es.resx lacks the key 'Bye' of Strings.resx\" \"Validation\"", screen.Do("answer Status"));
+        }
+
+        // G8: the player's own issues show their details: sample data that is not JSON, and a
+        // root element of a namespace that names no assembly.
+        [Fact]
+        public void PlayerIssuesShowTheirDetails()
+        {
+            File.WriteAllText(Path.Combine(_folder, "Main.json"), @"{ ""bindingContext"": ");
+            File.WriteAllText(Path.Combine(_folder, "Main.xaml"), @"<foo:Page xmlns:foo=""http://example.com/ns"" />");
+            StartServer();
+            var screen = StartPlayer(Address);
+
+            var text = WaitFor(screen, "Error: 2");
+            Assert.Contains("Error deserializing sample data exported from Visual Studio (Unexpected end", text);
+            Assert.Contains("Root element 'foo:Page' does not have assembly", text);
         }
 
         // G9: an exception while showing the built page brings the error page, and the error is
