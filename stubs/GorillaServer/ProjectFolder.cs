@@ -121,7 +121,7 @@ namespace GorillaServer
         {
             var payload = Base(new[] { _target, AppXamlPath }.Concat(Directory.GetFiles(Folder, "*.resx")));
             payload["errors"] = errors;
-            payload["warnings"] = Warnings();
+            payload["warnings"] = Warnings(Read(_target));
             return payload;
         }
 
@@ -133,10 +133,10 @@ namespace GorillaServer
         /// What a desktop server warns of: a resource the target refers to whose key neither the
         /// target nor App.xaml defines, and a key of a default .resx that its language .resx lacks.
         /// </summary>
-        JArray Warnings()
+        JArray Warnings(string target)
         {
             var warnings = new JArray();
-            var target = Read(_target) ?? "";
+            target = target ?? "";
             var keys = ResourceKey.Matches(target + Read(AppXamlPath)).Select(m => m.Groups[1].Value).ToList();
             foreach (var key in ResourceReference.Matches(target).Select(m => m.Groups[1].Value).Distinct().Except(keys))
                 warnings.Add(Warning(string.Format("XAML: no resource of key '{0}' in the page or App.xaml ({1})", key, Path.GetFileName(_target)), "Xaml", "Req", _target));
@@ -175,9 +175,10 @@ namespace GorillaServer
             }
             var payload = Base(new[] { _target, AppXamlPath, Path.ChangeExtension(_target ?? "", ".json") }
                 .Concat(Directory.GetFiles(Folder, "*.resx")));
+            var xaml = Read(_target);
             payload["errors"] = errors;
-            payload["warnings"] = Warnings();
-            payload["xaml"] = errors.Count > 0 ? Read(_target) : WithImageDownloads(Read(_target));
+            payload["warnings"] = Warnings(xaml);
+            payload["xaml"] = errors.Count > 0 ? xaml : WithImageDownloads(xaml);
             payload["xamlAffected"] = true;
             payload["appXaml"] = Read(AppXamlPath);
             payload["data"] = data;
@@ -190,7 +191,7 @@ namespace GorillaServer
             payload["statusOk"] = errors.Count == 0;
             payload["issuesCount"] = errors.Count;
             // The assemblies the target's namespaces name that the player (itself aside) did not list.
-            payload["bannedAssemblies"] = new JArray(NamespaceAssembly.Matches(Read(_target) ?? "").Select(m => m.Groups[1].Value)
+            payload["bannedAssemblies"] = new JArray(NamespaceAssembly.Matches(xaml ?? "").Select(m => m.Groups[1].Value)
                 .Where(a => a != "UXDivers.Gorilla").Except(PlayerAssemblies).ToArray());
             return payload;
         }
