@@ -192,7 +192,7 @@ namespace GorillaServer
             payload["issuesCount"] = errors.Count;
             // The assemblies the target's namespaces name that the player (itself aside) did not list.
             payload["bannedAssemblies"] = new JArray(NamespaceAssembly.Matches(xaml ?? "").Select(m => m.Groups[1].Value)
-                .Where(a => a != "UXDivers.Gorilla").Except(PlayerAssemblies).ToArray());
+                .Where(a => a != PlayerAssembly).Except(PlayerAssemblies).ToArray());
             return payload;
         }
 
@@ -253,7 +253,8 @@ namespace GorillaServer
         }
 
         static readonly string[] ImageProperties = { "Source", "ImageSource", "BackgroundImageSource", "IconImageSource" };
-        const string PlayerNamespace = "clr-namespace:UXDivers.Gorilla;assembly=UXDivers.Gorilla";
+        const string PlayerAssembly = "UXDivers.Gorilla";
+        const string PlayerNamespace = "clr-namespace:UXDivers.Gorilla;assembly=" + PlayerAssembly;
 
         /// <summary>
         /// Images named in the XAML are loaded by the player from this server: an image property
