@@ -1,7 +1,8 @@
 /*
- * Stand-in of the player's device services: the platform services of the player's console head, registered with the DependencyService by
- * Program.Start: UI-thread check, preferences kept in a JSON file in the app-data folder, device
- * sleep, environment info, the error image, the image service and the console.
+ * Stand-in of the player's device services: the platform services of the player's console head,
+ * registered with the DependencyService by Program.Start: UI-thread check, preferences kept in a
+ * JSON file in the app-data folder, device sleep, environment info, the error image, the image
+ * service and the console.
  */
 using System;
 using System.Collections.Generic;
