@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using elvotor;
 using elvotor.AppConstants;
@@ -329,7 +328,7 @@ namespace Elvotor.Tests
             screen.Do("type Email Address cloud@example.org");
             screen.Do("type Password secret1");
             screen.Do("type Re-enter Password secret1");
-            screen.Do("tap " + Regex.Match(screen.Text, @"\[(\d+)\] CheckBox \[ \]").Groups[1].Value);
+            screen.Do("tap 4");
             screen.Do("tap Sign Up");
             Do(screen, "answer Yes", "DashboardPage");
             Open(screen, "Jack Herer");
