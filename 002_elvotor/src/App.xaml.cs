@@ -194,9 +194,13 @@ namespace elvotor
             InitializeComponent();
             Syncfusion.Licensing.SyncfusionLicenseProvider.RegisterLicense("YOUR_SYNCFUSION_LICENSE_KEY");
 
-            Constants.popupversion += DependencyService.Get<IAppVersionAndBuild>().GetVersionNumber();
-            Constants.AppOpenedCount += DependencyService.Get<IAppVersionAndBuild>().GetVersionNumber();
-            Constants.CurrentVersionStrainSaves += DependencyService.Get<IAppVersionAndBuild>().GetVersionNumber();
+            // The keys take the version once, however often the app is created in the process.
+            if (!Constants.popupversion.EndsWith(DependencyService.Get<IAppVersionAndBuild>().GetVersionNumber()))
+            {
+                Constants.popupversion += DependencyService.Get<IAppVersionAndBuild>().GetVersionNumber();
+                Constants.AppOpenedCount += DependencyService.Get<IAppVersionAndBuild>().GetVersionNumber();
+                Constants.CurrentVersionStrainSaves += DependencyService.Get<IAppVersionAndBuild>().GetVersionNumber();
+            }
 
             Device.SetFlags(new List<string> { "RadioButton_Experimental" });
 
@@ -472,15 +476,15 @@ namespace elvotor
             return database.Table<StrainsModel>().ToListAsync();
         }
 
-        public Task<int> SaveItemAsync(StrainsModel item)
+        public async Task<int> SaveItemAsync(StrainsModel item)
         {
             try
             {
-                return database.InsertAsync(item);
+                return await database.InsertAsync(item);
             }
             catch
             {
-                return database.UpdateAsync(item);
+                return await database.UpdateAsync(item);
             }
         }
 
@@ -556,6 +560,11 @@ namespace elvotor
         public Task<int> SaveRatingAsync(StrainsModel item)
         {
             return strainratingdatabase.InsertOrReplaceAsync(item);
+        }
+
+        public Task<int> DeleteRatingAsync(StrainsModel item)
+        {
+            return strainratingdatabase.DeleteAsync(item);
         }
     }
 }

@@ -89,17 +89,17 @@ namespace elvotor
         {
             //save rating and close... 
             strainisrated = false;
-            savetodatabase();
+            await savetodatabase();
             await PopupNavigation.PopAsync(true);
         }
 
         private async void BtnRateOnClicked(object sender, EventArgs eventArgs)
         {
             strainisrated = true;
-            savetodatabase();
+            await savetodatabase();
             await PopupNavigation.PopAsync(true);
         }
-        private async void savetodatabase()
+        private async System.Threading.Tasks.Task savetodatabase()
         {
             StrainsModel strainmodel = (StrainsModel)BindingContext;
             StrainsModel stringconvert = new StrainsModel();
@@ -126,6 +126,8 @@ namespace elvotor
             stringconvert.conditionsisvisible = strainmodel.conditionsisvisible;
             stringconvert.symptomsisvisible = strainmodel.symptomsisvisible;
             stringconvert.effectsisvisible = strainmodel.effectsisvisible;
+            stringconvert.flavorsisvisible = strainmodel.flavorsisvisible;
+            stringconvert.version = strainmodel.version;
             stringconvert.Notes = strainmodel.Notes;
             stringconvert.Group = strainmodel.Group;
             stringconvert.ratingavailable = strainisrated;

@@ -55,6 +55,8 @@ namespace Elvotor.Tests
             Assert.Contains("Image \"saveicon.png\"", screen.Text);
 
             SaveThroughService(Constants.FreeUsesLimit);
+            // a strain saved again is kept once
+            Assert.True(Host.OnUi(async () => await Service.PostSavedStrainAsync(await App.parseManager.GetCompleteSelectedStrainDataAsync("blue dream"))).Result);
             screen.Do("back");
             Open(screen, "Girl Scout Cookies");
             Do(screen, "tap saveicon.png", "[alert] Limit Reached");
@@ -178,6 +180,15 @@ namespace Elvotor.Tests
             screen.Do("tap Got it");
             Until(screen, () => Saved().Count == 1);
             Assert.Contains(Saved(), s => s.name2 == "jack herer");
+
+            // at the free limit the popup stays while it asks for the upgrade, and closes after it
+            SaveThroughService(Constants.FreeUsesLimit);
+            Host.OnUi(() => PopupNavigation.Instance.PushAsync(new StrainRatingManager { BindingContext = new StrainsModel { Shortname = "Girl Scout Cookies", name2 = "girl scout cookies" } }));
+            Do(screen, "wait 100", "not available in this version");
+            Assert.Contains("not available in this version", Do(screen, "tap Got it", "[alert] Limit Reached"));
+            screen.Do("answer Cancel");
+            Assert.DoesNotContain("not available in this version", Until(screen, () => !screen.Text.Contains("not available in this version")));
+            Assert.Equal(Constants.FreeUsesLimit, Saved().Count);
             Program.Quit(screen);
         }
 
@@ -201,6 +212,16 @@ namespace Elvotor.Tests
                     Assert.Contains("You: something for sleep", answer);
                     Assert.Contains("Button \"Northern Lights\"", answer);
                     Do(screen, "tap Northern Lights", "StrainsTemplate \"Northern Lights\"");
+
+                    // a failed request, then an unreachable service: no reply, and the typing line goes
+                    screen.Do("back");
+                    foreach (var link in new[] { $"http://127.0.0.1:{port}/missing", $"http://127.0.0.1:{FreePort()}/" })
+                    {
+                        FirebaseConstants.StrainRecommendationLink = link;
+                        var failed = Printed(_ => { screen.Do("type Type a message... hello"); screen.Do("wait 1500"); });
+                        Assert.DoesNotContain("[error]", failed);
+                        Assert.DoesNotContain("is typing", screen.Text);
+                    }
                     Program.Quit(screen);
                 }
                 finally

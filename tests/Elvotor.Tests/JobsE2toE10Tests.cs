@@ -172,6 +172,9 @@ namespace Elvotor.Tests
             var recommended = Host.OnUi(async () =>
             {
                 var saved = await App.parseManager.GetCompleteSelectedStrainDataAsync("granddaddy purple");
+                // a strain added before any preferences were stored is counted
+                Assert.True(DashboardRecommendation.AddStrainProperty(new List<StrainsModel> { saved }));
+                Assert.NotEqual("[]", Preferences.Get("StrainPreferences", "[]"));
                 await DashboardRecommendation.CalculatePreferences(new List<StrainsModel> { saved });
                 return await DashboardRecommendation.CalculateSuggestedStrains();
             }).Result;
@@ -231,7 +234,8 @@ namespace Elvotor.Tests
         public void AllStrainsAreGroupedFromAToZLoadMoreByHundredsAndOpenOne()
         {
             var screen = WithData("e9", data => ((JArray)data["straindatabaseV5LEAN"]).Add(
-                Enumerable.Range(0, 140).Select(i => new JObject { ["name"] = $"Zeta {i:000}", ["name2"] = $"zeta {i:000}", ["image"] = "", ["strain"] = "Hybrid" })));
+                Enumerable.Range(0, 140).Select(i => new JObject { ["name"] = $"Zeta {i:000}", ["name2"] = $"zeta {i:000}", ["image"] = "", ["strain"] = "Hybrid" })
+                    .Append(new JObject { ["name"] = "", ["name2"] = "unnamed", ["image"] = "", ["strain"] = "Hybrid" })));
             screen.Do("tap Strains");
             var all = screen.Do("tap azicon.png");
             Assert.Contains("ViewAllStrainsPage", all);
@@ -239,7 +243,7 @@ namespace Elvotor.Tests
             Assert.Contains("    Label \"Z\"\n", all);
             Assert.Equal(100, Regex.Matches(all, @"\] ViewCell:").Count);
             screen.Do("tap Load More Items");
-            Assert.Equal(150, Regex.Matches(screen.Do("wait 1500"), @"\] ViewCell:").Count);
+            Assert.Equal(151, Regex.Matches(screen.Do("wait 1500"), @"\] ViewCell:").Count);
             Assert.Contains("Granddaddy Purple brings calm", screen.Do("tap Granddaddy Purple"));
             Program.Quit(screen);
         }

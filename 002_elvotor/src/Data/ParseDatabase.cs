@@ -368,7 +368,7 @@ namespace elvotor.Data
         public static string IdentifyFirstLetter(string value)
         {
            
-            var firstletter = Convert.ToString(value.ToCharArray()[0]);
+            var firstletter = value.Length > 0 ? Convert.ToString(value.ToCharArray()[0]) : string.Empty;
             
             return firstletter;
         }

@@ -191,7 +191,8 @@ namespace elvotor.Helpers
         {
             ExtractStrainInformation(strains);
             CalculateStrainPreferenceCounter();
-            StrainPreferenceList = JsonConvert.DeserializeObject<List<WACounterModel>>(Preferences.Get("StrainPreferences", null));
+            SortedCounter.AddRange(SortedStrainTypeCounter);
+            StrainPreferenceList = JsonConvert.DeserializeObject<List<WACounterModel>>(Preferences.Get("StrainPreferences", "[]"));
 
             for (int i = 0; i < SortedCounter.Count; i++)
             {
@@ -216,7 +217,8 @@ namespace elvotor.Helpers
             {
                 ExtractStrainInformation(strains);
                 CalculateStrainPreferenceCounter();
-                StrainPreferenceList = JsonConvert.DeserializeObject<List<WACounterModel>>(Preferences.Get("StrainPreferences", null));
+                SortedCounter.AddRange(SortedStrainTypeCounter);
+                StrainPreferenceList = JsonConvert.DeserializeObject<List<WACounterModel>>(Preferences.Get("StrainPreferences", "[]"));
 
                 foreach (var strain in SortedCounter)
                 {
@@ -238,6 +240,7 @@ namespace elvotor.Helpers
             }
             catch (Exception e)
             {
+                return false;
             }
             return true;
         }

@@ -31,7 +31,7 @@ namespace elvotor.Helpers
             }
             catch (Exception e)
             {
-               
+                throw;
             }
 
         }
@@ -49,7 +49,7 @@ namespace elvotor.Helpers
             }
             catch (Exception e)
             {               
-                return null;
+                throw;
             }
         }
 

@@ -38,7 +38,7 @@ namespace elvotor.Services
                 if (_loggedin) {
                     _userId = await App.firebaseHelper.GetUID();
                 }
-            });
+            }).Wait();
         }
 
         public void ReInitializeClient()
@@ -50,9 +50,10 @@ namespace elvotor.Services
 
         public async Task<List<StrainsModel>> GetSavedStrainsAsync()
         {
+            List<StrainsModel> savedStrains = null;
             try
             {
-                var savedStrains = await _cacheRepository.GetCacheEntityAsync<List<StrainsModel>>(CacheConstants.SavedStrainsKey,!CrossConnectivity.Current.IsConnected);
+                savedStrains = await _cacheRepository.GetCacheEntityAsync<List<StrainsModel>>(CacheConstants.SavedStrainsKey,!CrossConnectivity.Current.IsConnected);
                 if (!_loggedin || (!CrossConnectivity.Current.IsConnected && savedStrains != null))
                     return savedStrains ?? new List<StrainsModel>();
 
@@ -62,7 +63,7 @@ namespace elvotor.Services
             }
             catch (Exception)
             {
-                return new List<StrainsModel>();
+                return savedStrains ?? new List<StrainsModel>();
             }
            
         }
@@ -144,9 +145,10 @@ namespace elvotor.Services
 
         public async Task<List<StrainsModel>> GetStrainRatingsAsync()
         {
+            List<StrainsModel> strainRatings = null;
             try
             {
-                var strainRatings = await _cacheRepository.GetCacheEntityAsync<List<StrainsModel>>(CacheConstants.StrainRatingsKey,!CrossConnectivity.Current.IsConnected);
+                strainRatings = await _cacheRepository.GetCacheEntityAsync<List<StrainsModel>>(CacheConstants.StrainRatingsKey,!CrossConnectivity.Current.IsConnected);
                 if (!_loggedin || (!CrossConnectivity.Current.IsConnected && strainRatings != null))
                     return strainRatings ?? new List<StrainsModel>();
 
@@ -155,7 +157,7 @@ namespace elvotor.Services
             }
             catch (Exception)
             {
-                return new List<StrainsModel>();
+                return strainRatings ?? new List<StrainsModel>();
             }
         }
 
@@ -252,6 +254,12 @@ namespace elvotor.Services
         {
             try
             {
+                if (!_loggedin) {
+                    await App.StrainRateDB.DeleteRatingAsync(strainModel);
+                    var d = await App.StrainRateDB.GetRatingsAsync();
+                    await PostStrainRatingsToLocalCache(d);
+                    return true;
+                }
                 var data = (await _firebaseClient.Child("StrainRatings").Child(_userId).OnceAsync<StrainsModel>()).FirstOrDefault(x => x.Object.name2 == strainModel.name2);
                 await _firebaseClient.Child("StrainRatings").Child(_userId).Child(data.Key).DeleteAsync();
                 return true;
@@ -267,9 +275,10 @@ namespace elvotor.Services
 
         public async Task<List<StrainsModel>> GetStrainNotesAsync()
         {
+            List<StrainsModel> strainNotes = null;
             try
             {
-                var strainNotes = await _cacheRepository.GetCacheEntityAsync<List<StrainsModel>>(CacheConstants.StrainNotesKey,!CrossConnectivity.Current.IsConnected);
+                strainNotes = await _cacheRepository.GetCacheEntityAsync<List<StrainsModel>>(CacheConstants.StrainNotesKey,!CrossConnectivity.Current.IsConnected);
                 if (!_loggedin || (!CrossConnectivity.Current.IsConnected && strainNotes != null))
                     return strainNotes ?? new List<StrainsModel>();
 
@@ -278,7 +287,7 @@ namespace elvotor.Services
             }
             catch (Exception)
             {
-                return new List<StrainsModel>();
+                return strainNotes ?? new List<StrainsModel>();
             }
         }
 

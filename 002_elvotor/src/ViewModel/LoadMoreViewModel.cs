@@ -58,7 +58,7 @@ namespace elvotor.ViewModel
 
                 var length = this.Strains.Count;
                 var needLoadQuantity = length + this.LoadQuantity >= totalItems ? totalItems - length : this.LoadQuantity;
-                this.AddStrains(length, needLoadQuantity);
+                await this.AddStrains(length, needLoadQuantity);
             }
             catch (Exception)
             { }
@@ -68,7 +68,7 @@ namespace elvotor.ViewModel
             }
         }
 
-        async void AddStrains(int index, int count)
+        async Task AddStrains(int index, int count)
         {
             var tempLIst =  await App.parseManager.GetCompleteIndexStrainListDataAsync(index, count);
 

@@ -107,11 +107,19 @@ namespace elvotor.Views
             await Task.Delay(500); // Artifically slow down response to emulate natural delay.
             AssistantViewModel.ShowTypingIndicator = true;
 
-            var response = await _chatService.SendMessage(e.Message.Text, ThreadId ?? "");
+            StrainChatResponse response = null;
+            try
+            {
+                response = await _chatService.SendMessage(e.Message.Text, ThreadId ?? "");
+            }
+            catch (Exception)
+            {
+                // Unreachable service: no reply, as for a failed request.
+            }
             ThreadId = response?.threadId;
             Suggestions = new ChatSuggestions();
 
-            if (response.suggestionObjects.Any())
+            if (response?.suggestionObjects?.Any() == true)
             {
                 _suggestionObjects.AddRange(response.suggestionObjects);
                 var options = new ObservableCollection<ISuggestion>();
@@ -125,7 +133,10 @@ namespace elvotor.Views
                 AssistantViewModel.Suggestions = Suggestions;
             }
 
-            AssistantViewModel.AddResponseMessage(response.responseText, Suggestions);
+            if (response != null)
+            {
+                AssistantViewModel.AddResponseMessage(response.responseText, Suggestions);
+            }
             AssistantViewModel.ShowTypingIndicator = false;
         }
 
