@@ -147,6 +147,16 @@ namespace Gorilla.Tests
             Assert.DoesNotContain("Could not connect", screen.Do("tap OK"));
         }
 
+        // G4: a typed address that is no address shows the failure on the connection page.
+        [Fact]
+        public void MalformedTypedAddressShowsTheFailure()
+        {
+            var screen = StartPlayer();
+            screen.Do("type Server address (host:port) 127.0.0.1:abc");
+
+            Assert.Contains("Network address \"127.0.0.1:abc\" could not be resolved", screen.Do("tap Connect"));
+        }
+
         // G4: a server announcing another protocol version is reported as incompatible.
         [Fact]
         public void ServerOfAnotherProtocolVersionIsIncompatible()

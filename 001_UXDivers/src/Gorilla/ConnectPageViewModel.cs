@@ -388,11 +388,16 @@ namespace UXDivers.Gorilla
 				return;
 			if(string.IsNullOrEmpty(ManualServerAddress))
 				return;
+			Uri address;
+			if (!Uri.TryCreate(string.Format("http://{0}", ManualServerAddress), UriKind.Absolute, out address))
+			{
+				ShowModal(SR.ErrorDialogTitle, string.Format(SR.ResolutionError, ManualServerAddress), null, true);
+				return;
+			}
 
 			// Probably not discovered but throws exception, so calling it due double check
 			StopDiscoveryService();
 
-			var address = new Uri(string.Format("http://{0}", ManualServerAddress));
 			Coordinator.Instance.Connect(address, true);
 		}
 
