@@ -56,15 +56,23 @@ namespace UXDivers.Gorilla
                 return;
             }
                 
-            ManualResetEvent actionReady = new ManualResetEvent(false);
-            Device.BeginInvokeOnMainThread(() => 
+            using (ManualResetEvent actionReady = new ManualResetEvent(false))
             {
-                // If the action throws, Set is never reached and the waiting thread stays blocked.
-                action();
-                actionReady.Set();
-            });
+                Device.BeginInvokeOnMainThread(() => 
+                {
+                    // Set also when the action throws, so the waiting thread is released.
+                    try
+                    {
+                        action();
+                    }
+                    finally
+                    {
+                        actionReady.Set();
+                    }
+                });
 
-            actionReady.WaitOne();
+                actionReady.WaitOne();
+            }
         }
     }
 }
