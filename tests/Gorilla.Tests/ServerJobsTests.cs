@@ -6,6 +6,7 @@ using System.Threading;
 using FormsHost;
 using GorillaServer;
 using UXDivers.Gorilla;
+using Xamarin.Forms;
 using Xunit;
 using static Gorilla.Tests.PlayerStart;
 
@@ -105,8 +106,8 @@ namespace Gorilla.Tests
             Assert.Contains("Hello preview", WaitFor(again, "Hello preview"));
         }
 
-        // G2: servers answering the probe on the --port of the start are listed when the user
-        // searches; a listed one connects when picked (G3).
+        // G2: servers answering the probe on the --port of the start are listed, from the UI thread,
+        // when the user searches; a listed one connects when picked (G3).
         [Fact]
         public void DiscoveredServerIsListedAndConnectsWhenPicked()
         {
@@ -114,9 +115,13 @@ namespace Gorilla.Tests
             var port = FreeUdpPort().ToString();
             StartServer("--name", "Desk", "--discovery-port", port);
             var screen = StartPlayer("--port", port);
+            var offUi = false;
+            var list = ((ConnectPageViewModel)((NavigationPage)screen.App.MainPage).CurrentPage.BindingContext).DiscoveredServers;
+            list.CollectionChanged += (sender, e) => offUi |= !Host.IsUiThread;
 
             screen.Do("tap Search for servers");
             Assert.Contains("\"Desk\" \"" + Address + "\"", WaitFor(screen, "Desk"));
+            Assert.False(offUi);
             screen.Do("tap Desk");
             Assert.Contains("Hello preview", WaitFor(screen, "Hello preview"));
         }

@@ -613,7 +613,8 @@ namespace UXDivers.Gorilla
 
 		void NewServerDiscovered(object sender, ServerDiscoveredEventArgs e)
 		{
-			ProcessDiscoveredServer(e.Server);
+			// Discovery reports on its own thread; the bound list changes on the main thread only.
+			Device.BeginInvokeOnMainThread(() => ProcessDiscoveredServer(e.Server));
 		}
 
 		void ProcessDiscoveredServer(DiscoveredServer server)
