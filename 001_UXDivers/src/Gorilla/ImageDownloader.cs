@@ -15,6 +15,7 @@ using FFImageLoading.Cache;
 using FFImageLoading.Work;
 using FFImageLoading.Helpers;
 using System.Net.Http;
+using System.Threading.Tasks;
 
 namespace UXDivers.Gorilla
 {
@@ -43,6 +44,7 @@ namespace UXDivers.Gorilla
 		}
 
 		private static IErrorImage _ErrorImage;
+		private static Task _ErrorImageInitialization;
 		static IErrorImage ErrorImage
 		{
 			get
@@ -57,8 +59,9 @@ namespace UXDivers.Gorilla
 					else
 					{
 						// Initialization is started without waiting and runs only on the first
-						// successful resolution.
-						_ErrorImage.Initialize().Forget("Initializing error image.");
+						// successful resolution; the path is used once it has finished.
+						_ErrorImageInitialization = _ErrorImage.Initialize();
+						_ErrorImageInitialization.Forget("Initializing error image.");
 					}
 				}
 
@@ -232,7 +235,13 @@ namespace UXDivers.Gorilla
 			{
 				ImageProperties.SetErrorOccurred(imageHolder, true);
 				ImageProperties.SetLastLoadedImageName(imageHolder, null);
-				SetImageProperty(imageHolder, ErrorImage.GetErrorImagePath());
+				var errorImage = ErrorImage;
+				_ErrorImageInitialization.ContinueWith(t => Device.BeginInvokeOnMainThread(() =>
+				{
+					// Skipped when a later load has succeeded meanwhile.
+					if (ImageProperties.GetErrorOccurred(imageHolder))
+						SetImageProperty(imageHolder, errorImage.GetErrorImagePath());
+				}));
 				Image img = imageHolder as Image;
 				if (img != null)
 				{
