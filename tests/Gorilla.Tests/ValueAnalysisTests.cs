@@ -17,5 +17,15 @@ namespace Gorilla.Tests
             Assert.Equal("{0:N2}, x", a.Binding.StringFormat);
             Assert.Equal("{Binding Path=Name, StringFormat='{0:N2}, x', Mode=TwoWay}", a.ToString());
         }
+
+        // G7: a custom markup extension without parameters, its brace closed right after the type name.
+        [Fact]
+        public void MarkupExtensionWithoutParametersIsAnalyzed()
+        {
+            var a = ValueAnalysis.Analyze("{local:Icon}");
+
+            Assert.True(a.IsMarkupExtension);
+            Assert.Equal("{local:Icon}", a.ToString());
+        }
     }
 }

@@ -23,7 +23,7 @@ namespace UXDivers.Xaml
 		/// and group 4 holds comma-separated "name=value" pairs. Commas, colons and equals signs
 		/// are excluded from names, so nested markup does not match.
 		/// </summary>
-		static readonly Regex MarkupExtensionRegex = new Regex(@"^\s*(?:{\s*([^,.:;=\s\0\n\r\t]+))\s*:\s*([^,.:;=\s\0\n\r\t]+)[\s\n\t\r]+(?:([^,:;=\s\0\n\r\t]+)|([^,:;=\s\0\n\r\t]+\s*=\s*[^,:;=\s\0\n\r\t]+(?:[\s\n\t\r]*,[\s\n\t\r]*[^,:;=\s\0\n\r\t]+\s*=\s*[^,:;=\s\0\n\r\t]+)*))?[\s\n\t\r]*}\s*$");
+		static readonly Regex MarkupExtensionRegex = new Regex(@"^\s*(?:{\s*([^,.:;=\s\0\n\r\t]+))\s*:\s*([^,.:;=\s\0\n\r\t]+)(?:[\s\n\t\r]+(?:([^,:;=\s\0\n\r\t]+)|([^,:;=\s\0\n\r\t]+\s*=\s*[^,:;=\s\0\n\r\t]+(?:[\s\n\t\r]*,[\s\n\t\r]*[^,:;=\s\0\n\r\t]+\s*=\s*[^,:;=\s\0\n\r\t]+)*)))?[\s\n\t\r]*}\s*$");
 		/// <summary>
 		/// With an empty pattern, Replace only inserts empty strings at each position, so the value
 		/// passes through unchanged.
