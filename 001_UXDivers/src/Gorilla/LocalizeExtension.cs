@@ -55,9 +55,9 @@ namespace UXDivers.Gorilla
                 {
                     // assuming resource keys can only be evaluated on
                     // properties
-                    var reflectableType = resourcesObject as IReflectableType;
-                    // Resources that do not implement IReflectableType fall through to null
-                    // without a log entry.
+                    // Resources that do not implement IReflectableType are read through their
+                    // own type.
+                    var reflectableType = resourcesObject as IReflectableType ?? resourcesObject.GetType().GetTypeInfo();
                     if (reflectableType != null)
                     {
                         // assuming resources will always declare instances public
