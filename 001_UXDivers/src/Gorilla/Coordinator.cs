@@ -1400,7 +1400,7 @@ namespace UXDivers.Gorilla {
                                                                 derivedTarget = asm.GetType (derivedCheck.derivedType.typeName).GetTypeInfo ();
                                                             } else {
                                                                 passed = false;
-                                                                featureDiscovery.AddAssembly (typeCheck.assembly);
+                                                                featureDiscovery.AddAssembly (derivedCheck.derivedType.assembly);
                                                             }
                                                         } catch (Exception ex) {
                                                             Logger.LogError (ex, "Preconditions / Resolving derived type");
