@@ -33,6 +33,13 @@ namespace elvotor
 			}
 		}
 
+		protected override void OnDisappearing()
+		{
+			base.OnDisappearing();
+			MarcTron.Plugin.CrossMTAdmob.Current.OnRewarded -= Current_OnRewarded;
+			MarcTron.Plugin.CrossMTAdmob.Current.OnRewardedVideoAdClosed -= Current_OnRewardedVideoAdClosed;
+		}
+
 		void AdjustListViewHeight()
 		{
 			if (Constants.ShowAd)

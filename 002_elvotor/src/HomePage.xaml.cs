@@ -140,6 +140,12 @@ namespace elvotor
 
         }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            DisableAdEvents();
+        }
+
         async void Restore()
         {
 

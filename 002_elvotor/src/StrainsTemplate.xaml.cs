@@ -49,15 +49,21 @@ namespace elvotor
             
             
             rating.ItemSize = (int)(Application.Current.MainPage.Width / 11);
-            MarcTron.Plugin.CrossMTAdmob.Current.OnRewarded += Current_OnRewarded;
-            MarcTron.Plugin.CrossMTAdmob.Current.OnRewardedVideoAdClosed += Current_OnRewardedVideoAdClosed;
             MarcTron.Plugin.CrossMTAdmob.Current.LoadRewardedVideo(Constants.RewardAdKey);
         }
         protected override async void OnAppearing()
         {
             base.OnAppearing();
+            MarcTron.Plugin.CrossMTAdmob.Current.OnRewarded += Current_OnRewarded;
+            MarcTron.Plugin.CrossMTAdmob.Current.OnRewardedVideoAdClosed += Current_OnRewardedVideoAdClosed;
             await CheckIsBookmarked();
             await CheckRating();
+        }
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            MarcTron.Plugin.CrossMTAdmob.Current.OnRewarded -= Current_OnRewarded;
+            MarcTron.Plugin.CrossMTAdmob.Current.OnRewardedVideoAdClosed -= Current_OnRewardedVideoAdClosed;
         }
 
 

@@ -36,6 +36,13 @@ namespace elvotor
             }
         }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            CrossMTAdmob.Current.OnRewarded -= Current_OnRewarded;
+            CrossMTAdmob.Current.OnRewardedVideoAdClosed -= Current_OnRewardedVideoAdClosed;
+        }
+
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();

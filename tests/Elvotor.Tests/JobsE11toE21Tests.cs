@@ -104,6 +104,7 @@ namespace Elvotor.Tests
             screen.Do("type 8 Calm evening, sweet");
             Assert.Contains("Calm evening, sweet", Do(screen, "tap Save", "Calm evening, sweet"));
 
+            var handlers = AdHandlers();
             screen.Do("tap 7");
             Do(screen, "type Search strain, condition, or symptom anx", "Anxiety");
             Do(screen, "tap Anxiety", "MyNoteEdit");
@@ -111,6 +112,7 @@ namespace Elvotor.Tests
             var toast = Printed(printed => { Do(screen, "tap Save", "Label \"Breathe first\""); Until(screen, () => printed.ToString().Contains("[toast]")); });
             Assert.Contains("[toast] Note Saved!", toast);
             Assert.Equal(2, Notes().Count);
+            Assert.Equal(handlers, AdHandlers());
 
             foreach (var name in new[] { "Stress", "Pain", "Insomnia" })
                 Host.OnUi(() => Service.PostStrainNoteAsync(new StrainsModel { Shortname = name, name2 = name, Notes = "n" })).Wait();

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using elvotor;
 using elvotor.Linux;
@@ -75,6 +76,11 @@ namespace Elvotor.Tests
             }
             return printed.ToString();
         }
+
+        // The handlers on the rewarded-video events of the ad stand-in, which the pages subscribe while shown.
+        internal static int AdHandlers() => new[] { "OnRewarded", "OnRewardedVideoAdClosed" }.Sum(name =>
+            ((Delegate)MarcTron.Plugin.CrossMTAdmob.Current.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(MarcTron.Plugin.CrossMTAdmob.Current))?.GetInvocationList().Length ?? 0);
 
         // What a new process starts with: the app's databases not yet opened, its keys not yet suffixed with the version, no prompt shown.
         internal static void NewProcess()

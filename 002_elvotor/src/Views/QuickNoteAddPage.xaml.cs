@@ -27,8 +27,6 @@ namespace elvotor.Views
         {
             InitializeComponent();
             AdjustListViewHeight();
-            CrossMTAdmob.Current.OnRewarded += Current_OnRewarded;
-            CrossMTAdmob.Current.OnRewardedVideoAdClosed += Current_OnRewardedVideoAdClosed;
             CrossMTAdmob.Current.LoadRewardedVideo(Constants.RewardAdKey);
 
 
@@ -90,12 +88,21 @@ namespace elvotor.Views
         {
             base.OnAppearing();
             AdjustListViewHeight();
+            CrossMTAdmob.Current.OnRewarded += Current_OnRewarded;
+            CrossMTAdmob.Current.OnRewardedVideoAdClosed += Current_OnRewardedVideoAdClosed;
 
             if (!CrossConnectivity.Current.IsConnected)
             {
                 nointernetstack.IsVisible = true;
                 MainSearchBar.IsVisible = false;
             }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            CrossMTAdmob.Current.OnRewarded -= Current_OnRewarded;
+            CrossMTAdmob.Current.OnRewardedVideoAdClosed -= Current_OnRewardedVideoAdClosed;
         }
 
         private void AdjustListViewHeight()

@@ -34,9 +34,20 @@ namespace elvotor.Views
 
             FindMatches();
 
+            CrossMTAdmob.Current.LoadRewardedVideo(Constants.RewardAdKey);
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
             CrossMTAdmob.Current.OnRewarded += Current_OnRewarded;
             CrossMTAdmob.Current.OnRewardedVideoAdClosed += Current_OnRewardedVideoAdClosed;
-            CrossMTAdmob.Current.LoadRewardedVideo(Constants.RewardAdKey);
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            UnsubscribeAdMob();
         }
 
         protected override void OnBindingContextChanged()
