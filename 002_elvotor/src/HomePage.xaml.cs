@@ -24,13 +24,10 @@ namespace elvotor
 
             NavigationPage.SetHasNavigationBar(this, false);
 
-            //If user has rated, we can exit this method
-            if (Application.Current.Properties.ContainsKey(Constants.popupversion) || Preferences.ContainsKey(Constants.popupversion))
-            {
-                return;
-            }
+            //If user has rated, we do not prompt again
+            bool rated = Application.Current.Properties.ContainsKey(Constants.popupversion) || Preferences.ContainsKey(Constants.popupversion);
 
-            if (currentopenedcount >= 3)
+            if (currentopenedcount >= 3 && !rated)
             {
                 try
                 {
@@ -55,7 +52,7 @@ namespace elvotor
                                     {
                                         Preferences.Set(Constants.popupversion, true);
                                         // open GooglePlay
-                                        await Browser.OpenAsync(new Uri("https://play.google.com/store/apps/details?id=YOUR_APP_ID"));
+                                        await Browser.OpenAsync(new Uri(Constants.AppStoreLink));
                                     }
                                 }
                                 catch
