@@ -67,6 +67,7 @@ namespace elvotor
             var item = e.SelectedItem as StrainsModel;
             if (item == null)
                 return;
+            ((ListView)sender).SelectedItem = null;
             var template = new ConditionTemplate();
 
             template.BindingContext = item;

@@ -66,6 +66,9 @@ namespace elvotor
         private async void OnConditionItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             var item = e.SelectedItem as StrainsModel;
+            if (item == null)
+                return;
+            ((ListView)sender).SelectedItem = null;
             ConditionTemplate conditionTemplate = new ConditionTemplate();
             conditionTemplate.BindingContext = item;
             AnalyticsHelper.LogEvent(AnalyticsOptions.ConditionSelected, AnalyticsOptions.HealthPage, item.Shortname);
@@ -130,6 +133,9 @@ namespace elvotor
         private async void OnSymptomItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             var item = e.SelectedItem as StrainsModel;
+            if (item == null)
+                return;
+            ((ListView)sender).SelectedItem = null;
 
             suggestedoil.RecommendedOilsID = item.Shortnameraw;
             suggestedoil.GuideObjectID = item.name2;

@@ -65,6 +65,9 @@ namespace elvotor
         private async void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             StrainsModel item = e.SelectedItem as StrainsModel;
+            if (item == null)
+                return;
+            ((ListView)sender).SelectedItem = null;
         
             suggestedoil.RecommendedOilsID = item.Shortnameraw;
             suggestedoil.GuideObjectID = item.name2;

@@ -108,6 +108,8 @@ namespace Elvotor.Tests
             screen.Do("tap 7");
             Do(screen, "type Search strain, condition, or symptom anx", "Anxiety");
             Do(screen, "tap Anxiety", "MyNoteEdit");
+            screen.Do("back");
+            Assert.Contains("MyNoteEdit", Do(screen, "tap Anxiety", "MyNoteEdit"));
             screen.Do("type 8 Breathe first");
             var toast = Printed(printed => { Do(screen, "tap Save", "Label \"Breathe first\""); Until(screen, () => printed.ToString().Contains("[toast]")); });
             Assert.Contains("[toast] Note Saved!", toast);
@@ -131,6 +133,7 @@ namespace Elvotor.Tests
         public void HealthConditionsAndSymptomsSearchedAndOpened()
         {
             var screen = SignedOut("health");
+            var handlers = AdHandlers();
             var health = Do(screen, "tap Health", "Anxiety");
             Assert.Contains("Label \"A\"", health);
             Assert.DoesNotContain("Anxiety", Do(screen, "type Search mig", "Migraines"));
@@ -139,6 +142,8 @@ namespace Elvotor.Tests
             Assert.Contains("Recurring, intense headaches", condition);
             Do(screen, "tap Jack Herer", "StrainsTemplate \"Jack Herer\"");
             screen.Do("back");
+            screen.Do("back");
+            Assert.Contains("ConditionTemplate \"Migraines\"", Do(screen, "tap Migraines", "ConditionTemplate"));
             screen.Do("back");
 
             Do(screen, "tap Symptoms", "Cramps");
@@ -150,6 +155,10 @@ namespace Elvotor.Tests
             screen.Do("tap Save");
             Until(screen, () => Notes().Count == 1);
             Assert.Contains(Notes(), n => n.Shortname == "Pain" && n.Notes == "Stretch");
+            Do(screen, "back", "HealthPage");
+            Assert.Contains("SymptomTemplate \"Pain\"", Do(screen, "tap Pain", "SymptomTemplate"));
+            screen.Do("back");
+            Assert.Equal(handlers, AdHandlers());
             Program.Quit(screen);
         }
 
@@ -158,6 +167,24 @@ namespace Elvotor.Tests
         public void PagesNoMenuOpensOpenAndWork()
         {
             var screen = SignedOut("pages");
+            // the app was rated: the home page's buttons work still, and leave no ad handler behind
+            Xamarin.Essentials.Preferences.Set(Constants.popupversion, true);
+            var handlers = AdHandlers();
+            Push(screen, () => new HomePage());
+            Assert.Contains("MyNotesPage", Do(screen, "tap homepageicon2.png", "MyNotesPage"));
+            screen.Do("back");
+            screen.Do("back");
+            Assert.Equal(handlers, AdHandlers());
+            // a condition or symptom opens again after going back from it
+            foreach (var (button, item, page) in new[] { ("CONDITIONS", "Anxiety", "ConditionTemplate"), ("SYMPTOMS", "Insomnia", "SymptomTemplate") })
+            {
+                Push(screen, () => new HomePage());
+                Do(screen, "tap " + button, item);
+                Do(screen, "tap " + item, page);
+                screen.Do("back");
+                Assert.DoesNotContain("[error]", Printed(_ => Do(screen, "tap " + item, page)));
+                Assert.Contains($"{page} \"{item}\"", screen.Text);
+            }
             Assert.Contains("FLAVORS/SMELL", Push(screen, () => new HomePage()));
             var flavors = Do(screen, "tap FLAVORS/SMELL", "Berry");
             Assert.Contains("FlavorsListPage", flavors);

@@ -120,7 +120,10 @@ namespace elvotor.Views
 
         async void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
+            if (e.SelectedItem == null)
+                return;
             SelectedItem = (StrainsModel)e.SelectedItem;
+            ((ListView)sender).SelectedItem = null;
             try
             {
                 var bindingcontext = SelectedItem;
