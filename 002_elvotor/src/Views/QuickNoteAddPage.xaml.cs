@@ -127,7 +127,7 @@ namespace elvotor.Views
             try
             {
                 var bindingcontext = SelectedItem;
-                SaveNote(bindingcontext);
+                await SaveNote(bindingcontext);
 
             }
             catch
@@ -139,7 +139,7 @@ namespace elvotor.Views
         }
 
 
-        private async void SaveNote(StrainsModel bindingcontext)
+        private async System.Threading.Tasks.Task SaveNote(StrainsModel bindingcontext)
         {
             var templist = await _firebaseService.GetStrainNotesAsync();
             MyNoteEdit Noteedit = new MyNoteEdit();
