@@ -180,7 +180,7 @@ namespace elvotor
             }
             if (newList.Any())
             {
-                NoIndexlistView.ItemsSource = listView.ItemsSource =
+                NoIndexlistView.ItemsSource =
                     Version5ImageRemover.StrainVersion5ImageRemover(newList);
                 NoIndexlistView.IsVisible = true;
                 listView.IsVisible = false;

@@ -207,8 +207,10 @@ namespace Elvotor.Tests
         [Fact]
         public void FiltersCountTheMatchingStrainsAndApplyListsThem()
         {
-            var screen = Skipped(NewAppData("e8"));
+            // the Giggly filter cannot be loaded
+            var screen = WithData("e8", data => ((JObject)data["effectsV2"][0]).Remove("giggly"));
             screen.Do("tap Strains");
+            var handlers = AdHandlers();
             screen.Do("tap filtericon.png");
             Assert.Contains("Apply (4 Results)", screen.Do("tap Hybrid"));
             Assert.Contains("Apply (3 Results)", screen.Do("tap " + Box(screen.Text, "Relaxed")));
@@ -224,6 +226,14 @@ namespace Elvotor.Tests
             Assert.Contains("Blue Dream", list);
             Assert.Contains("OG Kush", list);
             Assert.DoesNotContain("Girl Scout Cookies", list);
+
+            screen.Do("tap filtericon.png");
+            Assert.DoesNotContain("[error]", Printed(_ => { screen.Do("tap " + Box(screen.Text, "Giggly")); screen.Do("wait 1000"); }));
+            screen.Do("tap Reset");
+            Assert.Contains("Northern Lights", screen.Do("tap Apply"));
+            screen.Do("tap filtericon.png");
+            screen.Do("back");
+            Assert.Equal(handlers, AdHandlers());
             Program.Quit(screen);
         }
 

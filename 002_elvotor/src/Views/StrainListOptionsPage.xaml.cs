@@ -282,10 +282,17 @@ namespace elvotor.Views
                 catch
                 {
                     await Task.Delay(500);
-                    await GetFilterData(filter, filterType);
+                    try
+                    {
+                        await GetFilterData(filter, filterType);
+                    }
+                    catch
+                    {
+                    }
                 }
             }
-            else
+            //removed, or unchecked while its strains were loading
+            if (!PreferenceSelection.Exists(x => x.Name == filter))
             {
                 switch (filterType)
                 {
