@@ -27,11 +27,12 @@ namespace elvotor
             base.OnAppearing();
         }
 
-        private async void PopulateDashboard()
+        private async Task PopulateDashboard()
         {
             await Navigation.PushPopupAsync(new LoadingPage());
             try
             {
+                dashboardStack.Children.Clear();
                 await SetStrainOfDay();
                 var dashboardRecommendations = await DashboardRecommendation.CalculateSuggestedStrains();
 
@@ -49,8 +50,8 @@ namespace elvotor
             }
             catch (Exception e)
             {
-                await DisplayAlert("Oops!", "An error occured when loading the dashboard. Please try again.", "Ok");
-                PopulateDashboard();
+                if (await DisplayAlert("Oops!", "An error occured when loading the dashboard. Please try again.", "Ok", "Cancel"))
+                    await PopulateDashboard();
             }
 
 
@@ -91,12 +92,12 @@ namespace elvotor
             await Navigation.PushAsync(new ElvoTorAssistantPage());
         }
 
-        private void RefreshView_Refreshing(object sender, EventArgs e)
+        private async void RefreshView_Refreshing(object sender, EventArgs e)
         {
             try
             {
                 RefreshView.IsRefreshing = true;
-                PopulateDashboard();
+                await PopulateDashboard();
             }
             catch (Exception) { }
             finally

@@ -156,12 +156,21 @@ namespace Elvotor.Tests
             StrainOfDayManager.SaveStrainofDay(new StrainsModel { Shortname = "Kept Strain", DateCreated = DateTime.Now });
             screen.Do("tap RefreshView");
             Assert.Contains("Kept Strain", Until(screen, "Kept Strain"));
+            Assert.Single(Regex.Matches(screen.Text, "Strain of the day"));
             StrainOfDayManager.SaveStrainofDay(new StrainsModel { Shortname = "Kept Strain", DateCreated = DateTime.Now.AddDays(-1) });
             screen.Do("tap RefreshView");
             Assert.NotEqual("Kept Strain", JsonConvert.DeserializeObject<StrainsModel>(StrainOfDayManager.GetStrainofDay()).Shortname);
 
             var first = Regex.Match(screen.Text, @"\[(\d+)\] Frame:\n\s+Label ""([^""]+)""");
             Assert.Contains($"StrainsTemplate \"{first.Groups[2].Value}\"", screen.Do("tap " + first.Groups[1].Value));
+
+            // the recommendations fail to load: Ok tries again, Cancel leaves the dashboard
+            screen.Do("back");
+            Preferences.Set("StrainPreferences", "[");
+            Assert.Contains("[alert] Oops!", screen.Do("tap RefreshView"));
+            Assert.Contains("[alert] Oops!", screen.Do("answer Ok"));
+            Assert.DoesNotContain("LoadingPage", screen.Do("answer Cancel"));
+            Assert.Single(Regex.Matches(screen.Text, "Strain of the day"));
             Program.Quit(screen);
         }
 
