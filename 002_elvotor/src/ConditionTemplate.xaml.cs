@@ -42,6 +42,11 @@ namespace elvotor
 
 		void AdjustListViewHeight()
 		{
+			//not laid out yet: the list keeps its own height
+			if (layout.Height < 0)
+			{
+				return;
+			}
 			if (Constants.ShowAd)
 			{
 				listView.HeightRequest = layout.Height - AdView.Height;

@@ -47,6 +47,9 @@ namespace elvotor
 
         private void AdjustListViewHeight()
         {
+            //not laid out yet: the list keeps its own height
+            if (PageStack.Height < 0)
+                return;
             if (Constants.ShowAd)
                 listView.HeightRequest = PageStack.Height - MainSearchBar.Height - AdView.Height;
             else

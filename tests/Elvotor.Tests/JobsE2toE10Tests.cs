@@ -254,6 +254,8 @@ namespace Elvotor.Tests
             screen.Do("tap Strains");
             var all = screen.Do("tap azicon.png");
             Assert.Contains("ViewAllStrainsPage", all);
+            // its height was not set before the page was laid out
+            Assert.NotEqual(0, Host.OnUi(() => Top(screen).FindByName<Syncfusion.ListView.XForms.SfListView>("listView").HeightRequest));
             Assert.Contains("    Label \"B\"\n", all);
             Assert.Contains("    Label \"Z\"\n", all);
             Assert.Equal(100, Regex.Matches(all, @"\] ViewCell:").Count);
@@ -321,6 +323,9 @@ namespace Elvotor.Tests
                 Environment.SetEnvironmentVariable("PARSE_DATA", null);
             }
         }
+
+        // The page on top of the current tab.
+        static Page Top(Screen screen) => ((NavigationPage)((TabbedPage)((Xamarin.Forms.MasterDetailPage)screen.App.MainPage).Detail).CurrentPage).CurrentPage;
 
         // The number of the first target printed as what.
         static string Number(string text, string what) => Regex.Match(text, @"\[(\d+)\] " + what).Groups[1].Value;

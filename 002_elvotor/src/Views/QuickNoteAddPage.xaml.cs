@@ -107,6 +107,11 @@ namespace elvotor.Views
 
         private void AdjustListViewHeight()
         {
+            //not laid out yet: the list keeps its own height
+            if (PageStack.Height < 0)
+            {
+                return;
+            }
             if (Constants.ShowAd)
             {
                 listView.HeightRequest = PageStack.Height - MainSearchBar.Height - AdView.Height;

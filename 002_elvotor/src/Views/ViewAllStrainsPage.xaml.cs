@@ -43,6 +43,11 @@ namespace elvotor.Views
 
         void AdjustListViewHeight()
         {
+            //not laid out yet: the list keeps its own height
+            if (PageStack.Height < 0)
+            {
+                return;
+            }
             if (Constants.ShowAd)
             {
                 listView.HeightRequest = PageStack.Height - AdView.Height;
