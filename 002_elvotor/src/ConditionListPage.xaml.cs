@@ -20,8 +20,9 @@ namespace elvotor
                 {
                     NoIndexlistView.IsVisible = true;
                     listView.IsVisible = false;
-                    NoIndexlistView.ItemsSource =
-                        await App.parseManager.GetSearchConditionsAsync(keyword);
+                    var conditions = await App.parseManager.GetSearchConditionsAsync(keyword);
+                    if (keyword == MainSearchBar.Text)
+                        NoIndexlistView.ItemsSource = conditions;
                 }
                 else
                 {

@@ -48,7 +48,9 @@ namespace elvotor
                 {
                     conditionNoIndexlistView.IsVisible = true;
                     conditionListView.IsVisible = false;
-                    conditionNoIndexlistView.ItemsSource = await App.parseManager.GetSearchConditionsAsync(x);
+                    var conditions = await App.parseManager.GetSearchConditionsAsync(x);
+                    if (x == conditionSearchbar.Text)
+                        conditionNoIndexlistView.ItemsSource = conditions;
                 }
                 else
                 {
@@ -115,7 +117,9 @@ namespace elvotor
                     symptomNoIndexlistView.IsVisible = true;
                     symptomListView.IsVisible = false;
                     AnalyticsHelper.LogEvent(AnalyticsOptions.SymptomSearchBar, AnalyticsOptions.HealthPage, x);
-                    symptomNoIndexlistView.ItemsSource = await App.parseManager.GetSearchSymptomsAsync(x);
+                    var symptoms = await App.parseManager.GetSearchSymptomsAsync(x);
+                    if (x == symptomSearchbar.Text)
+                        symptomNoIndexlistView.ItemsSource = symptoms;
                 }
                 else
                 {

@@ -70,7 +70,9 @@ namespace elvotor
                 {
                     NoIndexlistView.IsVisible = true;
                     listView.IsVisible = false;
-                    NoIndexlistView.ItemsSource = await App.parseManager.GetCompleteSingleOilAsync(keyword);
+                    var strains = await App.parseManager.GetCompleteSingleOilAsync(keyword);
+                    if (keyword == MainSearchBar.Text)
+                        NoIndexlistView.ItemsSource = strains;
                 }
             }
             catch

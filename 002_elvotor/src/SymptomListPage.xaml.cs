@@ -23,7 +23,9 @@ namespace elvotor
                     NoIndexlistView.IsVisible = true;
                     listView.IsVisible = false;
 
-                    NoIndexlistView.ItemsSource = await App.parseManager.GetSearchSymptomsAsync(serachedtxt);
+                    var symptoms = await App.parseManager.GetSearchSymptomsAsync(serachedtxt);
+                    if (serachedtxt == MainSearchBar.Text)
+                        NoIndexlistView.ItemsSource = symptoms;
                 }
                 else
                 {

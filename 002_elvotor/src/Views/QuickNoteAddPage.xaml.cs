@@ -44,7 +44,9 @@ namespace elvotor.Views
                 {
                     listView.IsVisible = true;
 
-                    listView.ItemsSource = await App.parseManager.GetConditionsSymptomsStrains(Keyword);
+                    var results = await App.parseManager.GetConditionsSymptomsStrains(Keyword);
+                    if (Keyword == MainSearchBar.Text)
+                        listView.ItemsSource = results;
                 }
             }
             catch
