@@ -63,6 +63,7 @@ namespace elvotor.Views
             await Navigation.PushPopupAsync(new LoadingPage());
             try
             {
+                listView.DataSource.GroupDescriptors.Clear();
                 listView.DataSource.GroupDescriptors.Add(new GroupDescriptor()
                 {
                     PropertyName = "StrainName",
