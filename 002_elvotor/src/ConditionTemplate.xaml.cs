@@ -33,8 +33,20 @@ namespace elvotor
 			}
 		}
 
+		protected override void OnDisappearing()
+		{
+			base.OnDisappearing();
+			MarcTron.Plugin.CrossMTAdmob.Current.OnRewarded -= Current_OnRewarded;
+			MarcTron.Plugin.CrossMTAdmob.Current.OnRewardedVideoAdClosed -= Current_OnRewardedVideoAdClosed;
+		}
+
 		void AdjustListViewHeight()
 		{
+			//not laid out yet: the list keeps its own height
+			if (layout.Height < 0)
+			{
+				return;
+			}
 			if (Constants.ShowAd)
 			{
 				listView.HeightRequest = layout.Height - AdView.Height;

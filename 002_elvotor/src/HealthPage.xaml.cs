@@ -48,7 +48,9 @@ namespace elvotor
                 {
                     conditionNoIndexlistView.IsVisible = true;
                     conditionListView.IsVisible = false;
-                    conditionNoIndexlistView.ItemsSource = await App.parseManager.GetSearchConditionsAsync(x);
+                    var conditions = await App.parseManager.GetSearchConditionsAsync(x);
+                    if (x == conditionSearchbar.Text)
+                        conditionNoIndexlistView.ItemsSource = conditions;
                 }
                 else
                 {
@@ -66,6 +68,9 @@ namespace elvotor
         private async void OnConditionItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             var item = e.SelectedItem as StrainsModel;
+            if (item == null)
+                return;
+            ((ListView)sender).SelectedItem = null;
             ConditionTemplate conditionTemplate = new ConditionTemplate();
             conditionTemplate.BindingContext = item;
             AnalyticsHelper.LogEvent(AnalyticsOptions.ConditionSelected, AnalyticsOptions.HealthPage, item.Shortname);
@@ -112,7 +117,9 @@ namespace elvotor
                     symptomNoIndexlistView.IsVisible = true;
                     symptomListView.IsVisible = false;
                     AnalyticsHelper.LogEvent(AnalyticsOptions.SymptomSearchBar, AnalyticsOptions.HealthPage, x);
-                    symptomNoIndexlistView.ItemsSource = await App.parseManager.GetSearchSymptomsAsync(x);
+                    var symptoms = await App.parseManager.GetSearchSymptomsAsync(x);
+                    if (x == symptomSearchbar.Text)
+                        symptomNoIndexlistView.ItemsSource = symptoms;
                 }
                 else
                 {
@@ -130,6 +137,9 @@ namespace elvotor
         private async void OnSymptomItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             var item = e.SelectedItem as StrainsModel;
+            if (item == null)
+                return;
+            ((ListView)sender).SelectedItem = null;
 
             suggestedoil.RecommendedOilsID = item.Shortnameraw;
             suggestedoil.GuideObjectID = item.name2;

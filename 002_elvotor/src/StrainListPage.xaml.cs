@@ -47,6 +47,9 @@ namespace elvotor
 
         private void AdjustListViewHeight()
         {
+            //not laid out yet: the list keeps its own height
+            if (PageStack.Height < 0)
+                return;
             if (Constants.ShowAd)
                 listView.HeightRequest = PageStack.Height - MainSearchBar.Height - AdView.Height;
             else
@@ -67,7 +70,9 @@ namespace elvotor
                 {
                     NoIndexlistView.IsVisible = true;
                     listView.IsVisible = false;
-                    NoIndexlistView.ItemsSource = await App.parseManager.GetCompleteSingleOilAsync(keyword);
+                    var strains = await App.parseManager.GetCompleteSingleOilAsync(keyword);
+                    if (keyword == MainSearchBar.Text)
+                        NoIndexlistView.ItemsSource = strains;
                 }
             }
             catch
@@ -180,7 +185,7 @@ namespace elvotor
             }
             if (newList.Any())
             {
-                NoIndexlistView.ItemsSource = listView.ItemsSource =
+                NoIndexlistView.ItemsSource =
                     Version5ImageRemover.StrainVersion5ImageRemover(newList);
                 NoIndexlistView.IsVisible = true;
                 listView.IsVisible = false;

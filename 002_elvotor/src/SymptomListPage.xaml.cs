@@ -23,7 +23,9 @@ namespace elvotor
                     NoIndexlistView.IsVisible = true;
                     listView.IsVisible = false;
 
-                    NoIndexlistView.ItemsSource = await App.parseManager.GetSearchSymptomsAsync(serachedtxt);
+                    var symptoms = await App.parseManager.GetSearchSymptomsAsync(serachedtxt);
+                    if (serachedtxt == MainSearchBar.Text)
+                        NoIndexlistView.ItemsSource = symptoms;
                 }
                 else
                 {
@@ -65,6 +67,9 @@ namespace elvotor
         private async void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             StrainsModel item = e.SelectedItem as StrainsModel;
+            if (item == null)
+                return;
+            ((ListView)sender).SelectedItem = null;
         
             suggestedoil.RecommendedOilsID = item.Shortnameraw;
             suggestedoil.GuideObjectID = item.name2;

@@ -36,6 +36,13 @@ namespace elvotor
             }
         }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            CrossMTAdmob.Current.OnRewarded -= Current_OnRewarded;
+            CrossMTAdmob.Current.OnRewardedVideoAdClosed -= Current_OnRewardedVideoAdClosed;
+        }
+
         protected override void OnBindingContextChanged()
         {
             base.OnBindingContextChanged();
@@ -45,6 +52,9 @@ namespace elvotor
 
         private void AdjustListViewHeight()
         {
+            //not laid out yet: the list keeps its own height
+            if (layout.Height < 0)
+                return;
             if (Constants.ShowAd)
                 listView.HeightRequest = layout.Height - AdView.Height;
             else

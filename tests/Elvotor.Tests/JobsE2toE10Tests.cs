@@ -156,12 +156,21 @@ namespace Elvotor.Tests
             StrainOfDayManager.SaveStrainofDay(new StrainsModel { Shortname = "Kept Strain", DateCreated = DateTime.Now });
             screen.Do("tap RefreshView");
             Assert.Contains("Kept Strain", Until(screen, "Kept Strain"));
+            Assert.Single(Regex.Matches(screen.Text, "Strain of the day"));
             StrainOfDayManager.SaveStrainofDay(new StrainsModel { Shortname = "Kept Strain", DateCreated = DateTime.Now.AddDays(-1) });
             screen.Do("tap RefreshView");
             Assert.NotEqual("Kept Strain", JsonConvert.DeserializeObject<StrainsModel>(StrainOfDayManager.GetStrainofDay()).Shortname);
 
             var first = Regex.Match(screen.Text, @"\[(\d+)\] Frame:\n\s+Label ""([^""]+)""");
             Assert.Contains($"StrainsTemplate \"{first.Groups[2].Value}\"", screen.Do("tap " + first.Groups[1].Value));
+
+            // the recommendations fail to load: Ok tries again, Cancel leaves the dashboard
+            screen.Do("back");
+            Preferences.Set("StrainPreferences", "[");
+            Assert.Contains("[alert] Oops!", screen.Do("tap RefreshView"));
+            Assert.Contains("[alert] Oops!", screen.Do("answer Ok"));
+            Assert.DoesNotContain("LoadingPage", screen.Do("answer Cancel"));
+            Assert.Single(Regex.Matches(screen.Text, "Strain of the day"));
             Program.Quit(screen);
         }
 
@@ -210,8 +219,10 @@ namespace Elvotor.Tests
         [Fact]
         public void FiltersCountTheMatchingStrainsAndApplyListsThem()
         {
-            var screen = Skipped(NewAppData("e8"));
+            // the Giggly filter cannot be loaded
+            var screen = WithData("e8", data => ((JObject)data["effectsV2"][0]).Remove("giggly"));
             screen.Do("tap Strains");
+            var handlers = AdHandlers();
             screen.Do("tap filtericon.png");
             Assert.Contains("Apply (4 Results)", screen.Do("tap Hybrid"));
             Assert.Contains("Apply (3 Results)", screen.Do("tap " + Box(screen.Text, "Relaxed")));
@@ -227,6 +238,14 @@ namespace Elvotor.Tests
             Assert.Contains("Blue Dream", list);
             Assert.Contains("OG Kush", list);
             Assert.DoesNotContain("Girl Scout Cookies", list);
+
+            screen.Do("tap filtericon.png");
+            Assert.DoesNotContain("[error]", Printed(_ => { screen.Do("tap " + Box(screen.Text, "Giggly")); screen.Do("wait 1000"); }));
+            screen.Do("tap Reset");
+            Assert.Contains("Northern Lights", screen.Do("tap Apply"));
+            screen.Do("tap filtericon.png");
+            screen.Do("back");
+            Assert.Equal(handlers, AdHandlers());
             Program.Quit(screen);
         }
 
@@ -239,6 +258,8 @@ namespace Elvotor.Tests
             screen.Do("tap Strains");
             var all = screen.Do("tap azicon.png");
             Assert.Contains("ViewAllStrainsPage", all);
+            // its height was not set before the page was laid out
+            Assert.NotEqual(0, Host.OnUi(() => Top(screen).FindByName<Syncfusion.ListView.XForms.SfListView>("listView").HeightRequest));
             Assert.Contains("    Label \"B\"\n", all);
             Assert.Contains("    Label \"Z\"\n", all);
             Assert.Equal(100, Regex.Matches(all, @"\] ViewCell:").Count);
@@ -306,6 +327,9 @@ namespace Elvotor.Tests
                 Environment.SetEnvironmentVariable("PARSE_DATA", null);
             }
         }
+
+        // The page on top of the current tab.
+        static Page Top(Screen screen) => ((NavigationPage)((TabbedPage)((Xamarin.Forms.MasterDetailPage)screen.App.MainPage).Detail).CurrentPage).CurrentPage;
 
         // The number of the first target printed as what.
         static string Number(string text, string what) => Regex.Match(text, @"\[(\d+)\] " + what).Groups[1].Value;

@@ -27,8 +27,6 @@ namespace elvotor.Views
         {
             InitializeComponent();
             AdjustListViewHeight();
-            CrossMTAdmob.Current.OnRewarded += Current_OnRewarded;
-            CrossMTAdmob.Current.OnRewardedVideoAdClosed += Current_OnRewardedVideoAdClosed;
             CrossMTAdmob.Current.LoadRewardedVideo(Constants.RewardAdKey);
 
 
@@ -46,7 +44,9 @@ namespace elvotor.Views
                 {
                     listView.IsVisible = true;
 
-                    listView.ItemsSource = await App.parseManager.GetConditionsSymptomsStrains(Keyword);
+                    var results = await App.parseManager.GetConditionsSymptomsStrains(Keyword);
+                    if (Keyword == MainSearchBar.Text)
+                        listView.ItemsSource = results;
                 }
             }
             catch
@@ -90,6 +90,8 @@ namespace elvotor.Views
         {
             base.OnAppearing();
             AdjustListViewHeight();
+            CrossMTAdmob.Current.OnRewarded += Current_OnRewarded;
+            CrossMTAdmob.Current.OnRewardedVideoAdClosed += Current_OnRewardedVideoAdClosed;
 
             if (!CrossConnectivity.Current.IsConnected)
             {
@@ -98,8 +100,20 @@ namespace elvotor.Views
             }
         }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            CrossMTAdmob.Current.OnRewarded -= Current_OnRewarded;
+            CrossMTAdmob.Current.OnRewardedVideoAdClosed -= Current_OnRewardedVideoAdClosed;
+        }
+
         private void AdjustListViewHeight()
         {
+            //not laid out yet: the list keeps its own height
+            if (PageStack.Height < 0)
+            {
+                return;
+            }
             if (Constants.ShowAd)
             {
                 listView.HeightRequest = PageStack.Height - MainSearchBar.Height - AdView.Height;
@@ -113,11 +127,14 @@ namespace elvotor.Views
 
         async void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
+            if (e.SelectedItem == null)
+                return;
             SelectedItem = (StrainsModel)e.SelectedItem;
+            ((ListView)sender).SelectedItem = null;
             try
             {
                 var bindingcontext = SelectedItem;
-                SaveNote(bindingcontext);
+                await SaveNote(bindingcontext);
 
             }
             catch
@@ -129,7 +146,7 @@ namespace elvotor.Views
         }
 
 
-        private async void SaveNote(StrainsModel bindingcontext)
+        private async System.Threading.Tasks.Task SaveNote(StrainsModel bindingcontext)
         {
             var templist = await _firebaseService.GetStrainNotesAsync();
             MyNoteEdit Noteedit = new MyNoteEdit();

@@ -34,9 +34,20 @@ namespace elvotor.Views
 
             FindMatches();
 
+            CrossMTAdmob.Current.LoadRewardedVideo(Constants.RewardAdKey);
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
             CrossMTAdmob.Current.OnRewarded += Current_OnRewarded;
             CrossMTAdmob.Current.OnRewardedVideoAdClosed += Current_OnRewardedVideoAdClosed;
-            CrossMTAdmob.Current.LoadRewardedVideo(Constants.RewardAdKey);
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            UnsubscribeAdMob();
         }
 
         protected override void OnBindingContextChanged()
@@ -271,10 +282,17 @@ namespace elvotor.Views
                 catch
                 {
                     await Task.Delay(500);
-                    await GetFilterData(filter, filterType);
+                    try
+                    {
+                        await GetFilterData(filter, filterType);
+                    }
+                    catch
+                    {
+                    }
                 }
             }
-            else
+            //removed, or unchecked while its strains were loading
+            if (!PreferenceSelection.Exists(x => x.Name == filter))
             {
                 switch (filterType)
                 {
