@@ -195,11 +195,12 @@ namespace elvotor
             Syncfusion.Licensing.SyncfusionLicenseProvider.RegisterLicense("YOUR_SYNCFUSION_LICENSE_KEY");
 
             // The keys take the version once, however often the app is created in the process.
-            if (!Constants.popupversion.EndsWith(DependencyService.Get<IAppVersionAndBuild>().GetVersionNumber()))
+            var version = DependencyService.Get<IAppVersionAndBuild>().GetVersionNumber();
+            if (!Constants.popupversion.EndsWith(version))
             {
-                Constants.popupversion += DependencyService.Get<IAppVersionAndBuild>().GetVersionNumber();
-                Constants.AppOpenedCount += DependencyService.Get<IAppVersionAndBuild>().GetVersionNumber();
-                Constants.CurrentVersionStrainSaves += DependencyService.Get<IAppVersionAndBuild>().GetVersionNumber();
+                Constants.popupversion += version;
+                Constants.AppOpenedCount += version;
+                Constants.CurrentVersionStrainSaves += version;
             }
 
             Device.SetFlags(new List<string> { "RadioButton_Experimental" });
