@@ -29,13 +29,11 @@ namespace UXDivers.Gorilla
             IOutputFormatter formatter;
             if (!compact)
             {
-                var indentedFormater = new IndentedOutputFormatter(builder);
-                formatter = indentedFormater;
+                formatter = new IndentedOutputFormatter(builder);
             }
             else
             {
-                var compactOutputFormatter = new CompactOutputFormatter(builder);
-                formatter = compactOutputFormatter;
+                formatter = new CompactOutputFormatter(builder);
             }
 
             JsonWriter writter = new JsonWriter(formatter);
