@@ -59,7 +59,7 @@ namespace UXDivers.Gorilla
                 foreach (PropertyInfo prop in state.ImageProperties)
                 {
                     var imagePropertyDeclaringType = prop.DeclaringType;
-                    var imagePropType = imagePropertyDeclaringType.GetTypeInfo();
+                    var declaringTypeInfo = imagePropertyDeclaringType.GetTypeInfo();
                     var declaringTypeIsVisualElement = FormsFacts.VisualElementTypeInfo.IsAssignableFrom(imagePropertyDeclaringType.GetTypeInfo());
 
 					writter.StartObject();
@@ -67,7 +67,7 @@ namespace UXDivers.Gorilla
 					writter.AddValue("property", prop.Name, true);
 					// Only the core Forms BackgroundImage property counts as a background; a
 					// same-named property elsewhere gives false.
-					writter.AddValue("isBackground", prop.Name == "BackgroundImage" && imagePropType.Assembly == FormsFacts.CoreAssembly ? "true" : "false", false);
+					writter.AddValue("isBackground", prop.Name == "BackgroundImage" && declaringTypeInfo.Assembly == FormsFacts.CoreAssembly ? "true" : "false", false);
 					writter.AddValue("isVisualElement", declaringTypeIsVisualElement ? "true" : "false", false);
 					writter.EndObject();
                 }
@@ -274,13 +274,13 @@ namespace UXDivers.Gorilla
         {
             builder.StartArray("deviceStyles");
 
-            foreach (var prop in typeof(Device.Styles).GetTypeInfo().DeclaredFields)
+            foreach (var field in typeof(Device.Styles).GetTypeInfo().DeclaredFields)
             {
                 // Fields ending in "Key" are skipped, so only the style fields themselves are
                 // listed.
-                if (!prop.Name.EndsWith("Key"))
+                if (!field.Name.EndsWith("Key"))
                 {
-                    builder.AddValue(prop.Name);
+                    builder.AddValue(field.Name);
                 }
             }
             builder.EndArray();
