@@ -408,7 +408,7 @@ namespace UXDivers.Gorilla {
 
             if (_config.RememberLastConnectedServerAddress) {
                 try {
-                    Preferences.SetValue ("GP_LastConnectedServerAddress", serverAddress.AbsoluteUri);
+                    Preferences.SetValue (Config.LastConnectedServerAddressKey, serverAddress.AbsoluteUri);
                 } catch (Exception e) {
                     Logger.LogError (e, SR.UnableToStoreLastConnectedAddress);
                 }
