@@ -509,8 +509,8 @@ namespace UXDivers.Gorilla {
             return IsImagePropertyAnalyzer (info);
         }
         private bool IsImagePropertyAnalyzer (System.Reflection.PropertyInfo info) {
-            var iip = _config?.IsImagePropertyDiscriminator;
-            return iip != null && iip (info);
+            var discriminator = _config?.IsImagePropertyDiscriminator;
+            return discriminator != null && discriminator (info);
         }
 
         /// <summary>
