@@ -1586,8 +1586,7 @@ namespace UXDivers.Gorilla {
 
         private void NotifyProcessingIssuesOccurred (Issue[] newErrors, Issue[] newWarnings, bool fullRefresh) {
             if (ProcessingIssuesOccurred != null) {
-                var args = new ProcessingIssuesOccurredEventArgs (newErrors, newWarnings, fullRefresh);
-                ProcessingIssuesOccurred (this, args);
+                ProcessingIssuesOccurred (this, new ProcessingIssuesOccurredEventArgs (newErrors, newWarnings, fullRefresh));
             }
         }
 
