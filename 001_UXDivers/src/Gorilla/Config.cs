@@ -583,9 +583,9 @@ namespace UXDivers.Gorilla
                     if (address != null)
                         result = new Uri(address, UriKind.Absolute);
                 }
-                catch (Exception x)
+                catch (Exception ex)
                 {
-                    Logger.LogError(x, SR.UnableToRestoreLastConnectedServerAddress);
+                    Logger.LogError(ex, SR.UnableToRestoreLastConnectedServerAddress);
                 }
             }
 
