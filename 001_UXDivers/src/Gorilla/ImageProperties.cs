@@ -17,7 +17,7 @@ namespace UXDivers.Gorilla
 		/// The change callback does nothing. Reloads come from ImageDownloader's PropertyChanged
 		/// handler, which matches this property's name.
 		/// </summary>
-		public static readonly BindableProperty ImageNameProperty = BindableProperty.CreateAttached("ImageName", typeof(string), typeof(ImageProperties), (object)null, BindingMode.OneWay, (BindableProperty.ValidateValueDelegate)null, new BindableProperty.BindingPropertyChangedDelegate((imageHolder, oldValue, newValue) => { }), (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+		public static readonly BindableProperty ImageNameProperty = BindableProperty.CreateAttached("ImageName", typeof(string), typeof(ImageProperties), null, propertyChanged: (imageHolder, oldValue, newValue) => { });
 
 		public static string GetImageName(BindableObject bo)
 		{
@@ -25,14 +25,14 @@ namespace UXDivers.Gorilla
 		}
 		public static void SetImageName(BindableObject bo, string value)
 		{
-			bo.SetValue(ImageNameProperty, (object)value);
+			bo.SetValue(ImageNameProperty, value);
 		}
 
 		/// <summary>
 		/// Inserted without escaping as the path segment between the screen postfix and the image
 		/// name.
 		/// </summary>
-		public static readonly BindableProperty ImageProjectProperty = BindableProperty.CreateAttached("ImageProject", typeof(string), typeof(ImageProperties), (object)null, BindingMode.OneWay, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+		public static readonly BindableProperty ImageProjectProperty = BindableProperty.CreateAttached("ImageProject", typeof(string), typeof(ImageProperties), null);
 
 		public static string GetImageProject(BindableObject bo)
 		{
@@ -40,7 +40,7 @@ namespace UXDivers.Gorilla
 		}
 		public static void SetImageProject(BindableObject bo, string value)
 		{
-			bo.SetValue(ImageProjectProperty, (object)value);
+			bo.SetValue(ImageProjectProperty, value);
 		}
 
 		/// <summary>
@@ -48,7 +48,7 @@ namespace UXDivers.Gorilla
 		/// reflection at run time. Its type must be ImageSource, FileImageSource or string. On a
 		/// Page, the value "Icon" selects the high-resolution postfix.
 		/// </summary>
-		public static readonly BindableProperty ImagePropertyNameProperty = BindableProperty.CreateAttached("ImagePropertyName", typeof(string), typeof(ImageProperties), (object)null, BindingMode.OneWay, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+		public static readonly BindableProperty ImagePropertyNameProperty = BindableProperty.CreateAttached("ImagePropertyName", typeof(string), typeof(ImageProperties), null);
 
 		public static string GetImagePropertyName(BindableObject bo)
 		{
@@ -56,14 +56,14 @@ namespace UXDivers.Gorilla
 		}
 		public static void SetImagePropertyName(BindableObject bo, string value)
 		{
-			bo.SetValue(ImagePropertyNameProperty, (object)value);
+			bo.SetValue(ImagePropertyNameProperty, value);
 		}
 
 		/// <summary>
 		/// Holds the request started by LoadNow. It is cleared when the request finishes or is
 		/// cancelled.
 		/// </summary>
-		internal static readonly BindableProperty ActiveDownloadTaskProperty = BindableProperty.CreateAttached("ActiveDownloadTask", typeof(IImageLoaderTask), typeof(ImageProperties), (object)null, BindingMode.OneWay, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+		internal static readonly BindableProperty ActiveDownloadTaskProperty = BindableProperty.CreateAttached("ActiveDownloadTask", typeof(IImageLoaderTask), typeof(ImageProperties), null);
 
 		internal static IImageLoaderTask GetActiveDownloadTask(BindableObject bo)
 		{
@@ -71,7 +71,7 @@ namespace UXDivers.Gorilla
 		}
 		internal static void SetActiveDownloadTask(BindableObject bo, IImageLoaderTask value)
 		{
-			bo.SetValue(ActiveDownloadTaskProperty, (object)value);
+			bo.SetValue(ActiveDownloadTaskProperty, value);
 		}
 
 		/// <summary>
@@ -107,7 +107,7 @@ namespace UXDivers.Gorilla
 		/// At most one observer per element: it is created on attach only if none is stored, and
 		/// removed on detach.
 		/// </summary>
-		internal static readonly BindableProperty PageMonitorProperty = BindableProperty.CreateAttached("PageMonitor", typeof(PageRemovalObserver), typeof(ImageProperties), (object)null, BindingMode.OneWay, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+		internal static readonly BindableProperty PageMonitorProperty = BindableProperty.CreateAttached("PageMonitor", typeof(PageRemovalObserver), typeof(ImageProperties), null);
 
 		internal static PageRemovalObserver GetPageMonitor(BindableObject bo)
 		{
@@ -115,14 +115,14 @@ namespace UXDivers.Gorilla
 		}
 		internal static void SetPageMonitor(BindableObject bo, PageRemovalObserver value)
 		{
-			bo.SetValue(PageMonitorProperty, (object)value);
+			bo.SetValue(PageMonitorProperty, value);
 		}
 
 		/// <summary>
 		/// Defaults to false. Set while the fallback image is shown, so the saved background is
 		/// written only once.
 		/// </summary>
-		internal static readonly BindableProperty ErrorOccurredProperty = BindableProperty.CreateAttached("ErrorOccurred", typeof(bool), typeof(ImageProperties), (object)false, BindingMode.OneWay, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+		internal static readonly BindableProperty ErrorOccurredProperty = BindableProperty.CreateAttached("ErrorOccurred", typeof(bool), typeof(ImageProperties), false);
 
 		internal static bool GetErrorOccurred(BindableObject bo)
 		{
@@ -130,13 +130,13 @@ namespace UXDivers.Gorilla
 		}
 		internal static void SetErrorOccurred(BindableObject bo, bool value)
 		{
-			bo.SetValue(ErrorOccurredProperty, (object)value);
+			bo.SetValue(ErrorOccurredProperty, value);
 		}
 
 		/// <summary>
 		/// Filled only when the holder is an Image and the fallback image is shown.
 		/// </summary>
-		internal static readonly BindableProperty OriginalBackgroundColorProperty = BindableProperty.CreateAttached("OriginalBackgroundColor", typeof(Color), typeof(ImageProperties), (object)default(Color), BindingMode.OneWay, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+		internal static readonly BindableProperty OriginalBackgroundColorProperty = BindableProperty.CreateAttached("OriginalBackgroundColor", typeof(Color), typeof(ImageProperties), default(Color));
 
 		internal static Color GetOriginalBackgroundColor(BindableObject bo)
 		{
@@ -152,7 +152,7 @@ namespace UXDivers.Gorilla
 		/// Compared with ImageName to skip reloading the same picture, and cleared when an error is
 		/// shown.
 		/// </summary>
-		internal static readonly BindableProperty LastLoadedImageNameProperty = BindableProperty.CreateAttached("LastLoadedImageName", typeof(string), typeof(ImageProperties), (object)null, BindingMode.OneWay, (BindableProperty.ValidateValueDelegate)null, (BindableProperty.BindingPropertyChangedDelegate)null, (BindableProperty.BindingPropertyChangingDelegate)null, (BindableProperty.CoerceValueDelegate)null, (BindableProperty.CreateDefaultValueDelegate)null);
+		internal static readonly BindableProperty LastLoadedImageNameProperty = BindableProperty.CreateAttached("LastLoadedImageName", typeof(string), typeof(ImageProperties), null);
 
 		internal static string GetLastLoadedImageName(BindableObject bo)
 		{
@@ -160,7 +160,7 @@ namespace UXDivers.Gorilla
 		}
 		internal static void SetLastLoadedImageName(BindableObject bo, string value)
 		{
-			bo.SetValue(LastLoadedImageNameProperty, (object)value);
+			bo.SetValue(LastLoadedImageNameProperty, value);
 		}
 	}
 }
