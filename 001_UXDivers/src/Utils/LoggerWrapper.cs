@@ -29,7 +29,7 @@ namespace UXDivers.Utils
 
 		public void Error (string message)
 		{
-			UXDivers.Gorilla.Logger.LogError (message, new object[0]);
+			UXDivers.Gorilla.Logger.LogError (message);
 		}
 
 		public void Error (Exception ex, string message)
@@ -77,7 +77,7 @@ namespace UXDivers.Utils
 		/// </summary>
 		public void Warn (string message)
 		{
-			UXDivers.Gorilla.Logger.LogError (message, new object[0]);
+			UXDivers.Gorilla.Logger.LogError (message);
 		}
 
 		public void Warn (Exception ex, string message)
