@@ -13,7 +13,7 @@ namespace UXDivers.Gorilla
     {
 		private readonly Func<System.Reflection.PropertyInfo, bool> _analyzeIfIsImageProperty;
 		private readonly Func<Type, PropertyInfo, DataTemplateRestriction> _getRestriction;
-        private readonly Dictionary<Assembly, Dictionary<string, string>> _inspectorState;
+        private readonly Dictionary<Assembly, Dictionary<string, string>> _prefixesByAssembly;
 
 		private Dictionary<PropertyInfo, DataTemplateRestriction> _propertyRestrictions;
 
@@ -37,7 +37,7 @@ namespace UXDivers.Gorilla
             IsFormsAssembly = isFormsAssembly;
 			_analyzeIfIsImageProperty = analyzeIfIsImageProperty;
 			_getRestriction = getRestriction;
-            _inspectorState = new Dictionary<Assembly, Dictionary<string, string>>();
+            _prefixesByAssembly = new Dictionary<Assembly, Dictionary<string, string>>();
 		}
 
         internal bool IsFormsAssembly { get; }
@@ -70,10 +70,10 @@ namespace UXDivers.Gorilla
 
             Dictionary<string, string> assemblyDictionary;
 
-            if (!_inspectorState.TryGetValue(assembly, out assemblyDictionary))
+            if (!_prefixesByAssembly.TryGetValue(assembly, out assemblyDictionary))
             {
                 assemblyDictionary = new Dictionary<string, string>();
-                _inspectorState.Add(assembly, assemblyDictionary);
+                _prefixesByAssembly.Add(assembly, assemblyDictionary);
             }
             else
             {
@@ -116,7 +116,7 @@ namespace UXDivers.Gorilla
         /// </summary>
         internal IEnumerable<NamespaceDefinition> GetPrefixes()
         {
-            foreach (var assemblyPair in _inspectorState)
+            foreach (var assemblyPair in _prefixesByAssembly)
             {
                 foreach (var namespacePair in assemblyPair.Value)
                 {
