@@ -73,8 +73,8 @@ namespace UXDivers.Gorilla
                         if (!LogToMemory.IsLogEmpty)
                         {
                             // The live Entries list itself is handed to DumpLog.
-                            var nsString = LogToMemory.Entries;
-                            if (nsString != null && nsString.Count > 0)
+                            var entries = LogToMemory.Entries;
+                            if (entries != null && entries.Count > 0)
                             {
                                 // The flag is set and ChangeCanExecute is called on both commands
                                 // before awaiting, so bound buttons disable and a second upload or
@@ -89,7 +89,7 @@ namespace UXDivers.Gorilla
                                 // the flag below is always reset and the alert still appears.
                                 try
                                 {
-                                    success = await Coordinator.Instance.DumpLog(nsString);
+                                    success = await Coordinator.Instance.DumpLog(entries);
                                 }
                                 catch (Exception e)
                                 {
@@ -184,15 +184,15 @@ namespace UXDivers.Gorilla
                     return EmptyLogHtml;
                 }
 
-                var s = new StringBuilder(LogHtmlHeader);
+                var html = new StringBuilder(LogHtmlHeader);
                 for (int i = 0; i < log.Count; i++)
                 {
-                    s.Append("<p>").Append(log[i])
+                    html.Append("<p>").Append(log[i])
                      .Append("</p>");
                 }
-                s.Append(LogHtmlFooter);
+                html.Append(LogHtmlFooter);
 
-                return s.ToString();
+                return html.ToString();
             }
         }
 
