@@ -161,7 +161,7 @@ namespace UXDivers.Gorilla
 
             if (!String.IsNullOrEmpty(typeArguments))
             {
-                string[] classNamespace;
+                string[] prefixAndName;
 
                 // Each comma-separated entry becomes one argument. For example, "local:Item,
                 // x:String" gives local:Item and x:String, each trimmed and split at the colon
@@ -173,14 +173,14 @@ namespace UXDivers.Gorilla
 
                 for (int i = 0; i < genericArgs.Length; i++)
                 {
-                    classNamespace = genericArgs[i].Trim().Split(new char[] { ':' });
+                    prefixAndName = genericArgs[i].Trim().Split(new char[] { ':' });
 
                     var prefix = String.Empty;
 
-                    var typeName = classNamespace.Length == 1 ? classNamespace[0] : classNamespace[1];
+                    var typeName = prefixAndName.Length == 1 ? prefixAndName[0] : prefixAndName[1];
 
-                    if (classNamespace.Length == 2)
-                        prefix = classNamespace[0];
+                    if (prefixAndName.Length == 2)
+                        prefix = prefixAndName[0];
 
                     string xmlNamespace = null;
 
@@ -197,12 +197,12 @@ namespace UXDivers.Gorilla
                         return null;
                     }
 
-                    string className, assemblyName;
+                    string typeNamespace, assemblyName;
 
                     // Form the Type argument
-                    if (GetNamespaceAndAssembly(xmlNamespace, out className, out assemblyName))
+                    if (GetNamespaceAndAssembly(xmlNamespace, out typeNamespace, out assemblyName))
                     {
-                        var typeARG = String.Format("{0}.{1}", className, typeName);
+                        var typeARG = String.Format("{0}.{1}", typeNamespace, typeName);
 
                         // Append the X-Param TypeName with generic ARGs
                         typeArgsDefn[i] = new TypeInfo(typeARG, assemblyName);
@@ -234,14 +234,14 @@ namespace UXDivers.Gorilla
         /// </summary>
         private static bool GetNamespaceAndAssembly(string xmlNsDefinition, out string @namespace, out string assemblyName)
         {
-            var s = xmlNsDefinition.IndexOf(":", StringComparison.Ordinal);
-            var e = xmlNsDefinition.IndexOf(";", StringComparison.Ordinal);
-            var i = xmlNsDefinition.IndexOf("=", StringComparison.Ordinal);
+            var colon = xmlNsDefinition.IndexOf(":", StringComparison.Ordinal);
+            var semicolon = xmlNsDefinition.IndexOf(";", StringComparison.Ordinal);
+            var equals = xmlNsDefinition.IndexOf("=", StringComparison.Ordinal);
 
-            if (e != -1 && i != -1)
+            if (semicolon != -1 && equals != -1)
             {
-                @namespace = xmlNsDefinition.Substring(s + 1, e - s - 1);
-                assemblyName = xmlNsDefinition.Substring(i + 1);
+                @namespace = xmlNsDefinition.Substring(colon + 1, semicolon - colon - 1);
+                assemblyName = xmlNsDefinition.Substring(equals + 1);
             }
             else
             {
