@@ -18,15 +18,15 @@ namespace UXDivers.Gorilla
         readonly Command _clearImageCache;
 
         /// <summary>
-        /// backCommand and viewLog are caller-supplied navigation actions. setLanguages receives
+        /// back and viewLog are caller-supplied navigation actions. setLanguages receives
         /// the available language names once, during construction.
         /// </summary>
-        public SettingsPageViewModel(Action backCommand, Action viewLog, Func<DefaultAppConnector.Images, ImageSource> imageResolver, Action<string[]> setLanguages, string applicationTitle, string version, Color? navigationBarColor) :
+        public SettingsPageViewModel(Action back, Action viewLog, Func<DefaultAppConnector.Images, ImageSource> imageResolver, Action<string[]> setLanguages, string applicationTitle, string version, Color? navigationBarColor) :
         base(imageResolver, applicationTitle, version, navigationBarColor)
         {
             _viewLog = viewLog;
 
-            _backCommand = new Command(backCommand);
+            _backCommand = new Command(back);
 
             // Clears the image disk cache, then confirms with a dialog. The dialog is shown only
             // after the invalidation finishes.
