@@ -19,9 +19,9 @@ namespace UXDivers.Xaml
 			_stages = new List<Stage>();
 		}
 
-		public Stage AddStage(string name, ITransformation[] transfs, int index = -1)
+		public Stage AddStage(string name, ITransformation[] transformations, int index = -1)
 		{
-			Stage stage = new Stage(name, transfs);
+			Stage stage = new Stage(name, transformations);
 			// An index of -1, or one past the end, appends the stage. Any other index inserts at
 			// that position and pushes later stages back.
 			if (index == -1 || index >= _stages.Count)
