@@ -402,8 +402,8 @@ namespace UXDivers.Xaml
 			} else if (_element != null) {
 				_element.Value = newValue;
 			} else {
-				var at = _content [0];
-				at.AddBeforeSelf (new XText (newValue));
+				var first = _content [0];
+				first.AddBeforeSelf (new XText (newValue));
 				foreach (var node in _content) {
 					node.Remove ();
 				}
