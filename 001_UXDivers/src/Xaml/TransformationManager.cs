@@ -184,11 +184,11 @@ namespace UXDivers.Xaml
 		/// </summary>
 		bool Save (Type scope, string key, object value, bool replace)
 		{
-			var k = Tuple.Create (scope, key);
-			if (!replace && _values.ContainsKey (k)) {
+			var scopedKey = Tuple.Create (scope, key);
+			if (!replace && _values.ContainsKey (scopedKey)) {
 				return false;
 			}
-			_values [k] = value;
+			_values [scopedKey] = value;
 			return true;
 		}
 
