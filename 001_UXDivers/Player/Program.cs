@@ -115,8 +115,7 @@ namespace Player
                 return new Config(new Uri(server.Contains("://") ? server : "http://" + server));
             if (discover)
             {
-                var config = name != null ? (port > 0 ? new Config(port, name) : new Config(name)) : (port > 0 ? new Config(port) : new Config() { AutoDiscovery = true });
-                return config;
+                return name != null ? (port > 0 ? new Config(port, name) : new Config(name)) : (port > 0 ? new Config(port) : new Config() { AutoDiscovery = true });
             }
             return port > 0 ? new Config(port) { AutoDiscovery = false, AutoConnect = autoConnect } : new Config() { AutoConnect = autoConnect };
         }
