@@ -121,7 +121,7 @@ namespace elvotor
 				var conditionname = (StrainsModel)BindingContext;
 				var ConditionStrain = await App.parseManager.GetConditionStrainAsync(ConditionsTermsList.ParseColumnName(conditionname.Shortname));
 
-				listView.ItemsSource = ((Version5ImageRemover.StrainVersion5ImageRemover(ConditionStrain)));
+				listView.ItemsSource = Version5ImageRemover.StrainVersion5ImageRemover(ConditionStrain);
 
 				Indicator.IsVisible = false;
 			}

@@ -16,7 +16,7 @@ namespace elvotor
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomePage : ContentPage
     {
-        int currentopenedcount = Convert.ToInt32((Application.Current.Properties[Constants.AppOpenedCount]));
+        int currentopenedcount = Convert.ToInt32(Application.Current.Properties[Constants.AppOpenedCount]);
 
         public HomePage()
         {

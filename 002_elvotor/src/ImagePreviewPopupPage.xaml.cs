@@ -30,7 +30,7 @@ namespace elvotor
         {
             base.OnBindingContextChanged();
 
-            var data = (BindingContext as StrainsModel);
+            var data = BindingContext as StrainsModel;
 
             previewimage.Source = data.image;
 

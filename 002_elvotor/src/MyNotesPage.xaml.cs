@@ -44,7 +44,7 @@ namespace elvotor
         {
 
             List<StrainsModel> notes = await _firebaseService.GetStrainNotesAsync();
-            var menuitem = ((MenuItem)sender);
+            var menuitem = (MenuItem)sender;
             foreach (var item in notes)
             {
 

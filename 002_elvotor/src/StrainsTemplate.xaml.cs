@@ -223,7 +223,7 @@ namespace elvotor
         {
             try
             {
-                var bindingcontext = (StrainsModel)(BindingContext);
+                var bindingcontext = (StrainsModel)BindingContext;
                 List<StrainsModel> notes = await _firebaseService.GetStrainNotesAsync();
                 var editpage = new MyNoteEdit();
 
@@ -267,7 +267,7 @@ namespace elvotor
 
         private async void Share_Clicked()
         {
-            var bindingcontext = ((StrainsModel)this.BindingContext);
+            var bindingcontext = (StrainsModel)this.BindingContext;
             var url = Constants.AppStoreLink;
             //Share strain by name =shortname
             await Share.RequestAsync(new ShareTextRequest
@@ -280,7 +280,7 @@ namespace elvotor
 
         private async void PreviewImage()
         {
-            var bindingcontext = (StrainsModel)(BindingContext);
+            var bindingcontext = (StrainsModel)BindingContext;
             ImagePreviewPopupPage popup = new ImagePreviewPopupPage();
             popup.BindingContext = bindingcontext;
             await PopupNavigation.Instance.PushAsync(popup);
@@ -318,7 +318,7 @@ namespace elvotor
         }
         private async Task<bool> CheckRating()
         {
-            var strain = (StrainsModel)(BindingContext);
+            var strain = (StrainsModel)BindingContext;
             var ratingInServer = await _firebaseService.GetStrainRatingAsync(strain.name2);
             rating.Value = ratingInServer;
 #pragma warning disable CA1062 // Validate arguments of public methods
