@@ -310,8 +310,8 @@ namespace elvotor
             var strain = (StrainsModel)BindingContext;
             if (rating.Value != CurrentRating)
             {
-                CurrentRating = (double?)rating.Value ?? 0;
-                strain.ratingscore = (double?)rating.Value ?? 0;
+                CurrentRating = rating.Value;
+                strain.ratingscore = rating.Value;
                 await _firebaseService.PostStrainRatingAsync(strain);
                 
             }
