@@ -112,9 +112,9 @@ namespace elvotor
         {
             try
             {
-                var tetragetdata = (StrainsModel)this.BindingContext;
-                var tetra3 = await App.parseManager.GetsymptomStrainAsync(SymptomsTermsList.ParseColumnName(tetragetdata.Shortname));
-                listView.ItemsSource =Version5ImageRemover.StrainVersion5ImageRemover(tetra3);
+                var symptom = (StrainsModel)this.BindingContext;
+                var symptomStrains = await App.parseManager.GetsymptomStrainAsync(SymptomsTermsList.ParseColumnName(symptom.Shortname));
+                listView.ItemsSource =Version5ImageRemover.StrainVersion5ImageRemover(symptomStrains);
                 Indicator.IsVisible = false;
             }
             catch (Exception)
