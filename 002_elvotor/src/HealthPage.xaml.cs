@@ -43,13 +43,13 @@ namespace elvotor
         {
             try
             {
-                var x = conditionSearchbar.Text;
-                if (x != "")
+                var keyword = conditionSearchbar.Text;
+                if (keyword != "")
                 {
                     conditionNoIndexlistView.IsVisible = true;
                     conditionListView.IsVisible = false;
-                    var conditions = await App.parseManager.GetSearchConditionsAsync(x);
-                    if (x == conditionSearchbar.Text)
+                    var conditions = await App.parseManager.GetSearchConditionsAsync(keyword);
+                    if (keyword == conditionSearchbar.Text)
                         conditionNoIndexlistView.ItemsSource = conditions;
                 }
                 else
@@ -111,14 +111,14 @@ namespace elvotor
         {
             try
             {
-                var x = symptomSearchbar.Text;
-                if (x != "")
+                var keyword = symptomSearchbar.Text;
+                if (keyword != "")
                 {
                     symptomNoIndexlistView.IsVisible = true;
                     symptomListView.IsVisible = false;
-                    AnalyticsHelper.LogEvent(AnalyticsOptions.SymptomSearchBar, AnalyticsOptions.HealthPage, x);
-                    var symptoms = await App.parseManager.GetSearchSymptomsAsync(x);
-                    if (x == symptomSearchbar.Text)
+                    AnalyticsHelper.LogEvent(AnalyticsOptions.SymptomSearchBar, AnalyticsOptions.HealthPage, keyword);
+                    var symptoms = await App.parseManager.GetSearchSymptomsAsync(keyword);
+                    if (keyword == symptomSearchbar.Text)
                         symptomNoIndexlistView.ItemsSource = symptoms;
                 }
                 else
@@ -144,10 +144,10 @@ namespace elvotor
             suggestedoil.RecommendedOilsID = item.Shortnameraw;
             suggestedoil.GuideObjectID = item.name2;
 
-            SymptomTemplate conditionTemplate = new SymptomTemplate();
-            conditionTemplate.BindingContext = item;
+            SymptomTemplate symptomTemplate = new SymptomTemplate();
+            symptomTemplate.BindingContext = item;
             AnalyticsHelper.LogEvent(AnalyticsOptions.SymptomSelected, AnalyticsOptions.HealthPage, item.Shortname);
-            await Navigation.PushAsync(conditionTemplate);
+            await Navigation.PushAsync(symptomTemplate);
         }
         private async System.Threading.Tasks.Task GetSymptomList()
         {
