@@ -168,10 +168,10 @@ namespace elvotor
 
         async void Filter_Clicked(object sender, EventArgs e)
         {
-            var p = new StrainListOptionsPage(FilterStrainList);
-            p.CallbackEvent += StrainListOptionsPage_CallbackEvent;
-            p.BindingContext = PreferenceSelection;
-            await Navigation.PushAsync(p);
+            var optionsPage = new StrainListOptionsPage(FilterStrainList);
+            optionsPage.CallbackEvent += StrainListOptionsPage_CallbackEvent;
+            optionsPage.BindingContext = PreferenceSelection;
+            await Navigation.PushAsync(optionsPage);
         }
 
         void StrainListOptionsPage_CallbackEvent(object sender, EventArgs e)
