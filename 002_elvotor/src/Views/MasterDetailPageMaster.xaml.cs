@@ -21,23 +21,23 @@ namespace elvotor.Views
 
         void CheckUserInfo()
         {
-            List<MasterDetailPageMenuItem> trangchu = new List<MasterDetailPageMenuItem>();
+            List<MasterDetailPageMenuItem> menuItems = new List<MasterDetailPageMenuItem>();
 
             Page1 = new MasterDetailPageMenuItem();
             Page2 = new MasterDetailPageMenuItem();
             Page3 = new MasterDetailPageMenuItem();
             Page1.Title = "Get full access";
             Page1.IconSource = "subscriptionicon.png";
-            trangchu.Add(Page1);
+            menuItems.Add(Page1);
 
             Page2.Title = "Restore existing purchases";
             Page2.IconSource = "restoreicon.png";
-            trangchu.Add(Page2);
+            menuItems.Add(Page2);
 
             Page3.Title = DependencyService.Get<IFirebaseAuthenticator>().IsSignIn() == true ? "Log Out" : "Log In";
-            trangchu.Add(Page3);
+            menuItems.Add(Page3);
 
-            MenuItemsListView.ItemsSource = trangchu;
+            MenuItemsListView.ItemsSource = menuItems;
         }
     }
 }
