@@ -59,15 +59,15 @@ namespace elvotor
         }
         async void OnItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var readingListModel = e.SelectedItem as StrainsModel;
-            if (readingListModel == null)
+            var flavor = e.SelectedItem as StrainsModel;
+            if (flavor == null)
                 return;
 
-            suggestedoil.chosenflavor = readingListModel.Shortname;
+            suggestedoil.chosenflavor = flavor.Shortname;
 
             FlavorStrainPage _page = new FlavorStrainPage
             {
-                BindingContext = readingListModel
+                BindingContext = flavor
             };
 
             await Navigation.PushAsync(_page);
