@@ -67,9 +67,9 @@ namespace elvotor.Views
                 listView.DataSource.GroupDescriptors.Add(new GroupDescriptor()
                 {
                     PropertyName = "StrainName",
-                    KeySelector = (object obj1) =>
+                    KeySelector = (object listItem) =>
                     {
-                        var item = (obj1 as StrainsModel);
+                        var item = listItem as StrainsModel;
                         return Char.ToUpper(item.name2[0]);
                     }
                 });
