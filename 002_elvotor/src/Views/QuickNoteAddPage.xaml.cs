@@ -133,8 +133,7 @@ namespace elvotor.Views
             ((ListView)sender).SelectedItem = null;
             try
             {
-                var bindingcontext = SelectedItem;
-                await SaveNote(bindingcontext);
+                await SaveNote(SelectedItem);
 
             }
             catch
