@@ -118,8 +118,8 @@ namespace elvotor
 		{
 			try
 			{
-				var conditionname = (StrainsModel)BindingContext;
-				var ConditionStrain = await App.parseManager.GetConditionStrainAsync(ConditionsTermsList.ParseColumnName(conditionname.Shortname));
+				var condition = (StrainsModel)BindingContext;
+				var ConditionStrain = await App.parseManager.GetConditionStrainAsync(ConditionsTermsList.ParseColumnName(condition.Shortname));
 
 				listView.ItemsSource = Version5ImageRemover.StrainVersion5ImageRemover(ConditionStrain);
 
