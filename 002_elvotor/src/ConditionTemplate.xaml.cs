@@ -118,10 +118,10 @@ namespace elvotor
 		{
 			try
 			{
-				var conditionname = (StrainsModel)BindingContext;
-				var ConditionStrain = await App.parseManager.GetConditionStrainAsync(ConditionsTermsList.ParseColumnName(conditionname.Shortname));
+				var condition = (StrainsModel)BindingContext;
+				var ConditionStrain = await App.parseManager.GetConditionStrainAsync(ConditionsTermsList.ParseColumnName(condition.Shortname));
 
-				listView.ItemsSource = ((Version5ImageRemover.StrainVersion5ImageRemover(ConditionStrain)));
+				listView.ItemsSource = Version5ImageRemover.StrainVersion5ImageRemover(ConditionStrain);
 
 				Indicator.IsVisible = false;
 			}
