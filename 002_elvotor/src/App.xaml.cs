@@ -553,9 +553,7 @@ namespace elvotor
 
         public async Task<List<StrainsModel>> GetRatingsAsync()
         {
-            var x = await strainratingdatabase.Table<StrainsModel>().ToListAsync();
-
-            return x;
+            return await strainratingdatabase.Table<StrainsModel>().ToListAsync();
         }
 
         public Task<int> SaveRatingAsync(StrainsModel item)
