@@ -13,17 +13,17 @@ namespace elvotor
         private static bool ShowedPrompt;
         public async static void ShowRatingCheck()
         {
-            int i;
+            int strainSaves;
             if (!Preferences.ContainsKey(Constants.CurrentVersionStrainSaves))
             {
-                i = 1;
+                strainSaves = 1;
                 Preferences.Set(Constants.CurrentVersionStrainSaves, 1);
             }
             else
             {
-                i = Convert.ToInt32(Preferences.Get(Constants.CurrentVersionStrainSaves, 1));
-                i = i + 1;
-                Preferences.Set(Constants.CurrentVersionStrainSaves, Convert.ToInt32(i));
+                strainSaves = Convert.ToInt32(Preferences.Get(Constants.CurrentVersionStrainSaves, 1));
+                strainSaves = strainSaves + 1;
+                Preferences.Set(Constants.CurrentVersionStrainSaves, strainSaves);
             }
             var openappcount = Convert.ToInt32(Application.Current.Properties[Constants.AppOpenedCount]);
             if (Preferences.ContainsKey(Constants.popupversion) || ShowedPrompt == true)
