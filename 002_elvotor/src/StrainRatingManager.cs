@@ -102,36 +102,36 @@ namespace elvotor
         private async System.Threading.Tasks.Task savetodatabase()
         {
             StrainsModel strainmodel = (StrainsModel)BindingContext;
-            StrainsModel stringconvert = new StrainsModel();
-            stringconvert.Shortname = strainmodel.Shortname;
-            stringconvert.image = strainmodel.image;
-            stringconvert.name2 = strainmodel.name2;
-            stringconvert.straininfo = strainmodel.straininfo;
-            stringconvert.generalInfo = strainmodel.generalInfo;
-            stringconvert.descriptionsource = strainmodel.descriptionsource;
-            stringconvert.seedinfo = strainmodel.seedinfo;
-            stringconvert.description1 = strainmodel.description1;
-            stringconvert.description2 = strainmodel.description2;
-            stringconvert.description3 = strainmodel.description3;
-            stringconvert.description4 = strainmodel.description4;
-            stringconvert.description5 = strainmodel.description5;
-            stringconvert.description6 = strainmodel.description6;
-            stringconvert.description7 = strainmodel.description7;
-            stringconvert.description8 = strainmodel.description8;
-            stringconvert.description9 = strainmodel.description9;
-            stringconvert.conditions = strainmodel.conditions;
-            stringconvert.symptoms = strainmodel.symptoms;
-            stringconvert.effects = strainmodel.effects;
-            stringconvert.flavors = strainmodel.flavors;
-            stringconvert.conditionsisvisible = strainmodel.conditionsisvisible;
-            stringconvert.symptomsisvisible = strainmodel.symptomsisvisible;
-            stringconvert.effectsisvisible = strainmodel.effectsisvisible;
-            stringconvert.flavorsisvisible = strainmodel.flavorsisvisible;
-            stringconvert.version = strainmodel.version;
-            stringconvert.Notes = strainmodel.Notes;
-            stringconvert.Group = strainmodel.Group;
-            stringconvert.ratingavailable = strainisrated;
-            stringconvert.ratingscore = strainrate.Value;
+            StrainsModel savedStrain = new StrainsModel();
+            savedStrain.Shortname = strainmodel.Shortname;
+            savedStrain.image = strainmodel.image;
+            savedStrain.name2 = strainmodel.name2;
+            savedStrain.straininfo = strainmodel.straininfo;
+            savedStrain.generalInfo = strainmodel.generalInfo;
+            savedStrain.descriptionsource = strainmodel.descriptionsource;
+            savedStrain.seedinfo = strainmodel.seedinfo;
+            savedStrain.description1 = strainmodel.description1;
+            savedStrain.description2 = strainmodel.description2;
+            savedStrain.description3 = strainmodel.description3;
+            savedStrain.description4 = strainmodel.description4;
+            savedStrain.description5 = strainmodel.description5;
+            savedStrain.description6 = strainmodel.description6;
+            savedStrain.description7 = strainmodel.description7;
+            savedStrain.description8 = strainmodel.description8;
+            savedStrain.description9 = strainmodel.description9;
+            savedStrain.conditions = strainmodel.conditions;
+            savedStrain.symptoms = strainmodel.symptoms;
+            savedStrain.effects = strainmodel.effects;
+            savedStrain.flavors = strainmodel.flavors;
+            savedStrain.conditionsisvisible = strainmodel.conditionsisvisible;
+            savedStrain.symptomsisvisible = strainmodel.symptomsisvisible;
+            savedStrain.effectsisvisible = strainmodel.effectsisvisible;
+            savedStrain.flavorsisvisible = strainmodel.flavorsisvisible;
+            savedStrain.version = strainmodel.version;
+            savedStrain.Notes = strainmodel.Notes;
+            savedStrain.Group = strainmodel.Group;
+            savedStrain.ratingavailable = strainisrated;
+            savedStrain.ratingscore = strainrate.Value;
 
             if (!Constants.InAppPurchased)
             {
@@ -165,7 +165,7 @@ namespace elvotor
                     }
                 }
             }
-            await _firebaseService.PostSavedStrainAsync(stringconvert);
+            await _firebaseService.PostSavedStrainAsync(savedStrain);
 
             return;
 
