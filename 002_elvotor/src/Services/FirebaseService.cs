@@ -125,8 +125,8 @@ namespace elvotor.Services
             {
                 if (!_loggedin) {
                     await App.Database.DeleteItemAsync(strainsModel);
-                    var d = await App.Database.GetItemsAsync();
-                    await PostSavedStrainsToLocalCache(d);
+                    var strains = await App.Database.GetItemsAsync();
+                    await PostSavedStrainsToLocalCache(strains);
                     return  true;
                 }
                 var data = (await _firebaseClient.Child("SavedStrains").Child(_userId).OnceAsync<StrainsModel>()).FirstOrDefault(x => x.Object.name2 == strainsModel.name2);
@@ -168,17 +168,17 @@ namespace elvotor.Services
                 if (!_loggedin)
                 {
                     var strainRatings = await GetStrainRatingsAsync();
-                    var obj = strainRatings?.FirstOrDefault(x => x.name2 == name);
-                    if (obj==null)
+                    var rating = strainRatings?.FirstOrDefault(x => x.name2 == name);
+                    if (rating==null)
                     {
                         return 0;
                     }
-                    return  obj?.ratingscore ?? 0;
+                    return  rating?.ratingscore ?? 0;
                 }
 
-                var savedStrains = await _cacheRepository.GetCacheEntityAsync<double>(CacheConstants.StrainRatingsKey + name, !CrossConnectivity.Current.IsConnected);
-                if (!CrossConnectivity.Current.IsConnected && savedStrains !=0)
-                    return savedStrains;
+                var cachedRating = await _cacheRepository.GetCacheEntityAsync<double>(CacheConstants.StrainRatingsKey + name, !CrossConnectivity.Current.IsConnected);
+                if (!CrossConnectivity.Current.IsConnected && cachedRating !=0)
+                    return cachedRating;
 
                 var data = await _firebaseClient.Child("StrainRatings").Child(_userId).OnceAsync<StrainsModel>();
                 return await _cacheRepository.UpdateCacheEntityAsync<double>(CacheConstants.StrainRatingsKey + name, data != null ? data.Where(x => x.Object.name2 == name).First().Object.ratingscore : 0);
@@ -230,10 +230,10 @@ namespace elvotor.Services
                     var data = await _firebaseClient.Child("StrainRatings").Child(_userId).OnceAsync<StrainsModel>();
                     if (data != null && data.Count > 0)
                     {
-                        var d = data?.FirstOrDefault(x => x?.Object?.name2 == strainsModel.name2);
-                        if (d != null)
+                        var oldRating = data?.FirstOrDefault(x => x?.Object?.name2 == strainsModel.name2);
+                        if (oldRating != null)
                         {
-                            await _firebaseClient.Child("StrainRatings").Child(_userId).Child(d.Key).DeleteAsync();
+                            await _firebaseClient.Child("StrainRatings").Child(_userId).Child(oldRating.Key).DeleteAsync();
                         }
 
                     }
@@ -256,8 +256,8 @@ namespace elvotor.Services
             {
                 if (!_loggedin) {
                     await App.StrainRateDB.DeleteRatingAsync(strainModel);
-                    var d = await App.StrainRateDB.GetRatingsAsync();
-                    await PostStrainRatingsToLocalCache(d);
+                    var ratings = await App.StrainRateDB.GetRatingsAsync();
+                    await PostStrainRatingsToLocalCache(ratings);
                     return true;
                 }
                 var data = (await _firebaseClient.Child("StrainRatings").Child(_userId).OnceAsync<StrainsModel>()).FirstOrDefault(x => x.Object.name2 == strainModel.name2);
@@ -332,10 +332,10 @@ namespace elvotor.Services
                     var data = await _firebaseClient.Child("StrainNotes").Child(_userId).OnceAsync<StrainsModel>();
                     if (data != null && data.Count > 0)
                     {
-                        var d = data?.FirstOrDefault(x => x?.Object?.Shortname == savedStrains.Shortname);
-                        if (d != null)
+                        var oldNote = data?.FirstOrDefault(x => x?.Object?.Shortname == savedStrains.Shortname);
+                        if (oldNote != null)
                         {
-                            await _firebaseClient.Child("StrainNotes").Child(_userId).Child(d.Key).DeleteAsync();
+                            await _firebaseClient.Child("StrainNotes").Child(_userId).Child(oldNote.Key).DeleteAsync();
                         }
 
                     }
@@ -359,8 +359,8 @@ namespace elvotor.Services
             {
                 if (!_loggedin) {
                     await App.NotesDB.DeleteItemAsync(strainModel);
-                    var d = await App.NotesDB.GetItemsAsync();
-                    await PostStrainNotesToLocalCache(d);
+                    var notes = await App.NotesDB.GetItemsAsync();
+                    await PostStrainNotesToLocalCache(notes);
                     return true;
                 }
                 var data = (await _firebaseClient.Child("StrainNotes").Child(_userId).OnceAsync<StrainsModel>()).FirstOrDefault(x => x.Object.Shortname == strainModel.Shortname);
@@ -383,8 +383,8 @@ namespace elvotor.Services
 
                    
                         await App.Database.SaveItemAsync(strainsModel);
-                        var data = await App.Database.GetItemsAsync();
-                        await PostSavedStrainsToLocalCache(data);
+                        var strains = await App.Database.GetItemsAsync();
+                        await PostSavedStrainsToLocalCache(strains);
                   
 
                    
@@ -393,21 +393,21 @@ namespace elvotor.Services
                 case "StrainRatings":
                  
                         await App.StrainRateDB.SaveRatingAsync(strainsModel);
-                        var data1 = await App.StrainRateDB.GetRatingsAsync();
-                        await PostStrainRatingsToLocalCache(data1);    
+                        var ratings = await App.StrainRateDB.GetRatingsAsync();
+                        await PostStrainRatingsToLocalCache(ratings);    
                    
                    break;
                 case "StrainNotes":
-                    var a = await App.NotesDB.GetItemsAsync();
-                    bool flag = false;
-                    foreach (var item in a)
+                    var savedNotes = await App.NotesDB.GetItemsAsync();
+                    bool noteExists = false;
+                    foreach (var item in savedNotes)
                     {
                         if (item.Shortname == strainsModel.Shortname) {
-                            flag = true;
+                            noteExists = true;
                             break;
                         }
                     }
-                    if (!flag)
+                    if (!noteExists)
                     {
                         await App.NotesDB.SaveItemAsync(strainsModel);
                     }
@@ -416,8 +416,8 @@ namespace elvotor.Services
                     }
                   
 
-                    var data11 = await App.NotesDB.GetItemsAsync();
-                    await PostStrainNotesToLocalCache(data11);
+                    var notes = await App.NotesDB.GetItemsAsync();
+                    await PostStrainNotesToLocalCache(notes);
                     break;
 
 
