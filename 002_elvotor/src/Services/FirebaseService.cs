@@ -100,16 +100,16 @@ namespace elvotor.Services
             }
         }
 
-        public async Task<bool> PostSavedStrainAsync(StrainsModel savedStrains)
+        public async Task<bool> PostSavedStrainAsync(StrainsModel savedStrain)
         {
             try
             {
                 if (_loggedin) {
-                    await _firebaseClient.Child("SavedStrains").Child(_userId).PostAsync(savedStrains);
+                    await _firebaseClient.Child("SavedStrains").Child(_userId).PostAsync(savedStrain);
                     return true;
                 }
                 else {
-                    return await SaveToLocal("SavedStrains", savedStrains);
+                    return await SaveToLocal("SavedStrains", savedStrain);
                 }
             }
             catch (Exception)
@@ -207,12 +207,12 @@ namespace elvotor.Services
             }
         }
 
-        public async Task<bool> PostStrainRatingsToLocalCache(List<StrainsModel> savedStrains)
+        public async Task<bool> PostStrainRatingsToLocalCache(List<StrainsModel> strainRatings)
         {
             try
             {
                 await _cacheRepository.UpdateCacheEntityAsync<List<StrainsModel>>(
-                    CacheConstants.StrainRatingsKey, savedStrains);
+                    CacheConstants.StrainRatingsKey, strainRatings);
 
                 return true;
             }
@@ -292,11 +292,11 @@ namespace elvotor.Services
         }
 
 
-        public async Task<bool> PostStrainNotesAsync(List<StrainsModel> savedStrains)
+        public async Task<bool> PostStrainNotesAsync(List<StrainsModel> strainNotes)
         {
             try
             {
-                foreach (var item in savedStrains)
+                foreach (var item in strainNotes)
                 {
                     await _firebaseClient.Child("StrainNotes").Child(_userId).PostAsync(item);
                 }
@@ -309,12 +309,12 @@ namespace elvotor.Services
             }
         }
 
-        public async Task<bool> PostStrainNotesToLocalCache(List<StrainsModel> savedStrains)
+        public async Task<bool> PostStrainNotesToLocalCache(List<StrainsModel> strainNotes)
         {
             try
             {
                 await _cacheRepository.UpdateCacheEntityAsync<List<StrainsModel>>(
-                    CacheConstants.StrainNotesKey, savedStrains);
+                    CacheConstants.StrainNotesKey, strainNotes);
 
                 return true;
             }
@@ -324,7 +324,7 @@ namespace elvotor.Services
             }
         }
 
-        public async Task<bool> PostStrainNoteAsync(StrainsModel savedStrains)
+        public async Task<bool> PostStrainNoteAsync(StrainsModel strainNote)
         {
             try
             {
@@ -332,18 +332,18 @@ namespace elvotor.Services
                     var data = await _firebaseClient.Child("StrainNotes").Child(_userId).OnceAsync<StrainsModel>();
                     if (data != null && data.Count > 0)
                     {
-                        var oldNote = data?.FirstOrDefault(x => x?.Object?.Shortname == savedStrains.Shortname);
+                        var oldNote = data?.FirstOrDefault(x => x?.Object?.Shortname == strainNote.Shortname);
                         if (oldNote != null)
                         {
                             await _firebaseClient.Child("StrainNotes").Child(_userId).Child(oldNote.Key).DeleteAsync();
                         }
 
                     }
-                    await _firebaseClient.Child("StrainNotes").Child(_userId).PostAsync(savedStrains);
+                    await _firebaseClient.Child("StrainNotes").Child(_userId).PostAsync(strainNote);
                     return true;
                 }
                 else {
-                    return await SaveToLocal("StrainNotes", savedStrains);
+                    return await SaveToLocal("StrainNotes", strainNote);
 
                 }
             }
