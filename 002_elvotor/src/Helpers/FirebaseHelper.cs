@@ -38,7 +38,7 @@ namespace elvotor.Helpers
 
         public async Task<string> GetUser()
         {
-            var UID = (DependencyService.Get<IFirebaseAuthenticator>()).GetUID();
+            var UID = DependencyService.Get<IFirebaseAuthenticator>().GetUID();
             try
             {
                 var user = await firebase.Child("User").Child(UID).OnceSingleAsync<User>();
@@ -56,7 +56,7 @@ namespace elvotor.Helpers
         public async Task SaveToken()
         {
             string token = await DependencyService.Get<IFirebaseAuthenticator>().GetFCMToken();
-            var UID = (DependencyService.Get<IFirebaseAuthenticator>()).GetUID();
+            var UID = DependencyService.Get<IFirebaseAuthenticator>().GetUID();
            var data = new Dictionary<string, string>();
             data.Add ("Token" , token);
         }
