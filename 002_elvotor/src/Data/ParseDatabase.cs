@@ -373,34 +373,34 @@ namespace elvotor.Data
             return firstletter;
         }
 
-        public static string FirstCharToUpper(string value)
+        public static string CapitalizeWords(string value)
         {
-            char[] array = value.ToCharArray();
+            char[] letters = value.ToCharArray();
 
             // Handle the first letter in the string.
-            if (array.Length >= 1)
+            if (letters.Length >= 1)
             {
-                if (char.IsLower(array[0]))
+                if (char.IsLower(letters[0]))
                 {
-                    array[0] = char.ToUpper(array[0]);
+                    letters[0] = char.ToUpper(letters[0]);
                 }
             }
 
             // Scan through the letters, checking for spaces.
             // ... Uppercase the lowercase letters following spaces.
-            for (int i = 1; i < array.Length; i++)
+            for (int i = 1; i < letters.Length; i++)
             {
-                if (array[i - 1] == ' ')
+                if (letters[i - 1] == ' ')
                 {
-                    if (char.IsLower(array[i]))
+                    if (char.IsLower(letters[i]))
                     {
-                        array[i] = char.ToUpper(array[i]);
+                        letters[i] = char.ToUpper(letters[i]);
                     }
                 }
             }
 
             // Return the new string.
-            return new string(array);
+            return new string(letters);
         }
 
         
