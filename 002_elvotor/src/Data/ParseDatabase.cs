@@ -456,14 +456,14 @@ namespace elvotor.Data
 
             var results = await query.FindAsync();
 
-            StrainsModel oil1 = new StrainsModel();
+            StrainsModel strain = new StrainsModel();
 
             foreach (var result in results)
             {
-                oil1 = FromParseObject(result);
+                strain = FromParseObject(result);
             }
 
-            return oil1;
+            return strain;
         }
 
         /// <summary>
@@ -478,14 +478,14 @@ namespace elvotor.Data
 
             var results = await query.FindAsync();
 
-            StrainsModel oil1 = new StrainsModel();
+            StrainsModel strain = new StrainsModel();
 
             foreach (var result in results)
             {
-                oil1 = FromParseObject(result);
+                strain = FromParseObject(result);
             }
 
-            return oil1;
+            return strain;
         }
 
         /// <summary>
@@ -503,7 +503,6 @@ namespace elvotor.Data
 
             var results = await query.FindAsync();
 
-            StrainsModel oil1 = new StrainsModel();
             List<StrainsModel> items = new List<StrainsModel>();
 
             foreach (var result in results)
@@ -525,7 +524,6 @@ namespace elvotor.Data
 
             var results = await query.FindAsync();
 
-            StrainsModel oil1 = new StrainsModel();
             List<StrainsModel> items = new List<StrainsModel>();
 
             foreach (var result in results)
@@ -559,7 +557,6 @@ namespace elvotor.Data
 
             var results = await query.FindAsync();
 
-            StrainsModel oil1 = new StrainsModel();
             List<StrainsModel> items = new List<StrainsModel>();
 
             foreach (var result in results)
@@ -605,7 +602,6 @@ namespace elvotor.Data
 
             var results = await query.FindAsync();
 
-            StrainsModel oil1 = new StrainsModel();
             List<StrainsModel> items = new List<StrainsModel>();
 
             foreach (var result in results)
