@@ -368,9 +368,7 @@ namespace elvotor.Data
         public static string IdentifyFirstLetter(string value)
         {
            
-            var firstletter = value.Length > 0 ? Convert.ToString(value.ToCharArray()[0]) : string.Empty;
-            
-            return firstletter;
+            return value.Length > 0 ? Convert.ToString(value.ToCharArray()[0]) : string.Empty;
         }
 
         public static string CapitalizeWords(string value)
