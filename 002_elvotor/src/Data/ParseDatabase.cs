@@ -933,11 +933,11 @@ namespace elvotor.Data
         /// </summary>
         public static async Task<StrainsModel> GetStrainOfDayAsync()
         {
-            var randomObjectId = new Random().Next(0, await ParseObject.GetQuery("straindatabaseV3").CountAsync());
+            var randomIndex = new Random().Next(0, await ParseObject.GetQuery("straindatabaseV3").CountAsync());
 
             var query = ParseObject.GetQuery("straindatabaseV3")
                 .OrderBy("name")
-                .Skip(randomObjectId);
+                .Skip(randomIndex);
 
             var results = await query.FindAsync();
 
