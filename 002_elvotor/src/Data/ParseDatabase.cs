@@ -627,26 +627,26 @@ namespace elvotor.Data
                                 .WhereEqualTo("flavors", suggestedoil.chosenflavor)
                                 .Limit(1000);
 
-            var query2 = ParseObject.GetQuery("straindatabaseV2")
+            var strainQuery = ParseObject.GetQuery("straindatabaseV2")
                                     .OrderBy("name")
                                    .Limit(1000);
 
             var results = await query.FindAsync();
-            var results2 = await query2.FindAsync();
+            var strainResults = await strainQuery.FindAsync();
 
             List<StrainsModel> items = new List<StrainsModel>();
 
             foreach (var result in results)
             {                
-                var strainname = flavorsObject(result);
+                var flavor = flavorsObject(result);
 
-                foreach (var result2 in results2)
+                foreach (var strainResult in strainResults)
                 {
-                    var strainname2 = FromIndexOilParseObject(result2);
+                    var strain = FromIndexOilParseObject(strainResult);
 
-                    if (strainname.straininfo == strainname2.name2)
+                    if (flavor.straininfo == strain.name2)
                     {
-                        items.Add(strainname2);
+                        items.Add(strain);
                     }
                 }
             }   
