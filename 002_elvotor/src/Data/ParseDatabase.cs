@@ -1153,61 +1153,61 @@ namespace elvotor.Data
         {
             string uppercaseKeyword = keyword.ToUpper();
 
-            var query = ParseObject.GetQuery("symptomsdefinition")
+            var symptomQuery = ParseObject.GetQuery("symptomsdefinition")
                                    .OrderBy("Symptoms")
                                    .Limit(1000);
 
-            var query2 = ParseObject.GetQuery("conditionsdefinition")
+            var conditionQuery = ParseObject.GetQuery("conditionsdefinition")
                                     .OrderBy("Conditions")
                                     .Limit(1000);
 
-            var query3 = ParseObject.GetQuery("straindatabaseV5LEAN")
+            var strainQuery = ParseObject.GetQuery("straindatabaseV5LEAN")
                                     .OrderBy("name")
                                     .WhereContains("name2", keyword?.ToLower())
                                     .Limit(1000);
 
-            var results1 = await query.FindAsync();
-            var results2 = await query2.FindAsync();
-            var results3 = await query3.FindAsync();
+            var symptomResults = await symptomQuery.FindAsync();
+            var conditionResults = await conditionQuery.FindAsync();
+            var strainResults = await strainQuery.FindAsync();
 
 
-            List<StrainsModel> items1 = new List<StrainsModel>();
-            List<StrainsModel> items2 = new List<StrainsModel>();
-            List<StrainsModel> items3 = new List<StrainsModel>();
+            List<StrainsModel> symptoms = new List<StrainsModel>();
+            List<StrainsModel> conditions = new List<StrainsModel>();
+            List<StrainsModel> strains = new List<StrainsModel>();
 
-            foreach (var result in results1)
+            foreach (var result in symptomResults)
             {
                 var model = SymptomsDefinitionObject(result);
 
                 if (model.Shortname.ToUpper().Contains(uppercaseKeyword))
                 {
-                    items1.Add(model);
+                    symptoms.Add(model);
                 }
             }
 
-            foreach (var result in results2)
+            foreach (var result in conditionResults)
             {                
                 var model = ConditionsDefinitionObject(result);
 
                 if (model.Shortname.ToUpper().Contains(uppercaseKeyword))
                 {
-                    items2.Add(model);
+                    conditions.Add(model);
                 }
             }
 
-            foreach (var result in results3)
+            foreach (var result in strainResults)
             {              
-                items3.Add(FromParseIndexLEANObject(result));
+                strains.Add(FromParseIndexLEANObject(result));
             }
 
-            var concatenated1 = items1.GroupBy(Model =>  {return "Symptoms";         }).Select(Group1 =>  { return new Grouping<Object, StrainsModel>(Group1);});
-            var concatenated2 = items2.GroupBy(Model =>  { return "Conditions";      }).Select(Group2 =>  { return new Grouping<Object, StrainsModel>(Group2);});
-            var concatenated4 = items3.GroupBy(Model =>  { return "Strains";        }).Select(Group3 =>  { return new Grouping<Object, StrainsModel>(Group3);});
+            var symptomGroup = symptoms.GroupBy(Model =>  {return "Symptoms";         }).Select(group =>  { return new Grouping<Object, StrainsModel>(group);});
+            var conditionGroup = conditions.GroupBy(Model =>  { return "Conditions";      }).Select(group =>  { return new Grouping<Object, StrainsModel>(group);});
+            var strainGroup = strains.GroupBy(Model =>  { return "Strains";        }).Select(group =>  { return new Grouping<Object, StrainsModel>(group);});
 
             
-            var grouped1 = Concatenate(concatenated1, concatenated2, concatenated4);
+            var grouped = Concatenate(symptomGroup, conditionGroup, strainGroup);
 
-            return new ObservableCollection<Grouping<object, StrainsModel>>(grouped1);
+            return new ObservableCollection<Grouping<object, StrainsModel>>(grouped);
         }
        
         // Strain filter
