@@ -42,7 +42,7 @@ namespace elvotor.Helpers
         public static async Task<Dictionary<string,List<StrainsModel>>> CalculateSuggestedStrains()
         {
 
-            Dictionary<string, List<StrainsModel>> dict = new Dictionary<string, List<StrainsModel>>();
+            Dictionary<string, List<StrainsModel>> suggestedStrains = new Dictionary<string, List<StrainsModel>>();
 
             // saved preferences are not present we need to calc them at first
             if (!Preferences.ContainsKey("StrainPreferences"))
@@ -55,16 +55,16 @@ namespace elvotor.Helpers
 
                     if (savedPreferences.Any() && savedPreferences.Count >= 4)
                     {
-                        dict = await ProvideRelevantStrains(savedPreferences);
+                        suggestedStrains = await ProvideRelevantStrains(savedPreferences);
                     }
                     else// in case you have not enough preferences we provide arbitrary strains
                     {
-                        dict = await ProvideArbitraryStrains();
+                        suggestedStrains = await ProvideArbitraryStrains();
                     }
                 }
                 else
                 {
-                    dict = await ProvideArbitraryStrains();
+                    suggestedStrains = await ProvideArbitraryStrains();
                 }
 
             }
@@ -75,16 +75,16 @@ namespace elvotor.Helpers
 
                 if (savedPreferences.Any() && savedPreferences.Count >= 4)
                 {
-                    dict = await ProvideRelevantStrains(savedPreferences);
+                    suggestedStrains = await ProvideRelevantStrains(savedPreferences);
                 }
                 else// in case you have not enough preferences we provide arbitrary strains
                 {
-                    dict = await ProvideArbitraryStrains();
+                    suggestedStrains = await ProvideArbitraryStrains();
                 }
 
             }
-            Constants.CurrentRecommendedStrains = dict;
-            return dict;
+            Constants.CurrentRecommendedStrains = suggestedStrains;
+            return suggestedStrains;
         }
 
         public static async Task<StrainsModel> SetStrainOfDay()
