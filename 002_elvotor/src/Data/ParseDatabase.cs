@@ -368,39 +368,37 @@ namespace elvotor.Data
         public static string IdentifyFirstLetter(string value)
         {
            
-            var firstletter = value.Length > 0 ? Convert.ToString(value.ToCharArray()[0]) : string.Empty;
-            
-            return firstletter;
+            return value.Length > 0 ? Convert.ToString(value.ToCharArray()[0]) : string.Empty;
         }
 
-        public static string FirstCharToUpper(string value)
+        public static string CapitalizeWords(string value)
         {
-            char[] array = value.ToCharArray();
+            char[] letters = value.ToCharArray();
 
             // Handle the first letter in the string.
-            if (array.Length >= 1)
+            if (letters.Length >= 1)
             {
-                if (char.IsLower(array[0]))
+                if (char.IsLower(letters[0]))
                 {
-                    array[0] = char.ToUpper(array[0]);
+                    letters[0] = char.ToUpper(letters[0]);
                 }
             }
 
             // Scan through the letters, checking for spaces.
             // ... Uppercase the lowercase letters following spaces.
-            for (int i = 1; i < array.Length; i++)
+            for (int i = 1; i < letters.Length; i++)
             {
-                if (array[i - 1] == ' ')
+                if (letters[i - 1] == ' ')
                 {
-                    if (char.IsLower(array[i]))
+                    if (char.IsLower(letters[i]))
                     {
-                        array[i] = char.ToUpper(array[i]);
+                        letters[i] = char.ToUpper(letters[i]);
                     }
                 }
             }
 
             // Return the new string.
-            return new string(array);
+            return new string(letters);
         }
 
         
@@ -456,14 +454,14 @@ namespace elvotor.Data
 
             var results = await query.FindAsync();
 
-            StrainsModel oil1 = new StrainsModel();
+            StrainsModel strain = new StrainsModel();
 
             foreach (var result in results)
             {
-                oil1 = FromParseObject(result);
+                strain = FromParseObject(result);
             }
 
-            return oil1;
+            return strain;
         }
 
         /// <summary>
@@ -478,14 +476,14 @@ namespace elvotor.Data
 
             var results = await query.FindAsync();
 
-            StrainsModel oil1 = new StrainsModel();
+            StrainsModel strain = new StrainsModel();
 
             foreach (var result in results)
             {
-                oil1 = FromParseObject(result);
+                strain = FromParseObject(result);
             }
 
-            return oil1;
+            return strain;
         }
 
         /// <summary>
@@ -503,7 +501,6 @@ namespace elvotor.Data
 
             var results = await query.FindAsync();
 
-            StrainsModel oil1 = new StrainsModel();
             List<StrainsModel> items = new List<StrainsModel>();
 
             foreach (var result in results)
@@ -525,7 +522,6 @@ namespace elvotor.Data
 
             var results = await query.FindAsync();
 
-            StrainsModel oil1 = new StrainsModel();
             List<StrainsModel> items = new List<StrainsModel>();
 
             foreach (var result in results)
@@ -559,7 +555,6 @@ namespace elvotor.Data
 
             var results = await query.FindAsync();
 
-            StrainsModel oil1 = new StrainsModel();
             List<StrainsModel> items = new List<StrainsModel>();
 
             foreach (var result in results)
@@ -605,7 +600,6 @@ namespace elvotor.Data
 
             var results = await query.FindAsync();
 
-            StrainsModel oil1 = new StrainsModel();
             List<StrainsModel> items = new List<StrainsModel>();
 
             foreach (var result in results)
@@ -633,26 +627,26 @@ namespace elvotor.Data
                                 .WhereEqualTo("flavors", suggestedoil.chosenflavor)
                                 .Limit(1000);
 
-            var query2 = ParseObject.GetQuery("straindatabaseV2")
+            var strainQuery = ParseObject.GetQuery("straindatabaseV2")
                                     .OrderBy("name")
                                    .Limit(1000);
 
             var results = await query.FindAsync();
-            var results2 = await query2.FindAsync();
+            var strainResults = await strainQuery.FindAsync();
 
             List<StrainsModel> items = new List<StrainsModel>();
 
             foreach (var result in results)
             {                
-                var strainname = flavorsObject(result);
+                var flavor = flavorsObject(result);
 
-                foreach (var result2 in results2)
+                foreach (var strainResult in strainResults)
                 {
-                    var strainname2 = FromIndexOilParseObject(result2);
+                    var strain = FromIndexOilParseObject(strainResult);
 
-                    if (strainname.straininfo == strainname2.name2)
+                    if (flavor.straininfo == strain.name2)
                     {
-                        items.Add(strainname2);
+                        items.Add(strain);
                     }
                 }
             }   
@@ -939,11 +933,11 @@ namespace elvotor.Data
         /// </summary>
         public static async Task<StrainsModel> GetStrainOfDayAsync()
         {
-            var randomObjectId = new Random().Next(0, await ParseObject.GetQuery("straindatabaseV3").CountAsync());
+            var randomIndex = new Random().Next(0, await ParseObject.GetQuery("straindatabaseV3").CountAsync());
 
             var query = ParseObject.GetQuery("straindatabaseV3")
                 .OrderBy("name")
-                .Skip(randomObjectId);
+                .Skip(randomIndex);
 
             var results = await query.FindAsync();
 
@@ -1159,61 +1153,61 @@ namespace elvotor.Data
         {
             string uppercaseKeyword = keyword.ToUpper();
 
-            var query = ParseObject.GetQuery("symptomsdefinition")
+            var symptomQuery = ParseObject.GetQuery("symptomsdefinition")
                                    .OrderBy("Symptoms")
                                    .Limit(1000);
 
-            var query2 = ParseObject.GetQuery("conditionsdefinition")
+            var conditionQuery = ParseObject.GetQuery("conditionsdefinition")
                                     .OrderBy("Conditions")
                                     .Limit(1000);
 
-            var query3 = ParseObject.GetQuery("straindatabaseV5LEAN")
+            var strainQuery = ParseObject.GetQuery("straindatabaseV5LEAN")
                                     .OrderBy("name")
                                     .WhereContains("name2", keyword?.ToLower())
                                     .Limit(1000);
 
-            var results1 = await query.FindAsync();
-            var results2 = await query2.FindAsync();
-            var results3 = await query3.FindAsync();
+            var symptomResults = await symptomQuery.FindAsync();
+            var conditionResults = await conditionQuery.FindAsync();
+            var strainResults = await strainQuery.FindAsync();
 
 
-            List<StrainsModel> items1 = new List<StrainsModel>();
-            List<StrainsModel> items2 = new List<StrainsModel>();
-            List<StrainsModel> items3 = new List<StrainsModel>();
+            List<StrainsModel> symptoms = new List<StrainsModel>();
+            List<StrainsModel> conditions = new List<StrainsModel>();
+            List<StrainsModel> strains = new List<StrainsModel>();
 
-            foreach (var result in results1)
+            foreach (var result in symptomResults)
             {
                 var model = SymptomsDefinitionObject(result);
 
                 if (model.Shortname.ToUpper().Contains(uppercaseKeyword))
                 {
-                    items1.Add(model);
+                    symptoms.Add(model);
                 }
             }
 
-            foreach (var result in results2)
+            foreach (var result in conditionResults)
             {                
                 var model = ConditionsDefinitionObject(result);
 
                 if (model.Shortname.ToUpper().Contains(uppercaseKeyword))
                 {
-                    items2.Add(model);
+                    conditions.Add(model);
                 }
             }
 
-            foreach (var result in results3)
+            foreach (var result in strainResults)
             {              
-                items3.Add(FromParseIndexLEANObject(result));
+                strains.Add(FromParseIndexLEANObject(result));
             }
 
-            var concatenated1 = items1.GroupBy(Model =>  {return "Symptoms";         }).Select(Group1 =>  { return new Grouping<Object, StrainsModel>(Group1);});
-            var concatenated2 = items2.GroupBy(Model =>  { return "Conditions";      }).Select(Group2 =>  { return new Grouping<Object, StrainsModel>(Group2);});
-            var concatenated4 = items3.GroupBy(Model =>  { return "Strains";        }).Select(Group3 =>  { return new Grouping<Object, StrainsModel>(Group3);});
+            var symptomGroup = symptoms.GroupBy(Model =>  {return "Symptoms";         }).Select(group =>  { return new Grouping<Object, StrainsModel>(group);});
+            var conditionGroup = conditions.GroupBy(Model =>  { return "Conditions";      }).Select(group =>  { return new Grouping<Object, StrainsModel>(group);});
+            var strainGroup = strains.GroupBy(Model =>  { return "Strains";        }).Select(group =>  { return new Grouping<Object, StrainsModel>(group);});
 
             
-            var grouped1 = Concatenate(concatenated1, concatenated2, concatenated4);
+            var grouped = Concatenate(symptomGroup, conditionGroup, strainGroup);
 
-            return new ObservableCollection<Grouping<object, StrainsModel>>(grouped1);
+            return new ObservableCollection<Grouping<object, StrainsModel>>(grouped);
         }
        
         // Strain filter
