@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Parse;
+using elvotor.AppConstants;
 using elvotor.Interfaces;
 using Xamarin.Forms;
 
@@ -65,16 +66,14 @@ namespace elvotor.Repositories
 
             if (neverExpire)
             {
-                var neverExpireEntity = await _cacheService.GetAsync<T>(key);
-                return neverExpireEntity;
+                return await _cacheService.GetAsync<T>(key);
             }
 
             var nowUtc = DateTime.UtcNow;
 
-            if (nowUtc.Subtract(createdAt.Value.DateTime).TotalMinutes <= 44640)
+            if (nowUtc.Subtract(createdAt.Value.DateTime).TotalMinutes <= CacheConstants.CacheStaticInvalidationTime)
             {
-                var entity = await _cacheService.GetAsync<T>(key);
-                return entity;
+                return await _cacheService.GetAsync<T>(key);
             }
 
             await _cacheService.RemoveAsync<T>(key);
